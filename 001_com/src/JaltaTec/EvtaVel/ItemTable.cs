@@ -1,0 +1,90 @@
+using System;
+using JaltaTec.EvtaVel.AB.Protocol.CIP;
+
+namespace JaltaTec.EvtaVel
+{
+	class ItemTable
+	{
+		private byte[] bytes;
+
+		internal byte[] Bytes => bytes;
+
+		public byte FirstByte => bytes[0];
+
+		public byte SecondByte => bytes[1];
+
+		public short Field2 => (short)((bytes[3] << 8) | bytes[2]);
+
+		public short Field4 => (short)((bytes[5] << 8) | bytes[4]);
+
+		public short ItemCount => (short)((bytes[5] << 8) | bytes[4]);
+
+		public short ItemCountAlt => (short)((bytes[5] << 8) | bytes[4]);
+
+		public ushort Flags => (ushort)((bytes[7] << 8) | bytes[6]);
+
+		public short GetItemOffset(int index)
+		{
+			if (index >= ItemCount)
+			{
+				throw new IndexOutOfRangeException();
+			}
+			return (short)(BitConverter.ToInt16(bytes, 6 + index * 2) + 4);
+		}
+
+		public short GetItemShort(int index)
+		{
+			if (index >= ItemCount)
+			{
+				throw new IndexOutOfRangeException();
+			}
+			return (short)((bytes[GetItemOffset(index) + 3] << 8) | bytes[GetItemOffset(index) + 2]);
+		}
+
+		public short GetItemValue(int index)
+		{
+			if (index >= ItemCount)
+			{
+				throw new IndexOutOfRangeException();
+			}
+			return BitConverter.ToInt16(bytes, GetItemOffset(index) + 4);
+		}
+
+		public byte GetItemByte(int index)
+		{
+			if (index >= ItemCount)
+			{
+				throw new IndexOutOfRangeException();
+			}
+			return bytes[GetItemOffset(index)];
+		}
+
+		public short GetItemInt16(int index)
+		{
+			if (index >= ItemCount)
+			{
+				throw new IndexOutOfRangeException();
+			}
+			return BitConverter.ToInt16(bytes, GetItemOffset(index) + 4);
+		}
+
+		internal ItemTable(ResponseFrame frame)
+		{
+			if (frame.Status == 0)
+			{
+				bytes = new byte[(int)frame.Length];
+				Buffer.BlockCopy(frame.Data, 10 + (int)frame.Offset, bytes, 0, (int)frame.Length);
+			}
+			else if (frame.Status == 161)
+			{
+				bytes = new byte[frame.Length - 2];
+				Buffer.BlockCopy(frame.Data, 12 + (int)frame.Offset, bytes, 0, frame.Length - 2);
+			}
+			else if (frame.Status == 133)
+			{
+				bytes = new byte[(int)frame.Length];
+				Buffer.BlockCopy(frame.Data, 16 + (int)frame.Offset, bytes, 0, (int)frame.Length);
+			}
+		}
+	}
+}
