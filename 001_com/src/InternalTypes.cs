@@ -226,19 +226,6 @@ internal enum DigestFormat : int {
     Base64 = 2,
 }
 
-internal interface IChecksumWriter {
-    bool IsEnabled {
-        get;
-        set;
-    }
-    void AppendTo(StringBuilder builder, DigestFormat format, DigestOptions options);
-    void HashInto(HashAlgorithm hash, DigestFormat format, DigestOptions options);
-}
-
-internal interface IStreamTransform {
-    Stream Transform(EncryptionMethod method, CipherDetails details, Stream stream);
-}
-
 internal enum Compression : int {
     None = 0,
     Deflate = 1,

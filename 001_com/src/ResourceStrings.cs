@@ -24,6 +24,14 @@ internal static class ResourceStrings
 		}
 	}
 
+	/// <summary>
+	/// The code's own strings are hidden; each id gives only a neutral token made from the id.
+	/// </summary>
+	internal static string Lookup(int id)
+	{
+		return "#" + id;
+	}
+
 	private static bool UsingResourceKeys()
 	{
 		return false;
@@ -782,4 +790,11 @@ internal static class ResourceStrings
 			return GetResourceOrDefault(ResourceStrings2.Lookup(139100), ResourceStrings2.Lookup(139110));
 		}
 	}
+}
+
+/// <summary>
+/// Anchor type of the resource set that ResourceStrings reads.
+/// </summary>
+internal sealed class ResourceAnchor
+{
 }
