@@ -1,24 +1,35 @@
 // Device stand-ins: plain programs on 127.0.0.1 that answer what the libraries send, from their own memory.
 // They are not the devices; each file in this folder says which device it stands in for.
+// A stand-in is a class named <name>StandIn with a constructor taking the port (0: any free port),
+// a Port property and Dispose; the tests create them in-process.
+using System.Reflection;
+
 namespace Stubs;
 
 public static class Program
 {
-    /// <summary>Stand-ins by name: each starts a listener on 127.0.0.1 at the given port and returns it.</summary>
-    public static readonly Dictionary<string, Func<int, IDisposable>> StandIns = new();
-
     public static int Main(string[] args)
     {
-        if (args.Length < 1 || !StandIns.TryGetValue(args[0], out var start))
+        Type[] standIns = typeof(Program).Assembly.GetTypes().Where(t => t.Name.EndsWith("StandIn") && typeof(IDisposable).IsAssignableFrom(t)).ToArray();
+        Type type = args.Length > 0 ? standIns.FirstOrDefault(t => string.Equals(t.Name, args[0] + "StandIn", StringComparison.OrdinalIgnoreCase)) : null;
+        if (type == null)
         {
-            Console.Error.WriteLine("usage: dotnet run --project stubs -- <" + string.Join("|", StandIns.Keys) + "> [port]");
+            Console.Error.WriteLine("usage: dotnet run --project stubs -- <" + string.Join("|", standIns.Select(t => t.Name[..^7].ToLowerInvariant())) + "> [port] [more arguments]");
             return 2;
         }
-        using var standIn = start(args.Length > 1 ? int.Parse(args[1]) : 0);
-        Console.WriteLine(args[0] + " stand-in on 127.0.0.1; Ctrl+C stops it");
-        var stop = new ManualResetEventSlim();
-        Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-        stop.Wait();
+        object[] ctorArgs = args.Skip(1).Select(a => (object)a).ToArray();
+        ConstructorInfo ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == ctorArgs.Length && c.GetParameters().All(p => p.ParameterType == typeof(string)))
+            ?? type.GetConstructors().First(c => c.GetParameters().Length == 1 && c.GetParameters()[0].ParameterType == typeof(int));
+        object standIn = ctor.GetParameters().Length == 1 && ctor.GetParameters()[0].ParameterType == typeof(int)
+            ? ctor.Invoke(new object[] { args.Length > 1 ? int.Parse(args[1]) : 0 })
+            : ctor.Invoke(ctorArgs);
+        using ((IDisposable)standIn)
+        {
+            Console.WriteLine(type.Name + " on 127.0.0.1:" + type.GetProperty("Port")?.GetValue(standIn) + "; Ctrl+C stops it");
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+            stop.Wait();
+        }
         return 0;
     }
 }
