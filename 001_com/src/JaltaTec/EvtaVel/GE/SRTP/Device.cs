@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 using JaltaTec.EvtaVel.GE.SRTP.Properties;
+using JaltaTec.EvtaVel.GE.SRTP.Data;
 
 namespace JaltaTec.EvtaVel.GE.SRTP
 {
@@ -637,6 +638,34 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 				throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
 			}
 		}//SimWrite
+		#endregion
+
+		#region Controller queries
+		/// <summary>
+		/// Reads the controller's identity, type and program/configuration checksums from the PLC
+		/// through the parent channel.
+		/// </summary>
+		public ControllerInfo srtpGetControllerInformation()
+		{
+			return ((Net.Channel)Parent).GetControllerInformation(this);
+		}
+
+		/// <summary>
+		/// Reads the PLC short status (program, access level, sweep, faults, run/stop and mode)
+		/// through the parent channel.
+		/// </summary>
+		public CpuStatus srtpGetCpuStatus()
+		{
+			return ((Net.Channel)Parent).GetCpuStatus(this);
+		}
+
+		/// <summary>
+		/// Reads the PLC clock through the parent channel.
+		/// </summary>
+		public TimeOfDay srtpGetTimeOfDay()
+		{
+			return ((Net.Channel)Parent).GetTimeOfDay(this);
+		}
 		#endregion
 
 		#region ISerializable
