@@ -48,7 +48,9 @@ namespace JaltaTec.EvtaVel
 			///<summary>Attempt to add a duplicate Label to the EvtaVel system. This condition is treated as a warning.</summary>
 			ERROR_DUPLICATE_LABEL = 2,
 			///<summary>Error occurred decoding the routepath</summary>
-			ERROR_INVALID_ROUTEPATH_FORMAT = 3
+			ERROR_INVALID_ROUTEPATH_FORMAT = 3,
+			///<summary>Same code as ERROR_READ_ONE_OR_MORE_ITEMS, under the name Item.Read tests.</summary>
+			NONE = ERROR_READ_ONE_OR_MORE_ITEMS
 		}
 
 		/// <summary>Context constructor</summary>

@@ -16,7 +16,11 @@ namespace JaltaTec.EvtaVel
 		/// <summary>Item value changes according to a Ramp Function</summary>
 		RAMP,
 		/// <summary>Item value is assigned randomly</summary>
-		RANDOM
+		RANDOM,
+		/// <summary>Same as USER: the value comes from writes, as the simulators test it</summary>
+		HARDWARE = USER,
+		/// <summary>Same as USER</summary>
+		NONE = USER
 	}
 
 	/// <summary>

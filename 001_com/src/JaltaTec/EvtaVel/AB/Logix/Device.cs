@@ -190,6 +190,12 @@ namespace JaltaTec.EvtaVel.AB.Logix
                 // LoadValues comes first so item.Values holds current data for the BOOL toggle and
                 // the ramp, which build on the previous values.
                 item.LoadValues();
+                // LoadValues seeds untyped placeholders; the toggle and the ramp cast the previous
+                // value, so a placeholder starts from the zero of the item's type.
+                for (int index = 0; index < item.Elements; index++)
+                {
+                    if (item.Values[index].GetType() == typeof(object)) { item.Values[index] = SimZero(item.HWTagType); }
+                }
                 object[] TempValues = new object[item.Elements];
                 // Clears any error left in this result from an earlier pass, since the slot is
                 // reused.
@@ -408,6 +414,21 @@ namespace JaltaTec.EvtaVel.AB.Logix
             if (errorDetected)
             {
                 throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS));
+            }
+        }
+
+        private static object SimZero(TagType type)
+        {
+            switch (type)
+            {
+                case TagType.BOOL: return false;
+                case TagType.SINT: return (sbyte)0;
+                case TagType.INT: return (short)0;
+                case TagType.DINT: return 0;
+                case TagType.LINT: return 0L;
+                case TagType.REAL: return 0f;
+                case TagType.STRING: return "";
+                default: return new object();
             }
         }
 
