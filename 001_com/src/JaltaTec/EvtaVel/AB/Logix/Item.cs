@@ -320,13 +320,13 @@ namespace JaltaTec.EvtaVel.AB.Logix
 				if (this._dhaplus.HasPrefix)		
 				{
 					this.values = new object[1];
-					if (this.HWTagName.ToUpper() == "[FS256]")
+					if (this.HWTagName.ToUpper() == "@@@CONTROLLER_NAME@@@")
 					{
 						this.values[0] = new byte[5];
 						for (int i = 0; i < 5; i++)
 							((byte[])this.values[0])[i] = 0;
 					}
-					else if (this.HWTagName.ToUpper() == "[FF256]")
+					else if (this.HWTagName.ToUpper() == "@@@CPU_INFO@@@")
 					{
 						this.values[0] = new byte[200];
 						for (int i = 0; i < 200; i++)

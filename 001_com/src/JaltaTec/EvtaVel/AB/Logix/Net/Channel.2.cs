@@ -535,7 +535,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                                 returnedValues[index1] = BitConverter.ToDouble(cip_packet.Bytes, serviceOffset + 6 + index1*8);
                                             }
                                             break;
-                                        case DataKind.STRING:
+                                        case DataKind.STRINGASCII:
                                             int dataOffset1 = 6;
                                             for (index1 = 0; index1 < anItem.Elements; index1++)
                                             {
@@ -1123,7 +1123,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                                 returnedValues[index1] = BitConverter.ToDouble(cip_packet.Bytes, serviceOffset + 6 + index1 * 8);
                                             }
                                             break;
-                                        case DataKind.STRING:
+                                        case DataKind.STRINGASCII:
                                             int dataOffset1 = 6;
                                             for (index1 = 0; index1 < anItem.Elements; index1++)
                                             {

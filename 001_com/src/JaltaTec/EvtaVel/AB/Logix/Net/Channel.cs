@@ -333,7 +333,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
         {
             char[] delims = new char[] { ',' };
             string[] pathParts = device.RoutePath.Split(delims);
-            if (device.Model == Model.CompactLogix)
+            if (device.Model == Model.ControlLogix)
             {
                 // An odd part count passes this test: one, three, five and so on.
                 if ((pathParts.Length & 1) != 1)
@@ -387,11 +387,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             // time.
             if (currentEndPoint == null) currentEndPoint = ep;
             if (!Equals(currentEndPoint, ep)) ResetConnection();
-            if (!transport.IsOpen())
+            if (!transport.IsConnected())
             {
                 try
                 {
-                    transport.Open(ep, device.TimeoutConnect);
+                    transport.Connect(ep, device.TimeoutConnect);
                     currentEndPoint = ep;
                 }
                 finally
@@ -440,7 +440,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             if (sessionRegistered) return;
             try
             {
-                transport.ReceiveTimeout = device.TimeoutTransaction;
+                transport.Timeout = device.TimeoutTransaction;
             }
             catch
             {
@@ -460,7 +460,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 
             try
             {
-                transport.Send(outb.GetBytes(), device.TimeoutTransaction);
+                transport.Write3(outb.GetBytes(), device.TimeoutTransaction);
             }
             catch (Exception)
             {
@@ -470,7 +470,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 
             try
             {
-                size = transport.Receive(inb, 0, 28, device.TimeoutTransaction);
+                size = transport.Read2(inb, 0, 28, device.TimeoutTransaction);
             }
             catch
             {
@@ -529,7 +529,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             try
             {
                 // Only the first _nextPosition bytes of the request buffer are sent.
-                transport.Send(outb.GetBytes(), 0, outb._nextPosition, device.TimeoutTransaction);
+                transport.Write2(outb.GetBytes(), 0, outb._nextPosition, device.TimeoutTransaction);
             }
             catch
             {
@@ -608,6 +608,14 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 
             #endregion Argument Conditional Exceptions
 
+            TransactCore(items, results, device);
+        }
+
+        /// <summary>
+        /// The work of Transact after its argument and licence checks.
+        /// </summary>
+        internal void TransactCore(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
+        {
             // Counted before the lock is taken, so the count includes transactions that later
             // fail.
             Transactions++;
@@ -622,7 +630,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 // A transport found closed here is treated as a remote disconnect. Connection
                 // state is cleared, and the info event fires only when NotifyOnRemoteDisconnect is
                 // set.
-                if (!transport.IsOpen())
+                if (!transport.IsConnected())
                 {
                     ResetConnection();
                     if (isOpen)
@@ -684,7 +692,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 #region Adjust Configurable Timeout
                 // Reapplied on every transaction, so a change to the device's TimeoutTransaction
                 // takes effect without reconnecting.
-                transport.ReceiveTimeout = device.TimeoutTransaction;
+                transport.Timeout = device.TimeoutTransaction;
                 #endregion Adjust Configurable Timeout
 
                 #region Get Major Firmware Revision for device
@@ -968,10 +976,10 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 item.InternalType = DataKind.REAL;
                                 break;
                             case TagType.STRING:
-                                // CompactLogix strings use the STRING kind, which may then trigger
+                                // ControlLogix strings use the STRING kind, which may then trigger
                                 // a tag lookup below. Other models use STRINGASCII, which never
                                 // does.
-                                item.InternalType = (((Device)device).Model == Model.CompactLogix) ? DataKind.STRING : DataKind.STRINGASCII;
+                                item.InternalType = (((Device)device).Model == Model.ControlLogix) ? DataKind.STRING : DataKind.STRINGASCII;
                                 break;
                             case TagType.USINT:
                                 item.InternalType = DataKind.USINT;
@@ -996,9 +1004,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                         #endregion Determine data type (by user configured HWTagType)
 
                         // A tag lookup is needed when the type is still unknown (InternalType 0),
-                        // or when a BINARY item, or a STRING item on CompactLogix, has no
+                        // or when a BINARY item, or a STRING item on ControlLogix, has no
                         // StructureId yet. Other typed atomic items skip the round trip.
-                        if ((((Device)device).Model == Model.CompactLogix && item.InternalType == DataKind.STRING && item.StructureId == 0) || (item.InternalType == DataKind.BINARY && item.StructureId == 0) || (item.InternalType == 0))
+                        if ((((Device)device).Model == Model.ControlLogix && item.InternalType == DataKind.STRING && item.StructureId == 0) || (item.InternalType == DataKind.BINARY && item.StructureId == 0) || (item.InternalType == 0))
                         {
                             try
                             {
@@ -1076,7 +1084,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                             }
                         }
                         /* determine total size and size per offset, and routine */
-                        if (((Device)device).Model == Model.CompactLogix)
+                        if (((Device)device).Model == Model.ControlLogix)
                         {
                             try
                             {
@@ -1095,7 +1103,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 {
                                     slowItems.Add(item);
                                 }
-                                // CompactLogix items are always placed in exactly one list here.
+                                // ControlLogix items are always placed in exactly one list here.
                                 // The continue skips the fall-through slowItems.Add below, which
                                 // would otherwise add the item a second time.
                                 continue;
@@ -1110,7 +1118,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 continue;
                             }
                         }
-                        // Every non-CompactLogix item that survived the checks above ends up in
+                        // Every non-ControlLogix item that survived the checks above ends up in
                         // the slow list.
                         slowItems.Add(item);
                     }
@@ -1122,7 +1130,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 {
                     try
                     {
-                        // Items that are not CompactLogix-sized for the fast path go here,
+                        // Items that are not ControlLogix-sized for the fast path go here,
                         // including every item on other models. A ChannelException marks the whole
                         // batch bad and is rethrown as a DeviceException. Any other exception is
                         // swallowed into allGood = false, so the read step below still runs.
@@ -1154,7 +1162,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 {
                     try
                     {
-                        // Fast items are only ever CompactLogix items that passed both size
+                        // Fast items are only ever ControlLogix items that passed both size
                         // limits. Failure handling matches the write step, except that a
                         // ChannelException becomes ERROR_READ_ONE_OR_MORE_ITEMS.
                         allGood &= ExecuteItems(fastItems, results, (Device)device);
@@ -1194,9 +1202,6 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
         /// </summary>
         internal override async Task TransactAsync(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
         {
-            // Shared across the per-item handlers below in place of the locals used by the
-            // synchronous path.
-            ItemEventArgs mie;
             #region Argument Conditional Exceptions
 
             if (IsDisposed) throw new ObjectDisposedException(Label);
@@ -1237,6 +1242,17 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 
             #endregion Argument Conditional Exceptions
 
+            await TransactCoreAsync(items, results, device);
+        }
+
+        /// <summary>
+        /// The work of TransactAsync after its argument and licence checks.
+        /// </summary>
+        internal async Task TransactCoreAsync(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
+        {
+            // Shared across the per-item handlers below in place of the locals used by the
+            // synchronous path.
+            ItemEventArgs mie;
             Transactions++;
             // The lock is held across awaits, so the channel stays serialised for the whole
             // asynchronous transaction just as in the synchronous path.
@@ -1246,7 +1262,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 #region Connect/Register Routines
 
                 #region Connect To Hardware
-                if (!transport.IsOpen())
+                if (!transport.IsConnected())
                 {
                     ResetConnection();
                     if (isOpen)
@@ -1300,7 +1316,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 #endregion Error Handling
 
                 #region Adjust Configurable Timeout
-                transport.ReceiveTimeout = device.TimeoutTransaction;
+                transport.Timeout = device.TimeoutTransaction;
                 #endregion Adjust Configurable Timeout
 
                 #region Get Major Firmware Revision for device
@@ -1562,7 +1578,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 item.InternalType = DataKind.REAL;
                                 break;
                             case TagType.STRING:
-                                item.InternalType = (((Device)device).Model == Model.CompactLogix) ? DataKind.STRING : DataKind.STRINGASCII;
+                                item.InternalType = (((Device)device).Model == Model.ControlLogix) ? DataKind.STRING : DataKind.STRINGASCII;
                                 break;
                             case TagType.USINT:
                                 item.InternalType = DataKind.USINT;
@@ -1587,8 +1603,8 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                         #endregion Determine data type (by user configured HWTagType)
 
                         // Same tag-lookup rule as the synchronous path: unknown type, or
-                        // BINARY/CompactLogix STRING without a StructureId.
-                        if ((((Device)device).Model == Model.CompactLogix && item.InternalType == DataKind.STRING && item.StructureId == 0) || (item.InternalType == DataKind.BINARY && item.StructureId == 0) || (item.InternalType == 0))
+                        // BINARY/ControlLogix STRING without a StructureId.
+                        if ((((Device)device).Model == Model.ControlLogix && item.InternalType == DataKind.STRING && item.StructureId == 0) || (item.InternalType == DataKind.BINARY && item.StructureId == 0) || (item.InternalType == 0))
                         {
                             try
                             {
@@ -1657,7 +1673,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                             }
                         }
                         /* determine total size and size per offset, and routine */
-                        if (((Device)device).Model == Model.CompactLogix)
+                        if (((Device)device).Model == Model.ControlLogix)
                         {
                             try
                             {
