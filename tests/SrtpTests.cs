@@ -194,7 +194,7 @@ public sealed class SrtpTests : IDisposable
         Assert.Equal(Quality.BAD, item.Quality);
     }
 
-    // Simulation: a written value is read back; RAMP steps the value on each group scan.
+    // Simulation: a written value is read back; RAMP steps a register and toggles a bit on each group scan.
     [Fact]
     public void SimulationWritesAndScans()
     {
@@ -216,5 +216,6 @@ public sealed class SrtpTests : IDisposable
         group.Active = false;
         Assert.True(Convert.ToInt16(ramp.Values[0]) >= 2);
         Assert.IsType<bool>(bit.Values[0]);
+        Assert.Equal(Quality.GOOD, bit.Quality);
     }
 }

@@ -323,6 +323,8 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 											break;
 										}
 								}//switch
+							}
+							{
 								List<int> changedIndexes = new List<int>();
 								//we need to update the array with the new values we have now
 								for (int index = 0; index < item.Elements; index++)
@@ -377,6 +379,8 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 											break;
 										}
 								}
+							}
+							{
 								List<int> changedIndexes = new List<int>();
 								//we need to update the array with the new values we have now
 								for (int index = 0; index < item.Elements; index++)
@@ -433,6 +437,8 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 											break;
 										}
 								}
+							}
+							{
 								List<int> changedIndexes = new List<int>();
 								//we need to update the array with the new values we have now
 								for (int index = 0; index < item.Elements; index++)
