@@ -76,12 +76,13 @@ public sealed class SrtpTests : IDisposable
     [Theory]
     [InlineData("%M10", GE.Model.SERIES_90, 0x16)]
     [InlineData("%Q20", GE.Model.PAC_SYSTEMS, 0x12)]
+    [InlineData("%SA3", GE.Model.SERIES_90, 0x18)]
     public void WritesAndReadsBits(string tag, GE.Model model, byte segment)
     {
         GE.Device device = Device(model);
         GE.Item item = Item(device, tag, elements: 3);
         plc.Poke(segment, 0, 0xFF, 0xFF, 0xFF, 0xFF);
-        int bit = int.Parse(tag.Substring(2)) - 1;
+        int bit = int.Parse(tag.TrimStart('%', 'M', 'Q', 'S', 'A')) - 1;
 
         Write(device, item, new object[] { false, true, false });
 
@@ -90,6 +91,16 @@ public sealed class SrtpTests : IDisposable
         Assert.Equal(expected, BitConverter.ToUInt32(now));
         Read(device, item);
         Assert.Equal(new object[] { false, true, false }, item.Values);
+    }
+
+    [Theory]
+    [InlineData("%Z1", ItemEventArgs.ErrorCodes.HW_TAG_NAME_NOT_RECOGNIZABLE)]
+    [InlineData("%R0", ItemEventArgs.ErrorCodes.HW_TAG_NAME_INVALID_VALUE)]
+    [InlineData("%R1[0]", ItemEventArgs.ErrorCodes.INVALID_STRING_LENGTH)]
+    public void InvalidAddressIsRefused(string tag, ItemEventArgs.ErrorCodes code)
+    {
+        var ex = Assert.Throws<ItemException>(() => new GE.Item("x", tag));
+        Assert.Equal((int)code, ex.ErrorCode);
     }
 
     [Fact]
