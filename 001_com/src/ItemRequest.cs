@@ -1,6 +1,5 @@
 using System;
 
-using JaltaTec.EvtaVel;
 using JaltaTec.EvtaVel.AB.Logix;
 
 /// <summary>

@@ -21,6 +21,15 @@ namespace JaltaTec.EvtaVel
 
 		public ushort Length => BitConverter.ToUInt16(data, 8 + (int)Offset);
 
+		// The names the Logix channel reads them under: address item type and length, data item
+		// type and length.
+		internal ushort kyf => Status;
+		internal ushort kyg => Offset;
+		internal ushort kyh => Size2;
+		internal ushort kyi => Length;
+		internal ushort Options => Offset;
+		internal ushort ItemTypeId => Size2;
+
 		public ResponseFrame(byte[] source, int offset)
 		{
 			data = new byte[source.Length - offset];
