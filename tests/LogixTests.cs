@@ -1,4 +1,5 @@
 using JaltaTec.EvtaVel;
+using JaltaTec.EvtaVel.AB.Logix.Data;
 using Stubs;
 using Xunit;
 using Logix = JaltaTec.EvtaVel.AB.Logix;
@@ -156,5 +157,126 @@ public sealed class LogixTests : IDisposable
 
         Assert.False(results[0].IsOK);
         Assert.Equal(Quality.BAD, item.Quality);
+    }
+
+    private void Write(Logix.Device device, IList<Result> results, Logix.Item[] items, params object[] values) =>
+        channel.TransactCore(items, values, results, device);
+
+    /// <summary>A user structure for the UDT with handle 0x1234: DINT, REAL, INT (12 bytes with padding).</summary>
+    public class Recipe : PDT
+    {
+        public Recipe() : base(0x1234) { }
+        public int Count;
+        public float Rate;
+        public short Mode;
+    }
+
+    [Fact]
+    public void WrittenAtomicsArraysBitsStringsAndStructuresReadBack()
+    {
+        plc.DefineTag("D", LogixStandIn.DINT, 4, new byte[4]);
+        plc.DefineTag("Arr", LogixStandIn.REAL, 4, new byte[4 * 4]);
+        plc.DefineTag("Word", LogixStandIn.INT, 2, BitConverter.GetBytes((short)0x00F0));
+        plc.DefineTag("Flags", LogixStandIn.DWORD, 4, new byte[8]);
+        plc.DefineTag("Text", LogixStandIn.STRUCT, 88, LogixStandIn.LogixString("old"), LogixStandIn.STRING_HANDLE);
+        plc.DefineTag("Udt", LogixStandIn.STRUCT, 12, new byte[12], 0x1234);
+        Logix.Device device = Device();
+        Logix.Item[] items =
+        {
+            new Logix.Item("D", "D"),
+            new Logix.Item("Arr", "Arr", 4),
+            new Logix.Item("Bits", "Word.3", 2),
+            new Logix.Item("Flags", "Flags[30]", 4, Logix.TagType.DWORD),
+            new Logix.Item("Text", "Text", 1, Logix.TagType.STRING),
+            new Logix.Item("Udt", "Udt"),
+        };
+        var results = Results(items.Length);
+
+        Write(device, results, items, -42, new object[] { 1.5f, 2.5f, 3.5f, 4.5f }, new object[] { true, false }, new object[] { true, true, false, true }, "Hello, Logix",
+            new Recipe { Count = 7, Rate = 0.25f, Mode = -3 });
+        Read(device, results, items);
+
+        Assert.All(results, r => Assert.True(r.IsOK));
+        Assert.Equal(-42, items[0].Values[0]);
+        Assert.Equal(new object[] { 1.5f, 2.5f, 3.5f, 4.5f }, items[1].Values);
+        // Bit 3 set and bit 4 cleared in 0x00F0; the other bits of the word are kept.
+        Assert.Equal(new object[] { true, false }, items[2].Values);
+        Assert.Equal((short)0x00E8, BitConverter.ToInt16(plc.GetTag("Word")));
+        Assert.Equal(new object[] { true, true, false, true }, items[3].Values);
+        Assert.Equal(Bytes(new[] { 0xC0000000u, 2u }, BitConverter.GetBytes), plc.GetTag("Flags"));
+        Assert.Equal("Hello, Logix", items[4].Values[0]);
+        var recipe = new Recipe();
+        items[5].GetStructuredValues(recipe);
+        Assert.Equal((7, 0.25f, (short)-3), (recipe.Count, recipe.Rate, recipe.Mode));
+    }
+
+    [Fact]
+    public void LargeTagsAreReadAndWrittenInFragments()
+    {
+        int[] values = Enumerable.Range(1, 300).Select(i => i * 1000).ToArray();
+        plc.DefineTag("Big", LogixStandIn.DINT, 4, new byte[values.Length * 4]);
+        var big = new Logix.Item("Big", "Big", values.Length);
+        var results = Results(1);
+        Logix.Device device = Device();
+
+        Write(device, results, new[] { big }, values);
+        Assert.Equal(Bytes(values, BitConverter.GetBytes), plc.GetTag("Big"));
+        plc.DefineTag("Big", LogixStandIn.DINT, 4, Bytes(values.Reverse().ToArray(), BitConverter.GetBytes));
+        Read(device, results, big);
+
+        Assert.True(results[0].IsOK);
+        Assert.Equal(values.Reverse().Cast<object>(), big.Values);
+    }
+
+    [Fact]
+    public void AMicro800IsReadWithoutMultipleServicePacketsAndKeepsShortStrings()
+    {
+        plc.Micro800 = true;
+        plc.DefineTag("Count", LogixStandIn.DINT, 4, BitConverter.GetBytes(31));
+        plc.DefineTag("Name", LogixStandIn.SHORT_STRING, 13, [12, .. System.Text.Encoding.ASCII.GetBytes("Micro800 tag")]);
+        Logix.Device device = Device("", Logix.Model.Micro800);
+        var count = new Logix.Item("Count", "Count");
+        var name = new Logix.Item("Name", "Name", 1, Logix.TagType.STRING);
+        var results = Results(2);
+
+        Read(device, results, count, name);
+        Assert.Equal(new object[] { 31, "Micro800 tag" }, new[] { count.Values[0], name.Values[0] });
+
+        Write(device, Results(1), new[] { name }, "Short one!!!");
+        Read(device, results, count, name);
+        Assert.Equal("Short one!!!", name.Values[0]);
+    }
+
+    [Fact]
+    public void SystemTagsGiveCpuInfoAndTheControllerName()
+    {
+        var cpuInfo = new Logix.Item("Cpu", "@@@CPU_INFO@@@");
+        var name = new Logix.Item("Name", "@@@CONTROLLER_NAME@@@");
+        var results = Results(2);
+
+        Read(Device(), results, cpuInfo, name);
+
+        Assert.All(results, r => Assert.True(r.IsOK));
+        var cpu = new CPU_INFO();
+        cpuInfo.GetStructuredValues(cpu);
+        Assert.Equal(200, ((byte[])cpuInfo.Values[0]).Length);
+        Assert.Equal((1, 32, 11, 0x00C0FFEEu), (cpu.VendorId, cpu.MajorFirmwareVersion, cpu.MinorFirmwareVersion, (uint)(cpu.SerialNumberHigh << 16 | cpu.SerialNumberLow)));
+        Assert.Equal("Stand", System.Text.Encoding.ASCII.GetString((byte[])name.Values[0]));
+    }
+
+    [Fact]
+    public void AWrongValueTypeAndAMissingTagFailTheirWrites()
+    {
+        plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(9));
+        var wrongValue = new Logix.Item("D", "D");
+        var missing = new Logix.Item("Nope", "Nope", 1, Logix.TagType.DINT);
+        var results = Results(2);
+
+        var ex = Assert.Throws<DeviceException>(() => Write(Device(), results, new[] { wrongValue, missing }, "not a number", 5));
+
+        Assert.Equal(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS, ex.ErrorCode);
+        Assert.False(results[0].IsOK);
+        Assert.False(results[1].IsOK);
+        Assert.Equal(9, BitConverter.ToInt32(plc.GetTag("D")));
     }
 }

@@ -59,9 +59,48 @@ internal class ItemRequest : ByteWriterBase
     {
         int count = ElementCount(tag);
         WriteByte(0x4C);
-        WriteBytes(new RoutePathBuilder(tag, tag.IsBoolArray ? tag.TagInfo.structBitBitNumber / 32 : 0).ToBytes());
+        WriteBytes(TagPath());
         AppendBytes((ushort)count);
         itemOffset += count;
+    }
+
+    /// <summary>
+    /// Read Tag Fragmented (0x52) of the whole item, as setPacketData addresses it, from a byte
+    /// offset.
+    /// </summary>
+    internal void setFragmentData(int offset)
+    {
+        WriteByte(0x52);
+        WriteBytes(TagPath());
+        AppendBytes((ushort)ElementCount(tag));
+        AppendBytes((uint)offset);
+    }
+
+    /// <summary>
+    /// Write Tag (0x4D) of count elements, or with a byte offset Write Tag Fragmented (0x53) of a
+    /// piece of them. Structures and strings carry their structure handle after the type.
+    /// </summary>
+    internal void setWriteData(ushort type, int count, byte[] data, int offset, bool fragmented)
+    {
+        WriteByte((byte)(fragmented ? 0x53 : 0x4D));
+        WriteBytes(TagPath());
+        AppendBytes(type);
+        if (IsStructured(tag))
+            AppendBytes(tag.StructureId);
+        AppendBytes((ushort)count);
+        if (fragmented)
+            AppendBytes((uint)offset);
+        WriteBytes(data);
+    }
+
+    /// <summary>
+    /// Bytes the tag's path takes in a request.
+    /// </summary>
+    internal int PathLength => TagPath().Length;
+
+    private byte[] TagPath()
+    {
+        return new RoutePathBuilder(tag, tag.IsBoolArray ? tag.TagInfo.structBitBitNumber / 32 : 0).ToBytes();
     }
 
     /// <summary>

@@ -189,25 +189,5 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		internal void GetItemTag(Item item, Device device) => ReadFragmentsAsync(item, device).GetAwaiter().GetResult();
 
 		internal Task GetItemTagAsync(Item item, Device device) => ReadFragmentsAsync(item, device);
-
-		private bool DoWriteTransaction(IList<Item> items, IList<Result> results, Device device)
-		{
-			throw new NotSupportedException("Fragmented reads of Logix tags come with issue 5.");
-		}
-
-		private Task<bool> DoWriteTransactionAsync(IList<Item> items, IList<Result> results, Device device)
-		{
-			throw new NotSupportedException("Fragmented reads of Logix tags come with issue 5.");
-		}
-
-		internal override void Transact(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
-		{
-			throw new NotSupportedException("Writing Logix tags comes with issue 5.");
-		}
-
-		internal override Task TransactAsync(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
-		{
-			throw new NotSupportedException("Writing Logix tags comes with issue 5.");
-		}
 	}
 }
