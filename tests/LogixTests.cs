@@ -33,7 +33,7 @@ public sealed class LogixTests : IDisposable
 
     private Logix.Device Device(string route = ",1,0", Logix.Model model = Logix.Model.ControlLogix)
     {
-        var device = new Logix.Device("127.0.0.1:" + plc.Port + route, model, 1000, 1000);
+        var device = new Logix.Device("127.0.0.1:" + plc.Port + route, model, 1000, 1000) { Label = "PLC" + channel.Devices.Count };
         channel.Devices.Add(device);
         return device;
     }
@@ -140,6 +140,21 @@ public sealed class LogixTests : IDisposable
         Assert.False(results[2].IsOK);
         Assert.Equal(Quality.BAD, discovered.Quality);
         Assert.Equal(Quality.BAD, typed.Quality);
+    }
+
+    [Fact]
+    public void AnotherRoutePathClosesTheConnectionBeforeOpeningItsOwn()
+    {
+        // Forward Close must name the connection the Forward Open made (serial, vendor, originator
+        // serial), or the controller refuses it.
+        plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(3));
+        var first = new Logix.Item("D", "D");
+        var second = new Logix.Item("D", "D");
+
+        Read(Device(), Results(1), first);
+        Read(Device(""), Results(1), second);
+
+        Assert.Equal(3, second.Values[0]);
     }
 
     [Theory]
