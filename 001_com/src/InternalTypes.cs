@@ -159,6 +159,8 @@ internal enum LegacyTagDataType : int {
 internal enum ConnectionState : int {
     Closed = 0,
     Open = 1,
+    Get = 0,
+    Post = 1,
 }
 
 internal interface IXmlConfigItem {
@@ -175,6 +177,10 @@ internal enum SamplingRate : int {
     Slow = 1,
     Fast = 2,
     Normal = 2,
+    High = 2,
+    Extended = 2,
+    Version2 = 2,
+    lqb = 2,
 }
 
 internal enum Channel2 : int {
@@ -186,6 +192,14 @@ internal enum Channel2 : int {
     Channel5 = 5,
     Channel6 = 6,
     Channel7 = 7,
+    Windows = 0,
+    MacOsX = 1,
+    Solaris = 2,
+    Aix = 3,
+    HpHpUx = 4,
+    DecOsf1 = 5,
+    FreeBsd = 6,
+    Linux = 7,
 }
 
 internal enum Filter : int {
@@ -197,9 +211,13 @@ internal enum Filter : int {
 
 internal enum Priority : int {
     Lowest = 0,
-    Low = 1,
-    High = 2,
+    Low = 0,
+    High = 1,
     Highest = 3,
+    None = 0,
+    Primary = 1,
+    Secondary = 2,
+    Both = 3,
 }
 
 internal enum Severity : int {
@@ -208,11 +226,18 @@ internal enum Severity : int {
     Warning = 2,
     Minor = 1,
     Major = 2,
+    None = 0,
+    Primary = 1,
+    Secondary = 2,
+    Low = 0,
+    High = 1,
 }
 
 internal enum Endianness : int {
     Little = 0,
     Big = 1,
+    BigEndian = 1,
+    Fallback = 1,
 }
 
 internal enum Direction2 : int {
@@ -286,4 +311,18 @@ internal enum ErrorCatalog : int {
 internal struct GridPosition {
     public int Row;
     public int Column;
+}
+
+internal enum KeyVersion : int {
+    Version1 = 0,
+    Version2 = 1,
+}
+
+internal enum SearchPathKind : int {
+    Unknown = 0,
+    Unix = 1,
+}
+
+internal static class LicenseSettings {
+    internal static int AppVersion;
 }

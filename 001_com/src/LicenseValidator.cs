@@ -26,7 +26,7 @@ internal sealed class LicenseValidator : DocumentSourceBase {
             Directory.CreateDirectory(dataDirectory);
         }
 
-        AddOperation(new LicenseFileStore(dataDirectory + licenseFileName, keySession, true));
+        AddOperation(new FileDocumentStore(dataDirectory + licenseFileName, keySession, true));
 
         // The label is set to the assembly version, not the file version.
         Label = GetType().Assembly.GetName().Version.ToString();

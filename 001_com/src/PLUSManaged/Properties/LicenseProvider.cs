@@ -111,7 +111,7 @@ class ProductLicenseProvider : LicenseProvider
 			if (gkCmgLic == null)
 				throw new LicenseException(type, instance, ResourceStrings2.Lookup(84645));
 			if (!gkCmgLic.ValidateLicense())
-				throw new LicenseException(type, instance, gkCmgLic.LastError.Message);
+				throw new LicenseException(type, instance, gkCmgLic.LastError.Description);
 			if (gkCmgLic.Ticket.Length > 0 || gkCmgLic.Remark.Length == 8)
 			{
 				if (gkCmgLic.RetryCount == 1)
@@ -207,7 +207,7 @@ class ProductLicenseProvider : LicenseProvider
 				if (gkCmgLic != null)
 				{
 					if (!gkCmgLic.ValidateLicense())
-						throw new LicenseException(type, instance, gkCmgLic.LastError.Message);
+						throw new LicenseException(type, instance, gkCmgLic.LastError.Description);
 					if (gkCmgLic.IsLicensed)
 					{
 						return new ProductLicense(this, type, gkCmgLic.Ticket.ToString(), gkCmgLic.Remark, gkCmgLic.RecordId.ToString(), gkCmgLic.RetryCount);
@@ -242,23 +242,23 @@ class ProductLicenseProvider : LicenseProvider
 	{
 		if (type == typeof(JaltaTec.EvtaVel.AB.Legacy.Net.Channel))
 		{
-			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(71147), ResourceStrings2.Lookup(71066), ResourceStrings2.Lookup(70981), ResourceStrings2.Lookup(70910), 100001, ResourceStrings2.Lookup(70738), ResourceStrings2.Lookup(97136), ResourceStrings2.Lookup(97065), LicenseValidator.ActivationKind.None);
+			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(71147), ResourceStrings2.Lookup(71066), ResourceStrings2.Lookup(70981), ResourceStrings2.Lookup(70910), 100001, ResourceStrings2.Lookup(70738), ResourceStrings2.Lookup(97136), ResourceStrings2.Lookup(97065), LicenseValidator.ActivationKind.Inactive);
 		}
 		else if (type == typeof(JaltaTec.EvtaVel.AB.Logix.Net.Channel))
 		{
-			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(96785), ResourceStrings2.Lookup(96528), ResourceStrings2.Lookup(98294), ResourceStrings2.Lookup(98142), 100002, ResourceStrings2.Lookup(97915), ResourceStrings2.Lookup(97620), ResourceStrings2.Lookup(97549), LicenseValidator.ActivationKind.None);
+			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(96785), ResourceStrings2.Lookup(96528), ResourceStrings2.Lookup(98294), ResourceStrings2.Lookup(98142), 100002, ResourceStrings2.Lookup(97915), ResourceStrings2.Lookup(97620), ResourceStrings2.Lookup(97549), LicenseValidator.ActivationKind.Inactive);
 		}
 		else if (type == typeof(JaltaTec.EvtaVel.GE.SRTP.Net.Channel))
 		{
-			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(97419), ResourceStrings2.Lookup(97434), ResourceStrings2.Lookup(97340), ResourceStrings2.Lookup(95225), 100003, ResourceStrings2.Lookup(94847), ResourceStrings2.Lookup(94740), ResourceStrings2.Lookup(94669), LicenseValidator.ActivationKind.None);
+			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(97419), ResourceStrings2.Lookup(97434), ResourceStrings2.Lookup(97340), ResourceStrings2.Lookup(95225), 100003, ResourceStrings2.Lookup(94847), ResourceStrings2.Lookup(94740), ResourceStrings2.Lookup(94669), LicenseValidator.ActivationKind.Inactive);
 		}
 		else if (type == typeof(JaltaTec.EvtaVel.MB.Client.Net.Channel))
 		{
-			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(94680), ResourceStrings2.Lookup(94448), ResourceStrings2.Lookup(94314), ResourceStrings2.Lookup(96252), 100004, ResourceStrings2.Lookup(96114), ResourceStrings2.Lookup(95953), ResourceStrings2.Lookup(92185), LicenseValidator.ActivationKind.None);
+			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(94680), ResourceStrings2.Lookup(94448), ResourceStrings2.Lookup(94314), ResourceStrings2.Lookup(96252), 100004, ResourceStrings2.Lookup(96114), ResourceStrings2.Lookup(95953), ResourceStrings2.Lookup(92185), LicenseValidator.ActivationKind.Inactive);
 		}
 		else if (type == typeof(JaltaTec.EvtaVel.SI.S7.Net.Channel))
 		{
-			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(92180), ResourceStrings2.Lookup(94170), ResourceStrings2.Lookup(94199), ResourceStrings2.Lookup(94055), 100005, ResourceStrings2.Lookup(94000), ResourceStrings2.Lookup(93835), ResourceStrings2.Lookup(93819), LicenseValidator.ActivationKind.None);
+			xkCmgLic = new LicenseValidator(ResourceStrings2.Lookup(92180), ResourceStrings2.Lookup(94170), ResourceStrings2.Lookup(94199), ResourceStrings2.Lookup(94055), 100005, ResourceStrings2.Lookup(94000), ResourceStrings2.Lookup(93835), ResourceStrings2.Lookup(93819), LicenseValidator.ActivationKind.Inactive);
 		}
 		else
 		{
@@ -270,7 +270,7 @@ class ProductLicenseProvider : LicenseProvider
 			throw new LicenseException(type, instance, ResourceStrings2.Lookup(88425) + path + ResourceStrings2.Lookup(88422));
 		if (!xkCmgLic.LoadFromPath(path))
 			throw new LicenseException(type, instance, ResourceStrings2.Lookup(88434) + path + ResourceStrings2.Lookup(88337) +
-				xkCmgLic.LastError.Message);
+				xkCmgLic.LastError.Description);
 	}
 
 	bool IsMatchingLicense(string key, Type t, object instance)
