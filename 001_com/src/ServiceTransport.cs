@@ -1,5 +1,6 @@
 /// <summary>
-/// Transport for the floating-license service. Each Post method sends to a different action and
+/// Transport for the floating-license service. Each call method (named as the call type, which
+/// FloatingServiceCall invokes by name) sends to a different action and
 /// returns the reply parsed as XML, or rethrows the transport failure.
 /// </summary>
 internal class ServiceTransport : HttpTransport
@@ -20,7 +21,7 @@ internal class ServiceTransport : HttpTransport
         }
     }
 
-    public System.Xml.XmlNode PostOpenRequest(string strMessage)
+    public System.Xml.XmlNode OpenSession(string strMessage)
     {
         TransportResult objResult = PostRequest(strMessage, ResourceStrings2.Lookup(73974));
         if (objResult.Succeeded)
@@ -39,7 +40,7 @@ internal class ServiceTransport : HttpTransport
         }
     }
 
-    public System.Xml.XmlNode PostPollRequest(string strMessage)
+    public System.Xml.XmlNode PollSession(string strMessage)
     {
         TransportResult objResult = PostRequest(strMessage, ResourceStrings2.Lookup(73900));
         if (objResult.Succeeded)
@@ -55,7 +56,7 @@ internal class ServiceTransport : HttpTransport
         }
     }
 
-    public System.Xml.XmlNode PostCloseRequest(string strMessage)
+    public System.Xml.XmlNode CloseSession(string strMessage)
     {
         TransportResult objResult = PostRequest(strMessage, ResourceStrings2.Lookup(73798));
         if (objResult.Succeeded)
@@ -71,7 +72,7 @@ internal class ServiceTransport : HttpTransport
         }
     }
 
-    public System.Xml.XmlNode PostCheckinRequest(string strMessage)
+    public System.Xml.XmlNode CheckinSession(string strMessage)
     {
         TransportResult objResult = PostRequest(strMessage, ResourceStrings2.Lookup(73839));
         if (objResult.Succeeded)
@@ -87,7 +88,7 @@ internal class ServiceTransport : HttpTransport
         }
     }
 
-    public System.Xml.XmlNode PostCheckoutRequest(string strMessage)
+    public System.Xml.XmlNode CheckoutSession(string strMessage)
     {
         TransportResult objResult = PostRequest(strMessage, ResourceStrings2.Lookup(73768));
         if (objResult.Succeeded)
