@@ -12,7 +12,7 @@ namespace JaltaTec.Tests;
 public class ObjectModelTests
 {
     private static Logix.Net.Channel LogixChannel(string label) =>
-        BehindTheCheck.Create<Logix.Net.Channel>().With("_label", label);
+        BehindTheCheck.Create<Logix.Net.Channel>().With("_label", label).With("transport", new TcpTransport(44818)).With("currentTimeout", 500);
 
     /// <summary>A simulated Logix device in a channel, with one group holding the given items.</summary>
     private static Logix.Group SimulatedGroup(params Logix.Item[] items)
@@ -42,8 +42,7 @@ public class ObjectModelTests
         Assert.Equal(2, root.Channels.Count);
 
         root.Channels.Remove(a);
-        Assert.Equal(1, root.Channels.Count);
-        Assert.Same(b, root.Channels[0]);
+        Assert.Same(b, Assert.Single(root.Channels));
         Assert.True(a.IsDisposed);
     }
 
@@ -72,7 +71,7 @@ public class ObjectModelTests
         channel.Devices.Add(new Logix.Device { Label = "D" });
         var dex = Assert.Throws<DeviceException>(() => channel.Devices.Add(new Logix.Device { Label = "D" }));
         Assert.Equal(DeviceEventArgs.ErrorCodes.ERROR_DUPLICATE_LABEL, dex.ErrorCode);
-        Assert.Equal(1, channel.Devices.Count);
+        Assert.Single(channel.Devices);
     }
 
     [Theory]
@@ -205,7 +204,7 @@ public class ObjectModelTests
         channel.Dispose();
 
         Assert.True(device.IsDisposed);
-        Assert.Equal(0, channel.Devices.Count);
+        Assert.Empty(channel.Devices);
         Assert.Throws<ObjectDisposedException>(() => item.Read());
     }
 
