@@ -208,6 +208,25 @@ public class ObjectModelTests
         Assert.Throws<ObjectDisposedException>(() => item.Read());
     }
 
+    [Fact]
+    public void ADeviceFailureIsCountedOnTheDeviceAndRaisedByItsErrorEvent()
+    {
+        using var plc = new Stubs.LogixStandIn(0);
+        var channel = LogixChannel("L");
+        // No module in slot 5 of the stand-in's rack: the Forward Open is refused by the device.
+        var device = new Logix.Device("127.0.0.1:" + plc.Port + ",1,5", Logix.Model.ControlLogix, 1000, 1000);
+        channel.Devices.Add(device);
+        var raised = new List<DeviceEventArgs>();
+        device.Error += (s, e) => raised.Add(e);
+
+        Assert.Throws<DeviceException>(() => channel.TransactCore(new[] { SimItem("A", Logix.TagType.DINT, SimulationType.USER) }, new[] { new Result() }, device));
+        channel.Dispose();
+
+        Assert.Equal(1, device.Errors);
+        Assert.NotEmpty(raised);
+        Assert.Equal(0, channel.Errors);
+    }
+
     [Theory]
     [InlineData(typeof(Logix.Net.Channel))]
     [InlineData(typeof(JaltaTec.EvtaVel.AB.Legacy.Net.Channel))]
