@@ -107,7 +107,7 @@ public sealed class LogixTests : IDisposable
     }
 
     [Fact]
-    public async Task TheAsyncReadValidatesTheLicenceAgainAndStopsThere()
+    public async Task TheAsyncReadAndWriteValidateTheLicenceAgainAndStopThere()
     {
         // RegisterSessionAsync (and ConnectToDeviceAsync) call ValidateLicense on every call, as
         // written, so behind Transact's own checks the asynchronous read still ends at the licence.
@@ -115,11 +115,17 @@ public sealed class LogixTests : IDisposable
         var item = new Logix.Item("D", "D");
         var results = Results(1);
 
-        await Assert.ThrowsAsync<System.ComponentModel.LicenseException>(() => channel.TransactCoreAsync(new[] { item }, results, Device()));
+        Logix.Device device = Device();
+        await Assert.ThrowsAsync<System.ComponentModel.LicenseException>(() => channel.TransactCoreAsync(new[] { item }, results, device));
 
         Assert.False(results[0].IsOK);
         Assert.Equal(Quality.BAD, item.Quality);
         Assert.Equal(1, channel.Errors);
+
+        var writeResults = Results(1);
+        await Assert.ThrowsAsync<System.ComponentModel.LicenseException>(() => channel.TransactCoreAsync(new[] { item }, new object[] { 1 }, writeResults, device));
+        Assert.False(writeResults[0].IsOK);
+        Assert.Equal(77, BitConverter.ToInt32(plc.GetTag("D")));
     }
 
     [Fact]
