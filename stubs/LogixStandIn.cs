@@ -248,7 +248,7 @@ public sealed class LogixStandIn : IDisposable
         {
             byte[] d = m[pathEnd..];
             ushort serial = BitConverter.ToUInt16(d, 2);
-            if (!serials.Remove(serial, out uint otId)) return Status(service, 0x01, 0x0107); // connection not found
+            if (!serials.Remove(serial, out uint otId)) return Status(service, 0x01, 0x0107, [.. d[2..10], 0, 0]); // connection not found
             connections.Remove(otId);
             return Status(service, 0, null, [.. d[2..10], 0, 0]);
         }
