@@ -199,11 +199,12 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 				catch (ChannelException cex)
 				{
-					foreach (EvtaVel.Item i in items)
+					int i = 0;
+					foreach (EvtaVel.Item anItem in items)
 					{
-						i.MarkBad();
-						i.RaiseError(new ItemEventArgs(cex.Message), IsDisposed);
-						results[i.dataIndex].SetSystemMessage(cex.Message);
+						anItem.MarkBad();
+						anItem.RaiseError(new ItemEventArgs(cex.Message), IsDisposed);
+						results[i++].SetSystemMessage(cex.Message);
 					}
 					Errors++;
 					FireError(cex.SourceEventArgs);
