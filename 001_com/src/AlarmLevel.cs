@@ -1,5 +1,5 @@
 internal enum AlarmLevel : int {
-    Low = 0,
-    Medium = 1,
-    High = 2,
+    TCPError = 0,
+    ProtocolError = 1,
+    ClassSoftwareError = 2,
 }

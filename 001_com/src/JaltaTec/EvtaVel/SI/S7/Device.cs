@@ -161,8 +161,8 @@ namespace JaltaTec.EvtaVel.SI.S7
       bool flag = true;
       foreach (Item item in items)
       {
-        // The result slot is cleared by loop position, but errors below are stored at
-        // item.dataIndex.
+        // The result slot is the loop position, which errors below reach through item.dataIndex.
+        item.dataIndex = index;
         results[index++].ClearEvArgs();
         object[] newValues = new object[item.Elements];
         if (item.TagChanged)
@@ -439,9 +439,9 @@ namespace JaltaTec.EvtaVel.SI.S7
       bool flag = true;
       foreach (Item item in items)
       {
-        // values is indexed by a counter that advances only on a successful store or on a SimType
-        // rejection, not once per item.
-        object value = values[index];
+        // values and results are indexed by position, once per item.
+        item.dataIndex = index;
+        object value = values[index++];
         // An array shorter than Elements is reported but does not set flag, so it alone raises no
         // DeviceException.
         if (value.GetType().IsArray && (value as Array).Length < item.Elements)
@@ -454,8 +454,7 @@ namespace JaltaTec.EvtaVel.SI.S7
         {
           ItemEventArgs e = new ItemEventArgs(ItemEventArgs.ErrorCodes.WRITE_SIMTYPE_NOT_SUPPORTED);
           item.RaiseError(e, this.RaiseItemEvents);
-          // This branch stores its error by counter position, while the others use item.dataIndex.
-          results[index++].SetEvArgs(e);
+          results[item.dataIndex].SetEvArgs(e);
           flag = false;
         }
         else
@@ -634,7 +633,6 @@ namespace JaltaTec.EvtaVel.SI.S7
             // Stores the values without marking them good. SimRead marks them good on the next
             // read, through SimDataChangedIndexList.
             item.SetSimulatedValues(objArray);
-            ++index;
           }
         }
       }

@@ -26,7 +26,7 @@ namespace JaltaTec.EvtaVel.SI.S7
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         bool m_tagChanged = true;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        ReadGroup m_readGroup = ReadGroup.EX_R;
+        ReadGroup m_readGroup = ReadGroup.Word;
 
         [NonSerialized]
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -80,7 +80,7 @@ namespace JaltaTec.EvtaVel.SI.S7
 
         public Item(Item item) : base(item)
         {
-            HWTagName = item.HWTagName;
+            _Address = new TagAddress(item.HWTagName);
             this.HWDataType = item.HWDataType;
             this.StructureLength = item.StructureLength;
             this.StringLength = item.StringLength;
@@ -222,7 +222,7 @@ namespace JaltaTec.EvtaVel.SI.S7
 
         /// <summary>
         /// This decides whether the item can be grouped for reading in its current ReadGroup: each
-        /// group accepts only its listed data types. Any other ReadGroup value accepts every type.
+        /// group accepts only the data types of its size. Bits accept every type.
         /// </summary>
         internal bool IsBatchable
         {
@@ -230,34 +230,34 @@ namespace JaltaTec.EvtaVel.SI.S7
             {
                 switch (ReadGroup)
                 {
-                    case ReadGroup.STD:
+                    case ReadGroup.Byte:
                         switch (HWDataType)
                         {
                             case DataType.SByte:
                             case DataType.Byte:
-                            case DataType.Int16:
+                            case DataType.BCD8:
                             case DataType.String:
                             case DataType.Structure:
                                 return true;
                             default:
                                 return false;
                         }
-                    case ReadGroup.EX_R:
+                    case ReadGroup.Word:
                         switch (HWDataType)
                         {
+                            case DataType.Int16:
                             case DataType.UInt16:
-                            case DataType.Int32:
-                            case DataType.UInt32:
+                            case DataType.BCD16:
                             case DataType.WString:
                                 return true;
                             default:
                                 return false;
                         }
-                    case ReadGroup.EX:
+                    case ReadGroup.DWord:
                         switch (HWDataType)
                         {
-                            case DataType.BCD8:
-                            case DataType.BCD16:
+                            case DataType.Int32:
+                            case DataType.UInt32:
                             case DataType.BCD32:
                             case DataType.Single:
                                 return true;
@@ -289,8 +289,8 @@ namespace JaltaTec.EvtaVel.SI.S7
 
         /// <summary>
         /// This resets the cache only when NeedsRefresh is set, for example after HWDataType
-        /// changes. Each element gets a distinct placeholder object, so no real data compares equal
-        /// to it, and quality stays UNCERTAIN until the first update.
+        /// changes. Each element gets the zero value of its type, the type simulation casts it to,
+        /// and quality stays UNCERTAIN until the first update.
         /// </summary>
         internal override void LoadValues()
         {
@@ -302,9 +302,39 @@ namespace JaltaTec.EvtaVel.SI.S7
                     this.Quality = Quality.UNCERTAIN;
                     values = new object[Elements];
                     for (int i = 0; i < Elements; i++)
-                        values[i] = new Object();
+                        values[i] = ZeroValue();
                     NeedsRefresh = false;
                 }
+            }
+        }
+
+        private object ZeroValue()
+        {
+            if (_Address != null && _Address.isBoolean)
+                return false;
+            switch (this.HWDataType)
+            {
+                case DataType.SByte:
+                    return (sbyte)0;
+                case DataType.Byte:
+                case DataType.BCD8:
+                    return (byte)0;
+                case DataType.Int16:
+                    return (short)0;
+                case DataType.UInt16:
+                case DataType.BCD16:
+                    return (ushort)0;
+                case DataType.Int32:
+                    return 0;
+                case DataType.UInt32:
+                case DataType.BCD32:
+                    return 0U;
+                case DataType.Single:
+                    return 0f;
+                case DataType.Structure:
+                    return new byte[m_structLen];
+                default:
+                    return "";
             }
         }
 
@@ -508,7 +538,7 @@ namespace JaltaTec.EvtaVel.SI.S7
                         if (((PDT)s).GetStructureLength() != m_structLen)
                             throw new System.ArgumentException((string)ASComm.SI.S7.Resource.GetObject("Item.ReadStruct.argExceptionMessage1"), (string)ASComm.SI.S7.Resource.GetObject("Item.ReadStruct.argExceptionArg"));
                     }
-                    else if (structVal.GetType().BaseType == typeof(UDT))
+                    else if (s.GetType().BaseType == typeof(UDT))
                     {
                         if (buf.Length != StructFieldSize)
                             throw new System.ArgumentException((string)ASComm.SI.S7.Resource.GetObject("Item.ReadStruct.argExceptionMessage3") + buf.Length + (string)ASComm.SI.S7.Resource.GetObject("Item.ReadStruct.argExceptionMessage4") + StructFieldSize + (string)ASComm.SI.S7.Resource.GetObject("Item.ReadStruct.argExceptionMessage5"), (string)ASComm.SI.S7.Resource.GetObject("Item.ReadStruct.argExceptionArg"));
@@ -1009,6 +1039,22 @@ namespace JaltaTec.EvtaVel.SI.S7
                     fi.SetValue(structVal, val);
                     offset++;
                 }
+                else if (fi.FieldType == typeof(System.Double))
+                {
+                    ValueLocation info = valueLocations[offset];
+                    fi.SetValue(structVal, BitConverter.Int64BitsToDouble(BigEndianConverter.ReadInt64(values, info.ByteOffset)));
+                    offset++;
+                }
+                else if (fi.FieldType == typeof(System.Double[]))
+                {
+                    ValueLocation info = valueLocations[offset];
+                    System.Array arrVal = fi.GetValue(structVal) as Array;
+                    Double[] val = new Double[arrVal.Length];
+                    for (int i = 0; i < arrVal.Length; i++)
+                        val[i] = BitConverter.Int64BitsToDouble(BigEndianConverter.ReadInt64(values, info.ByteOffset + i * 8));
+                    fi.SetValue(structVal, val);
+                    offset++;
+                }
                 else if (fi.FieldType.IsClass)
                 {
                     if (fi.FieldType.IsArray)
@@ -1214,14 +1260,15 @@ namespace JaltaTec.EvtaVel.SI.S7
                 {
                     ValueLocation info = valueLocations[offset];
                     Double val = (Double)fi.GetValue(structVal);
-                    Buffer.BlockCopy(BitConverter.GetBytes(val), 0, values, info.ByteOffset, 8);
+                    Buffer.BlockCopy(BigEndianConverter.GetBytesInt64(BitConverter.DoubleToInt64Bits(val)), 0, values, info.ByteOffset, 8);
                     offset++;
                 }
                 else if (fi.FieldType == typeof(System.Double[]))
                 {
                     ValueLocation info = valueLocations[offset];
                     Double[] arrVal = (Double[])fi.GetValue(structVal);
-                    Buffer.BlockCopy(arrVal, 0, values, info.ByteOffset, arrVal.Length * 8);
+                    for (int i = 0; i < arrVal.Length; i++)
+                        Buffer.BlockCopy(BigEndianConverter.GetBytesInt64(BitConverter.DoubleToInt64Bits(arrVal[i])), 0, values, info.ByteOffset + i * 8, 8);
                     offset++;
                 }
                 else if (fi.FieldType.IsClass)
