@@ -143,6 +143,29 @@ public class S7Tests : IDisposable
         Assert.Equal(123456, timer.Value);
     }
 
+    [Theory]
+    [InlineData(typeof(COUNTER), "100005", "True,5")]
+    [InlineData(typeof(IEC_SCOUNTER), "21FF05", "True,False,False,False,False,True,-1,5")]
+    [InlineData(typeof(IEC_USCOUNTER), "02FF05", "False,True,False,False,False,False,255,5")]
+    [InlineData(typeof(IEC_COUNTER), "240000030007", "False,False,True,False,False,True,3,7")]
+    [InlineData(typeof(IEC_UCOUNTER), "08000003FFFF", "False,False,False,True,False,False,3,65535")]
+    [InlineData(typeof(IEC_DCOUNTER), "1000000000010000FFFFFFFF", "False,False,False,False,True,False,65536,-1")]
+    [InlineData(typeof(IEC_UDCOUNTER), "0000000000000001FFFFFFFF", "False,False,False,False,False,False,1,4294967295")]
+    [InlineData(typeof(IEC_TIMER), "00000064000003E8000001F406000000", "100,1000,500,False,True,True")]
+    public void PredefinedStructuresAreDecodedFromTheirPlcLayout(Type type, string hex, string expected)
+    {
+        byte[] bytes = Convert.FromHexString(hex);
+        bytes.CopyTo(plc.DataBlocks[2], 200);
+        PDT value = (PDT)Activator.CreateInstance(type);
+        Item item = new Item("s", "DB2.DBB200", DataType.Structure) { StructureLength = value.GetStructureLength() };
+
+        Read(NewChannel(), NewDevice(), item);
+        item.GetStructuredValues(value);
+
+        Assert.Equal(bytes.Length, value.GetStructureLength());
+        Assert.Equal(expected, string.Join(",", type.GetFields().Select(f => Convert.ToString(f.GetValue(value), CultureInfo.InvariantCulture))));
+    }
+
     public class Recipe : UDT
     {
         public bool Run;
