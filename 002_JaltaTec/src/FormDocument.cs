@@ -246,7 +246,7 @@ class FormDocument
             // 'HIDE EXCEPTIONS TO IXSAVEX' is either missing or has a value that differs from
             // "IXSAVEX" (compared case-insensitively). In every other case the loader's own error
             // is kept.
-            if (loader.Protector.Settings.Level == ProtectionLevel.Restricted && loader.Backup != BackupState.Restored && configNode == null || loader.Protector.Settings.Level == ProtectionLevel.Restricted && loader.Backup != BackupState.Restored && configNode != null && string.Compare(configNode.Value, "IXSAVEX", StringComparison.OrdinalIgnoreCase) != 0)
+            if (loader.Protector.Settings.Mode == ProtectionLevel.Restricted && loader.Backup != BackupState.Restored && configNode == null || loader.Protector.Settings.Mode == ProtectionLevel.Restricted && loader.Backup != BackupState.Restored && configNode != null && string.Compare(configNode.Value, "IXSAVEX", StringComparison.OrdinalIgnoreCase) != 0)
                 Status = new ServiceException(9226);
             else
                 Status = loader.Error;

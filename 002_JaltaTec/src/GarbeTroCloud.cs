@@ -15,7 +15,7 @@ internal class StatusRequest : XmlRequestBase
 
     private string token = "";
 
-    private ResultCode status = ResultCode.Unknown;
+    private ResultCode status = ResultCode.Code9;
 
     private int total;
 

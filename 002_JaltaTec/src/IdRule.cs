@@ -66,7 +66,7 @@ internal class IdRule : CheckRule
 
         bool matchId = false;
         foreach (int iid in ids)
-            if (iid == document.Amount.ProductId)
+            if (iid == document.Amount.Rank)
             {
                 matchId = true;
                 break;
@@ -84,7 +84,7 @@ internal class IdRule : CheckRule
 
         bool matchType = false;
         foreach (int ityp in types)
-            if (ityp == document.Tax.ProductType)
+            if (ityp == document.Tax.Priority)
             {
                 matchType = true;
                 break;

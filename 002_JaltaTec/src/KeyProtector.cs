@@ -93,7 +93,7 @@ internal class KeyProtector : System.IDisposable
 
 		// On a failed check the codec is still kept, so the key getters keep reading from it even
 		// though LastError is set.
-		if (!codec.chc(authCode))
+		if (!codec.TryLoad(authCode))
 		{
 			lastError = codec.LastError;
 			return;
@@ -276,7 +276,7 @@ internal class KeyProtector : System.IDisposable
 		// data afterwards.
 		if (codec != null)
 		{
-			codec.chd();
+			codec.Clear();
 			codec = null;
 		}
 

@@ -25,7 +25,7 @@ internal sealed class ProductLicense : RecordStore
     {
         licenseFileName = licenseFile;
 
-        Amount.gxz = quantity;
+        Amount.Rank = quantity;
 
         var s = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + Strings.GetString(17204);
         if(!Directory.Exists(s))

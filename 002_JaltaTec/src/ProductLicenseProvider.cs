@@ -16,7 +16,7 @@ internal class ProductLicenseProvider : LicenseProvider
                 throw new LicenseException(type, instance, Strings.GetString(27391) + licFile + Strings.GetString(27148));
             }
 
-            if(!license.cuz(licFile))
+            if(!license.LoadFile(licFile))
                 throw new LicenseException(type, instance, Strings.GetString(27188) + licFile + Strings.GetString(27227) + license.Status.Message);
 
             return;

@@ -22,15 +22,15 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 			// loading the decrypted XML.
 			document.XmlResolver = null;
 
-			using (AesEncryptor decryptor = new AesEncryptor(Blob8, Blob9))
+			using (AesEncryptor decryptor = new AesEncryptor(iv, key))
 			{
 				document.LoadXml(Encoding.UTF8.GetString(decryptor.Decrypt(Convert.FromBase64String(payload))));
 			}
 
 			// Both blobs are zeroed after one decryption, so a second TryLoad on the same instance
 			// decrypts with cleared material.
-			System.Array.Clear(Blob8, 0, Blob8.Length);
-			System.Array.Clear(Blob9, 0, Blob9.Length);
+			System.Array.Clear(iv, 0, iv.Length);
+			System.Array.Clear(key, 0, key.Length);
 
 			using (RsaEncryptor signatureVerifier = new RsaEncryptor(), namedSignatureVerifier = new RsaEncryptor())
 			{
@@ -70,7 +70,7 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 						document.DocumentElement.RemoveChild(signatureNode);
 					}
 					if (!namedSignatureVerifier.VerifyNamedSignature(Strings.GetString(58132), document)) {
-						Engine1 = new ServiceException(9005);
+						store = new ServiceException(9005);
 						return false;
 					}
 					if (hasSignature)
@@ -84,23 +84,23 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 				{
 					if (!signatureVerifier.VerifyDocumentSignature(document))
 					{
-						Engine1 = new ServiceException(9005);
+						store = new ServiceException(9005);
 						return false;
 					}
 				}
 			}
-			// If the date element is absent Stamp1 keeps its value; MinValue there means no
+			// If the date element is absent lastUpdated keeps its value; MinValue there means no
 			// expiry.
-			XmlHelper.ReadDateTime(document.DocumentElement, Strings.GetString(58174), ref Stamp1);
+			XmlHelper.ReadDateTime(document.DocumentElement, Strings.GetString(58174), ref lastUpdated);
 			if (IsExpired)
 			{
-				Engine1 = new ServiceException(9020);
+				store = new ServiceException(9020);
 				// Dispose sets the disposed flag, so a later Dispose call releases nothing
 				// further.
 				Dispose();
 				return false;
 			}
-			XmlHelper.ReadString(document.DocumentElement, Strings.GetString(58203), ref Label17);
+			XmlHelper.ReadString(document.DocumentElement, Strings.GetString(58203), ref lastError);
 
 			String primaryKeyXml = String.Empty;
 			String secondaryKeyXml = String.Empty;
@@ -119,7 +119,7 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 			secondaryStore.ImportKey(secondaryKeyXml);
 
 			if (2 == modeValue) {
-				Mode1 = ProtectionLevel.GMC;
+				mode = ProtectionLevel.GMC;
 				String primaryBufferXml = String.Empty;
 				String secondaryBufferXml = String.Empty;
 				XmlHelper.ReadString(document.DocumentElement, Strings.GetString(57539), ref primaryBufferXml);
@@ -137,14 +137,14 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 				Int32 flagValue = 0;
 				if (!Int32.TryParse(flagText, out flagValue) || flagValue != 0)
 				{
-					Engine1 = new ServiceException(9023);
+					store = new ServiceException(9023);
 					Dispose();
 					return false;
 				}
 			}
 			return true;
 		} catch (Exception ex) {
-			Engine1 = new ServiceException(9001, ex);
+			store = new ServiceException(9001, ex);
 			return false;
 		}
 	}
@@ -153,9 +153,9 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 	internal void Clear() {
 		// Unlike Dispose, this leaves both buffer keys in place and does not mark the object
 		// disposed.
-		if (!String.IsNullOrEmpty(Label17))
+		if (!String.IsNullOrEmpty(lastError))
 		{
-			Label17 = String.Empty;
+			lastError = String.Empty;
 		}
 		if (primaryStore != null)
 		{
@@ -170,15 +170,15 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 	}
 
 	internal ServiceException LastError {
-		get { return Engine1; }
+		get { return store; }
 	}
 
 	internal String OwnerName {
-		get { return Label17; }
+		get { return lastError; }
 	}
 
 	internal ProtectionLevel Mode {
-		get { return Mode1; }
+		get { return mode; }
 	}
 
 	internal RsaEncryptor PrimaryStore {
@@ -203,7 +203,7 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 			// This function will return a Boolean value that indicates whether or not the secret key has a defined expiration.
 			// A return value of false indicates that the stored secret key does not have a defined expiration (and IsExpired will always return false).
 			// A return value of true indicates that the secret key has a defined expiration.
-			return Stamp1 != DateTime.MinValue;
+			return lastUpdated != DateTime.MinValue;
 		}
 	}
 
@@ -220,7 +220,7 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 
 			// Compares against UtcNow, so the stored stamp is taken as UTC; a negative day
 			// difference means the expiry has passed.
-			return (Stamp1.Subtract(DateTime.UtcNow).TotalDays < 0);
+			return (lastUpdated.Subtract(DateTime.UtcNow).TotalDays < 0);
 		}
 	}
 
@@ -228,9 +228,9 @@ internal partial class ProtectedPayloadCodec : IDisposable {
 	protected virtual void Dispose(Boolean disposing) {
 		if (!disposed) {
 			if (disposing) {
-				if (!String.IsNullOrEmpty(Label17))
+				if (!String.IsNullOrEmpty(lastError))
 				{
-					Label17 = String.Empty;
+					lastError = String.Empty;
 				}
 				if (primaryStore != null)
 				{

@@ -9,6 +9,16 @@ internal partial class ProtectedPayloadCodec : IDisposable
     private DateTime lastUpdated;
     private ServiceException store;
     private ProtectionLevel mode;
+    private RsaEncryptor primaryStore;
+    private RsaEncryptor secondaryStore;
+    private RsaEncryptor primaryBuffer;
+    private RsaEncryptor secondaryBuffer;
+    private bool disposed;
+
+    // The vendor's public keys that verify the two payload signatures are not part of the
+    // sources, so both are empty and every TryLoad fails (9001).
+    private static string cha() => String.Empty;
+    private static string chn() => String.Empty;
     internal ProtectedPayloadCodec()
     {
         // Both buffers start all zero and at fixed sizes, 16 bytes for the IV and 32 for the key,

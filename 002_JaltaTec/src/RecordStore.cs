@@ -80,7 +80,7 @@ internal abstract class RecordStore : FormDocument
         if (9003 == Status.ErrorCode || 9002 == Status.ErrorCode)
             return false;
 
-        DocumentLoader msg = new DocumentLoader(base.GetProtector(), regMsg);
+        DocumentLoader msg = new DocumentLoader(base.GetKeyProtector(), regMsg);
 
         // Without schema validation the loader runs in NoBufferIdentifiableHardware mode;
         // otherwise its mode is left unchanged.
@@ -93,7 +93,7 @@ internal abstract class RecordStore : FormDocument
         {
             // Under subscription protection, a failure outside the registration state and without
             // this node reports 9226 instead of the loader's error.
-            if (msg.Protector.Settings.Level == ProtectionLevel.Subscription && msg.State != BackupState.Registration && msg.Document.SelectSingleNode(Strings.GetString(33678)) == null)
+            if (msg.Protector.Settings.Mode == ProtectionLevel.Subscription && msg.State != BackupState.Registration && msg.Document.SelectSingleNode(Strings.GetString(33678)) == null)
                 Status = new ServiceException(9226);
             else
                 Status = msg.Error; // Failure message
@@ -195,7 +195,7 @@ internal abstract class RecordStore : FormDocument
         if (9003 == Status.ErrorCode || 9002 == Status.ErrorCode || 9020 == Status.ErrorCode) // Stop if class constructor has failed or trying to renew inactive sub
             return false;
 
-        if (base.GetProtector().IsReadOnly)  // Stop if it is an inactive subscription
+        if (base.GetKeyProtector().IsReadOnly)  // Stop if it is an inactive subscription
         {
             Status = new ServiceException(9020);
             return false;
@@ -214,7 +214,7 @@ internal abstract class RecordStore : FormDocument
             return false;
         }
 
-        Decryptor regMsg = new Decryptor(base.GetProtector(), xmlSub);
+        Decryptor regMsg = new Decryptor(base.GetKeyProtector(), xmlSub);
 
         // The mode follows ValidateSchema.
         if (this.ValidateSchema)

@@ -1411,7 +1411,7 @@ internal class MachineNameItem : InventoryItem
         // the two constructors never produce the same number.
         this.name = Strings.GetString(35630) + NextSequence.ToString();
         NextSequence++;
-        this.value = strValue;
+        this.itemValue = strValue;
     }
 
     /// <summary>
@@ -1522,7 +1522,7 @@ internal class DomainNameItem : InventoryItem
     {
         this.name = Strings.GetString(35031) + NextSequence.ToString();
         NextSequence++;
-        this.value = strValue;
+        this.itemValue = strValue;
     }
 
     public DomainNameItem(string strPrefix, string strValue)
@@ -1585,7 +1585,7 @@ internal class UserNameItem : InventoryItem
         // one shared sequence runs across both prefixes.
         this.name = Strings.GetString(35081) + NextSequence.ToString();
         NextSequence++;
-        this.value = strValue;
+        this.itemValue = strValue;
     }
 
     /// <summary>
