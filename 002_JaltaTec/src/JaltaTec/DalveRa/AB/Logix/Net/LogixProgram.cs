@@ -117,7 +117,7 @@ namespace JaltaTec.DalveRa.AB.Logix.Net
                         // The ignoreCase flag maps to RegexOptions.IgnoreCase for the wildcard
                         // match.
                         RegexOptions ro = ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None;
-                        WildcardRegex rex = new WildcardRegex(excludeFilter, ro);
+                        WildcardRegex rex = new WildcardRegex(ex, ro);
                         if (rex.IsMatch(tg.Name))
                         {
                             skip = true;
@@ -137,7 +137,7 @@ namespace JaltaTec.DalveRa.AB.Logix.Net
                     foreach (string inc in include)
                     {
                         RegexOptions ro = ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None;
-                        WildcardRegex rex = new WildcardRegex(includeFilter, ro);
+                        WildcardRegex rex = new WildcardRegex(inc, ro);
                         if (rex.IsMatch(tg.Name))
                         {
                             list.Add(tg);
@@ -188,7 +188,7 @@ namespace JaltaTec.DalveRa.AB.Logix.Net
                     foreach (string ex in exclude)
                     {
                         RegexOptions ro = ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None;
-                        WildcardRegex rex = new WildcardRegex(excludeFilter, ro);
+                        WildcardRegex rex = new WildcardRegex(ex, ro);
                         if (rex.IsMatch(tg.Name))
                         {
                             skip = true;
@@ -207,7 +207,7 @@ namespace JaltaTec.DalveRa.AB.Logix.Net
                     foreach (string inc in include)
                     {
                         RegexOptions ro = ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None;
-                        WildcardRegex rex = new WildcardRegex(includeFilter, ro);
+                        WildcardRegex rex = new WildcardRegex(inc, ro);
                         if (rex.IsMatch(tg.Name))
                         {
                             list.Add(tg);
