@@ -229,6 +229,14 @@ public class BrowserTests : IDisposable
     }
 
     [Fact]
+    public void BrowseError_OfTheGeneralCategory_CarriesItsText()
+    {
+        var e = new DalveRa::JaltaTec.DalveRa.BrowseEventArgs(DalveRa::JaltaTec.DalveRa.BrowseEventArgs.Categories.GENERAL, "unknown type 0x0FFF");
+        Assert.Equal("General Error: unknown type 0x0FFF", e.Message);
+        Assert.Equal(-1, e.ErrorCode);
+    }
+
+    [Fact]
     public void UtilHelpers_Convert()
     {
         Assert.Equal("15", DataHelper.OctalToDecimal("17"));
