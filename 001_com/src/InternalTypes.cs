@@ -57,22 +57,44 @@ internal enum GeTagType : int {
 
 [Description("Internally-used hardware tag datatypes for A-B Logix family of Devices")]
 internal enum LogixTagDataType : int {
-    Auto = 0,
-    Bool = 1,
-    SInt = 2,
-    Int = 3,
-    DInt = 4,
-    Real = 5,
-    String = 6,
-    LInt = 7,
-    USInt = 8,
-    UInt = 9,
-    UDInt = 10,
-    ULInt = 11,
-    LReal = 12,
-    DWord = 13,
-    Word = 14,
-    Byte = 15,
+    // Member names as the Logix item, channel and simulation code use them; synonyms share a value.
+    SYSTEM_AUTO = 0,
+    NONE = 0,
+    BOOL = 1,
+    SYSTEM_BOOL = 1,
+    SINT = 2,
+    SYSTEM_INT8 = 2,
+    INT = 3,
+    SYSTEM_INT16 = 3,
+    DINT = 4,
+    SYSTEM_INT32 = 4,
+    REAL = 5,
+    SYSTEM_FLOAT = 5,
+    // STRING with its 4-byte LEN (ControlLogix); STRINGASCII is the one-byte-length string.
+    STRING = 6,
+    SYSTEM_STRING = 6,
+    STRING_2_BYTE_LEN = 6,
+    // 6 and 7 are the kinds that record a structure id and a byte length.
+    BINARY = 7,
+    SYSTEM_STRUCT = 7,
+    LINT = 8,
+    SYSTEM_INT64 = 8,
+    USINT = 9,
+    SYSTEM_UINT8 = 9,
+    UINT = 10,
+    SYSTEM_UINT16 = 10,
+    UDINT = 11,
+    SYSTEM_UINT32 = 11,
+    ULINT = 12,
+    SYSTEM_UINT64 = 12,
+    LREAL = 13,
+    SYSTEM_DOUBLE = 13,
+    // BOOL arrays, read as 32-bit words.
+    DWORD = 14,
+    BITS32 = 14,
+    FOURBYTE = 14,
+    STRINGASCII = 15,
+    SYSTEM_DT = 15,
 }
 
 internal enum ScanMode : int {
@@ -159,6 +181,8 @@ internal enum LegacyTagDataType : int {
 internal enum ConnectionState : int {
     Closed = 0,
     Open = 1,
+    Get = 0,
+    Post = 1,
 }
 
 internal interface IXmlConfigItem {
@@ -175,6 +199,10 @@ internal enum SamplingRate : int {
     Slow = 1,
     Fast = 2,
     Normal = 2,
+    High = 2,
+    Extended = 2,
+    Version2 = 2,
+    lqb = 2,
 }
 
 internal enum Channel2 : int {
@@ -186,6 +214,14 @@ internal enum Channel2 : int {
     Channel5 = 5,
     Channel6 = 6,
     Channel7 = 7,
+    Windows = 0,
+    MacOsX = 1,
+    Solaris = 2,
+    Aix = 3,
+    HpHpUx = 4,
+    DecOsf1 = 5,
+    FreeBsd = 6,
+    Linux = 7,
 }
 
 internal enum Filter : int {
@@ -197,9 +233,13 @@ internal enum Filter : int {
 
 internal enum Priority : int {
     Lowest = 0,
-    Low = 1,
-    High = 2,
+    Low = 0,
+    High = 1,
     Highest = 3,
+    None = 0,
+    Primary = 1,
+    Secondary = 2,
+    Both = 3,
 }
 
 internal enum Severity : int {
@@ -208,11 +248,18 @@ internal enum Severity : int {
     Warning = 2,
     Minor = 1,
     Major = 2,
+    None = 0,
+    Primary = 1,
+    Secondary = 2,
+    Low = 0,
+    High = 1,
 }
 
 internal enum Endianness : int {
     Little = 0,
     Big = 1,
+    BigEndian = 1,
+    Fallback = 1,
 }
 
 internal enum Direction2 : int {
@@ -286,4 +333,18 @@ internal enum ErrorCatalog : int {
 internal struct GridPosition {
     public int Row;
     public int Column;
+}
+
+internal enum KeyVersion : int {
+    Version1 = 0,
+    Version2 = 1,
+}
+
+internal enum SearchPathKind : int {
+    Unknown = 0,
+    Unix = 1,
+}
+
+internal static class LicenseSettings {
+    internal static int AppVersion;
 }
