@@ -100,6 +100,17 @@ public class BrowserTests : IDisposable
         Assert.Equal(plc.ControllerName, Encoding.UTF8.GetString(reply.ReturnData, 6, length));
     }
 
+    [Fact]
+    public async Task ControllerName_IsReadAsync()
+    {
+        SpecParser.ParseEntries(Route, out byte[] path, out byte size);
+        session = new DeviceConnection(Route, 1000, 1000);
+        await session.OpenAsync(CancellationToken.None);
+        var packet = new TargetedActionPacket(ActionKind.GET_ATTRIBUTE_SINGLE, 0x0064, 0x0001, 0x0000);
+        var reply = new StatusPacketReader(await new CommandTransport(session).SendReceiveAsync(7, 233, packet.Length, packet.ToArray(), size, path, CancellationToken.None));
+        Assert.Equal(plc.ControllerName, Encoding.UTF8.GetString(reply.ReturnData, 6, BitConverter.ToUInt16(reply.ReturnData, 4)));
+    }
+
     [Theory]
     [InlineData("Run", KeySwitchPos.Run)]
     [InlineData("RemoteRun", KeySwitchPos.RemoteRun)]

@@ -164,13 +164,35 @@ internal class PlainDocument : TimestampedDocument
         return Read(text);
     }
 
+    /// <summary>
+    /// Writes the file's own text back to it; a missing file gives 9209.
+    /// </summary>
     public override bool Delete()
     {
-        return Content != null && Write(Content);
+        try
+        {
+            if (!File.Exists(Path))
+                throw new FileNotFoundException(Path);
+            File.WriteAllText(Path, File.ReadAllText(Path));
+        }
+        catch (Exception ex)
+        {
+            error = new ServiceException(9209, ex);
+            return false;
+        }
+        return true;
     }
 
+    /// <summary>
+    /// Needs the file to be present already; a missing file gives 9201.
+    /// </summary>
     public override bool Write(string document)
     {
+        if (!File.Exists(Path))
+        {
+            error = new ServiceException(9201);
+            return false;
+        }
         try
         {
             if (SealedFile.IsSealedFile(Path))
