@@ -199,10 +199,18 @@ internal class DocumentLoader : DocumentProcessorBase
             {
                 if (Strict)
                 {
-                    if (!Protector.KeyBlob.VerifyDocumentSignature(document) && !Protector.IvBlob.VerifyDocumentSignature(document))
+                    // a check removes the signature element, so the second key checks the document as it was
+                    var original = new XmlDocument();
+                    original.XmlResolver = null;
+                    original.LoadXml(document.OuterXml);
+                    if (!Protector.KeyBlob.VerifyDocumentSignature(document))
                     {
-                        Error = new ServiceException(9005);
-                        return false;
+                        document = original;
+                        if (!Protector.IvBlob.VerifyDocumentSignature(document))
+                        {
+                            Error = new ServiceException(9005);
+                            return false;
+                        }
                     }
                 }
                 else if (!(Feature == FeatureMode.Primary ? Protector.KeyBlob : Protector.IvBlob).VerifyDocumentSignature(document))
