@@ -53,6 +53,9 @@ public class LogixBrowseStandIn : IDisposable
 
     public int Port { get; }
 
+    public const int DefaultPort = 44818;
+
+
     public LogixBrowseStandIn(int port)
     {
         Symbols[""] = new List<Symbol>

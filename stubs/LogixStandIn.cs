@@ -41,6 +41,9 @@ public sealed class LogixStandIn : IDisposable
     public string ProductName { get; set; } = "1756-L83E/B";
     public string ControllerName { get; set; } = "StandInController";
 
+    public const int DefaultPort = 44818;
+
+
     public LogixStandIn(int port)
     {
         listener = new TcpListener(IPAddress.Loopback, port);

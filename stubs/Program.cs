@@ -1,7 +1,8 @@
 // Device stand-ins: plain programs on 127.0.0.1 that answer what the libraries send, from their own memory.
 // They are not the devices; each file in this folder says which device it stands in for.
 // A stand-in is a class named <name>StandIn with a constructor taking the port (0: any free port),
-// a Port property and Dispose; the tests create them in-process.
+// a Port property and Dispose; the command line gives its DefaultPort when no port is named, and the
+// tests create them in-process on port 0.
 using System.Reflection;
 
 namespace Stubs;
@@ -21,7 +22,7 @@ public static class Program
         ConstructorInfo ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == ctorArgs.Length && c.GetParameters().All(p => p.ParameterType == typeof(string)))
             ?? type.GetConstructors().First(c => c.GetParameters().Length == 1 && c.GetParameters()[0].ParameterType == typeof(int));
         object standIn = ctor.GetParameters().Length == 1 && ctor.GetParameters()[0].ParameterType == typeof(int)
-            ? ctor.Invoke(new object[] { args.Length > 1 ? int.Parse(args[1]) : 0 })
+            ? ctor.Invoke(new object[] { args.Length > 1 ? int.Parse(args[1]) : (int)(type.GetField("DefaultPort")?.GetValue(null) ?? 0) })
             : ctor.Invoke(ctorArgs);
         using ((IDisposable)standIn)
         {
