@@ -32,9 +32,7 @@ public sealed class S7StandIn : IDisposable
 
     public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-    public S7StandIn() : this(102)
-    {
-    }
+    public const int DefaultPort = 102;
 
     public S7StandIn(int port)
     {
