@@ -27,6 +27,8 @@ public sealed class S7StandIn : IDisposable
     public int MaxPduSize { get; set; } = 480;
     /// <summary>The protocol id put in replies; a PLC answers 32h.</summary>
     public byte ProtocolId { get; set; } = 0x32;
+    /// <summary>A CPU with access protection refuses read and write var: error class 81h, code 04h.</summary>
+    public bool Protected { get; set; }
     /// <summary>The CPU sits in rack 0; a connect to another rack is refused (COTP DR).</summary>
     public int Rack { get; set; } = 0;
 
@@ -92,6 +94,9 @@ public sealed class S7StandIn : IDisposable
                     case 0xF0:
                         pdu = Math.Min(pdu, (param[6] << 8) | param[7]);
                         reply = Reply(packet, new byte[] { 0xF0, 0, 0, 1, 0, 1, (byte)(pdu >> 8), (byte)pdu }, Array.Empty<byte>(), 0);
+                        break;
+                    case 0x04 or 0x05 when Protected:
+                        reply = Reply(packet, Array.Empty<byte>(), Array.Empty<byte>(), 0x8104);
                         break;
                     case 0x04:
                         reply = ReadVar(packet, param, pdu);

@@ -225,6 +225,23 @@ public class S7Tests : IDisposable
     }
 
     [Fact]
+    public void ErrorInTheReplyHeaderIsAnS7DeviceError()
+    {
+        plc.Protected = true;
+        Device device = NewDevice();
+        Item item = new Item("m", "MW0", DataType.Int16);
+        var results = Results(1);
+
+        var ex = Assert.Throws<DeviceException>(() => NewChannel().TransactCore(new EvtaVel.Item[] { item }, null, results, device));
+
+        Assert.Equal(DeviceEventArgs.Categories.SI_S7, ex.Category);
+        Assert.Equal(0x8104, (int)ex.ErrorCode);
+        Assert.Equal(1, device.Errors);
+        Assert.Contains("Password protection prevented access", results[0].EvArgs.Message);
+        Assert.Equal(Quality.BAD, item.Quality);
+    }
+
+    [Fact]
     public void ConnectRefusedByCotpIsAnIsoConnectError()
     {
         Item item = new Item("m", "MW0", DataType.Int16);
