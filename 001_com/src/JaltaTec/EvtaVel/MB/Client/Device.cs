@@ -82,7 +82,7 @@ namespace JaltaTec.EvtaVel.MB.Client
             {
                 // Drops a fixed prefix of this length from the full type name. The type's
                 // namespace must be at least this long or Substring throws.
-                Description = this.GetType().ToString().Substring("JaltaTec.ASComm.Modbus.Client.".Length);
+                Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.MB.Client.".Length);
             }
         }
 
@@ -737,7 +737,7 @@ namespace JaltaTec.EvtaVel.MB.Client
 
                 // Writes are applied only to items with no simulation type. A simulated item gets
                 // a per-item error, and its result is set here.
-                if (i.SimType != SimulationType.NONE)
+                if (i.SimType != SimulationType.USER)
                 {
                     // set op result to indicate error
                     ItemEventArgs e1 = new ItemEventArgs(ItemEventArgs.ErrorCodes.WRITE_SIMTYPE_NOT_SUPPORTED);

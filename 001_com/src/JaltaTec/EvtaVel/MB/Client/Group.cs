@@ -25,7 +25,7 @@ namespace JaltaTec.EvtaVel.MB.Client
             {
                 // Trims the same fixed-length prefix as Device. The type name must be at least
                 // that long or Substring throws.
-                Description = this.GetType().ToString().Substring("JaltaTec.ASComm.Modbus.Client.".Length);
+                Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.MB.Client.".Length);
             }
 
         }
@@ -36,7 +36,7 @@ namespace JaltaTec.EvtaVel.MB.Client
             // Applies the same default-description rule as the parameterless constructor.
             if (this.Description.Length == 0)
             {
-                Description = this.GetType().ToString().Substring("JaltaTec.ASComm.Modbus.Client.".Length);
+                Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.MB.Client.".Length);
             }
 
         }
@@ -82,11 +82,11 @@ namespace JaltaTec.EvtaVel.MB.Client
         /// <param name="context"></param>
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            info.AddValue("_label", _label);
-            info.AddValue("_description", _description);
-            info.AddValue("_active", _active);
-            info.AddValue("_updateRate", _updateRate);
-            info.AddValue("_tag", _tag);
+            info.AddValue("Label", _label);
+            info.AddValue("Description", _description);
+            info.AddValue("Active", _active);
+            info.AddValue("UpdateRate", _updateRate);
+            info.AddValue("Tag", _tag);
 
             // A null item makes this count higher than the number of "_item" keys written, and
             // loading then throws on the missing key.
