@@ -148,10 +148,9 @@ namespace JaltaTec.EvtaVel.MB.Client
                 _wordSwapLong = (bool)info.GetBoolean("_wordSwapLong");
                 _wordSwapFloat = (bool)info.GetBoolean("_wordSwapFloat");
 
-                // The two block-size keys are only read, and GetObjectData never writes them. The
-                // catch therefore always keeps these two at 250 and 246 after a round trip.
                 _maxDataBytesRead = (Int32)info.GetInt32("_maxDataBytesRead");
                 _maxDataBytesWrite = (Int32)info.GetInt32("_maxDataBytesWrite");
+                _writeRegisterFunction = (WriteRegisterFunction)info.GetValue("_writeRegisterFunction", _writeRegisterFunction.GetType());
             }
             catch
             {
@@ -920,8 +919,6 @@ namespace JaltaTec.EvtaVel.MB.Client
             }
 
 
-            // The register write function, read block size and write block size are not stored
-            // here, so they return to their defaults after deserialization.
             info.AddValue("_addressType", _addressType, _addressType.GetType());
 
             info.AddValue("_model", _model, _model.GetType());
@@ -932,6 +929,10 @@ namespace JaltaTec.EvtaVel.MB.Client
             info.AddValue("_wordSwapLong", _wordSwapLong, typeof(bool));
 
             info.AddValue("_wordSwapFloat", _wordSwapFloat, typeof(bool));
+
+            info.AddValue("_maxDataBytesRead", _maxDataBytesRead);
+            info.AddValue("_maxDataBytesWrite", _maxDataBytesWrite);
+            info.AddValue("_writeRegisterFunction", _writeRegisterFunction, _writeRegisterFunction.GetType());
 
 
             // Written last and read in its own try, so older streams without this key still load.
