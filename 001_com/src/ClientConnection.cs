@@ -60,6 +60,13 @@ using System.Threading;
             }
         }
 
+        // The names the unsolicited-message listener uses.
+        public TcpClient LocalTcpClient { get { return Client; } set { Client = value; } }
+        public Thread LocalTcpThread { get { return Worker; } set { Worker = value; } }
+        public ManualResetEvent m_StopEvent { get { return ClosedEvent; } }
+        public volatile bool m_StopClient;
+        public volatile bool m_InactiveClient;
+
         public DateTime LastActivity
         {
             get { return _timeStamp; }

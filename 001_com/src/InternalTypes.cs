@@ -102,6 +102,9 @@ internal enum ScanMode : int {
     Single = 1,
     Continuous = 2,
     Paused = 3,
+    Slow = 1,
+    Normal = 2,
+    Fast = 3,
 }
 
 internal enum LogLevel : int {
@@ -126,15 +129,19 @@ internal struct TableHeader {
     public uint Checksum;
 }
 
+// CIP segment type (the top three bits of a path's first byte).
 internal enum FrameType : byte {
-    Unknown = 0,
-    Data = 1,
-    Ack = 2,
-    Nack = 3,
-    Ping = 4,
-    Pong = 5,
-    Reset = 6,
-    Close = 7,
+    NUDataSegment = 0,
+    NULogicalSegment = 1,
+    NUNetworkSegment = 2,
+    NUSymbolicSegment = 3,
+    NUDataTypeConstructed = 4,
+    NUDataTypeElementary = 5,
+    NUReserved = 6,
+    NUReserved2 = 7,
+    Port = NUDataSegment,
+    Logical = NULogicalSegment,
+    Data = NUDataTypeConstructed,
 }
 
 internal enum Parity : byte {
@@ -148,6 +155,9 @@ internal enum Direction : int {
     Input = 0,
     Output = 1,
     Bidirectional = 2,
+    NUCodedWithASCIIContext_AnsiKTLModuleReference = 0,
+    NUExtendedNUWithANSIExtendedSymbolSegment = 1,
+    NUExtendedNUWithMSIdentifierNUMemberID = 2,
 }
 
 internal enum ModbusFunction : ushort {
@@ -176,6 +186,25 @@ internal enum LegacyTagDataType : int {
     BcdWord = 9,
     Binary = 10,
     Long = 11,
+    String = 12,
+    File = 13,
+    Structure = 14,
+    // the names TagAddress2.cs and AB/Legacy/Item.cs use
+    Unknown = Auto,
+    Int16 = Integer,
+    Int32 = Long,
+    Bcd = BcdWord,
+    INT_BD = BcdWord,
+    INT_DC = Integer,
+    BINARY = Binary,
+    FLOATING_POINT = Float,
+    STATUS = Status,
+    LONG_BD = Long,
+    STR_DA = String,
+    TIMER = Timer,
+    COUNTER = Counter,
+    CONTROL = Control,
+    FILE = File,
 }
 
 internal enum ConnectionState : int {

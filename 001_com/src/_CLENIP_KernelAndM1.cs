@@ -106,8 +106,8 @@ internal class CommandRequest
     }
 }
 /// <summary>
-/// Fixed 28-byte request header. Offset is stored big-endian, while the transaction, source and
-/// session IDs use BitConverter byte order.
+/// Fixed 28-byte request header. Offset and the transaction, source and session IDs are stored
+/// big-endian, as EncapsulationHeader reads them.
 /// </summary>
 internal class RequestHeader
 {
@@ -154,7 +154,7 @@ internal class RequestHeader
     {
         set
         {
-            byte[] bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BigEndianConverter.GetBytesUInt32(value);
             headerBytes[4] = bytes[0];
             headerBytes[5] = bytes[1];
             headerBytes[6] = bytes[2];
@@ -166,7 +166,7 @@ internal class RequestHeader
     {
         set
         {
-            byte[] bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BigEndianConverter.GetBytesUInt32(value);
             headerBytes[8] = bytes[0];
             headerBytes[9] = bytes[1];
             headerBytes[10] = bytes[2];
@@ -191,7 +191,7 @@ internal class RequestHeader
     {
         set
         {
-            byte[] bytes = BitConverter.GetBytes(value);
+            byte[] bytes = BigEndianConverter.GetBytesUInt32(value);
             headerBytes[20] = bytes[0];
             headerBytes[21] = bytes[1];
             headerBytes[22] = bytes[2];
@@ -205,7 +205,7 @@ internal class RequestHeader
         headerBytes[1] = (byte)function;
         headerBytes[2] = 0;
         headerBytes[3] = 0;
-        byte[] bytes = BitConverter.GetBytes(transactionId);
+        byte[] bytes = BigEndianConverter.GetBytesUInt32(transactionId);
         headerBytes[4] = bytes[0];
         headerBytes[5] = bytes[1];
         headerBytes[6] = bytes[2];
@@ -262,12 +262,12 @@ internal class RequestHeader
         headerBytes[1] = (byte)function;
         headerBytes[2] = 0;
         headerBytes[3] = 0;
-        byte[] bytes = BitConverter.GetBytes(transactionId);
+        byte[] bytes = BigEndianConverter.GetBytesUInt32(transactionId);
         headerBytes[4] = bytes[0];
         headerBytes[5] = bytes[1];
         headerBytes[6] = bytes[2];
         headerBytes[7] = bytes[3];
-        bytes = BitConverter.GetBytes(sourceId);
+        bytes = BigEndianConverter.GetBytesUInt32(sourceId);
         headerBytes[8] = bytes[0];
         headerBytes[9] = bytes[1];
         headerBytes[10] = bytes[2];

@@ -29,12 +29,12 @@ namespace JaltaTec.EvtaVel.AB.Legacy
         }
 
         /// <summary>
-        /// Only the tag name is copied here. The parsed address is rebuilt by the HWTagName setter.
+        /// Only the tag name is copied here (by the base). The parsed address is rebuilt from it.
         /// </summary>
         public Item(Item item) : base(item)
         {
             _AB_TagData = new TagAddress2();
-            this.HWTagName = item.HWTagName;
+            _AB_TagData.Parse(this.HWTagName);
 
             if (item.Description.Length == 0)
                 Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.AB.Legacy.".Length);
@@ -42,16 +42,12 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 
         public Item(string label, string hwTagName) : base(label, hwTagName)
         {
-            _AB_TagData = new TagAddress2();
-
             if (Description.Length == 0)
                 Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.AB.Legacy.".Length);
         }
 
         public Item(string label, string hwTagName, int elements) : base(label, hwTagName, elements)
         {
-            _AB_TagData = new TagAddress2();
-
             if (Description.Length == 0)
                 Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.AB.Legacy.".Length);
         }
@@ -185,6 +181,14 @@ namespace JaltaTec.EvtaVel.AB.Legacy
                 Buffer.BlockCopy(unpackedValues, 0, asciiBytes, 0, asciiBytes.Length);
             // Any zero bytes used as padding stay in the returned string.
             return Encoding.GetEncoding(28591).GetString(asciiBytes);
+        }
+
+        /// <summary>
+        /// PCCC data has no structure layout to map onto a user type.
+        /// </summary>
+        public override void GetStructuredValues(object o)
+        {
+            throw new NotSupportedException();
         }
 
         #region ItemCore implementation

@@ -19,7 +19,13 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 		/// <summary>
 		/// MicroLogix supported device via CSP or ENI.
 		/// </summary>
-		MicroLogix
+		MicroLogix,
+		/// <summary>
+		/// ControlLogix (10-byte Timer elements).
+		/// </summary>
+		ControlLogix,
+		SLC_500 = SLC500,
+		EnetPLCModel = PLC5
 	}
 	/// <summary>
 	/// User-supplied hardware tag datatypes for A-B Logix family of Devices

@@ -250,7 +250,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Data
             t2[0] = _err;
             // The output is 6 bytes, low byte first, in the same layout the byte constructor
             // reads, so the two round-trip.
-            return new byte[] { t2[0], t2[1], _len.LOBYTE(), _len.HIBYTE(), _pos.LOBYTE(), _pos.HIBYTE() };
+            return new byte[] { t2[0], t2[1], DataHelper.LOBYTE(_len), DataHelper.HIBYTE(_len), DataHelper.LOBYTE(_pos), DataHelper.HIBYTE(_pos) };
         }
 
         public override bool Equals(object obj)

@@ -197,7 +197,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Data
             byte[] t2 = new byte[2];
             temp.CopyTo(t2, 0);
             // The output is 6 bytes, low byte first, in the layout the byte constructor reads.
-            return new byte[] { t2[0], t2[1], _pre.LOBYTE(), _pre.HIBYTE(), _acc.LOBYTE(), _acc.HIBYTE() };
+            return new byte[] { t2[0], t2[1], DataHelper.LOBYTE(_pre), DataHelper.HIBYTE(_pre), DataHelper.LOBYTE(_acc), DataHelper.HIBYTE(_acc) };
         }
 
         public override bool Equals(object obj)

@@ -30,8 +30,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Data
         internal Timer(byte[] fromPLC, int offset, int element, Model model)
         {
             // Element size depends on the model: 10 bytes for ControlLogix and 6 bytes for
-            // MicroLogix and SLC 500. Any other model leaves every field at its default without
-            // throwing.
+            // PLC-5, MicroLogix and SLC 500.
             switch(model)
             {
                 case Model.ControlLogix:
@@ -49,6 +48,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Data
                     _pre = BitConverter.ToInt16(fromPLC, (int)offset + 2 + element * 10);
                     _acc = BitConverter.ToInt16(fromPLC, (int)offset + 6 + element * 10);
                     break;
+                case Model.PLC5:
                 case Model.MicroLogix:
                 case Model.SLC_500:
                     // With the 6-byte layout, element 2 at offset 0 needs bytes 12 to 17, so the
@@ -167,7 +167,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Data
             BitArray temp = new BitArray(16);
             temp.Set(15, Enabled); temp.Set(14, Timing); temp.Set(13, Done); byte[] t2 = new byte[2];
             temp.CopyTo(t2, 0);
-            return new byte[] { t2[0], t2[1], _pre.LOBYTE(), _pre.HIBYTE(), _acc.LOBYTE(), _acc.HIBYTE() };
+            return new byte[] { t2[0], t2[1], DataHelper.LOBYTE(_pre), DataHelper.HIBYTE(_pre), DataHelper.LOBYTE(_acc), DataHelper.HIBYTE(_acc) };
         }
 
         public override bool Equals(object obj)

@@ -179,7 +179,7 @@ public class UnsolicitedMessageReceivedEventArgs : System.EventArgs
 				esslevBlob,
 				0,
 				i,
-				(MsgType == UnsolicitedMessage.MessageType.Legacy) ? Model.Legacy : Model.Modern
+				(MsgType == UnsolicitedMessage.MessageType.PCCC_PLC5_TYPED_WRITE) ? Model.PLC5 : Model.SLC500
 			}, null));
 		}
 		return list.AsReadOnly();

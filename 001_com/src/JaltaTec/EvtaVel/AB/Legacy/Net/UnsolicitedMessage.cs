@@ -33,7 +33,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			try
 			{
 				license = (ProductLicense)
-					LicenseManager.Validate(typeof(JaltaTec.EvtaVel.AB.Channel), this);
+					LicenseManager.Validate(typeof(JaltaTec.EvtaVel.AB.Legacy.Net.Channel), this);
 
 				this._licenseValid = true;
 			}
@@ -88,7 +88,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			try
 			{
 				license = (ProductLicense)
-					LicenseManager.Validate(typeof(JaltaTec.EvtaVel.AB.Channel), this);
+					LicenseManager.Validate(typeof(JaltaTec.EvtaVel.AB.Legacy.Net.Channel), this);
 
 				this._licenseValid = true;
 			}
@@ -1235,7 +1235,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 													//
 													// Forward Close
 													//
-													TagRequest closeRequest = new TagRequest(ObjectExtensions.ToBytes(serviceData));
+													TagRequest closeRequest = new TagRequest(serviceData.Data);
 													SymbolRequest closeReply = new SymbolRequest(closeRequest.ConnectionSerial, closeRequest.VendorId, closeRequest.OriginatorSerial);
 													CipReplyEnvelope closeEnvelope = new CipReplyEnvelope(sessionHandle, request.SenderContext, closeReply);
 													closeEnvelope.WriteBody();
@@ -1280,7 +1280,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 											//
 											case 103:
 											{
-												ReplyRequest pcccReply = ENIPMessageTypeSwitch(TcpConnBlockObj, service, ObjectExtensions.ToBytes(serviceData));
+												ReplyRequest pcccReply = ENIPMessageTypeSwitch(TcpConnBlockObj, service, serviceData.Data);
 												CipReplyEnvelope pcccEnvelope = new CipReplyEnvelope(sessionHandle, request.SenderContext, pcccReply);
 												pcccEnvelope.WriteBody();
 												stream.Write(pcccEnvelope.ToArray(), 0, pcccEnvelope.ByteCount);
@@ -1305,7 +1305,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 									case FrameType.Data:
 									{
-										byte dataService = ObjectExtensions.ToBytes(serviceData)[0];
+										byte dataService = serviceData.Data[0];
 
 										if (dataService == 77 || dataService == 83)
 										{
@@ -1474,8 +1474,8 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 					CommandRequest pcccReply = DecodeRequest(PCCCfields, parent);
 					ReplyRequest reply = new ReplyRequest(command, 0, 0, null);
-					reply.Append(requestorId);
-					reply.Append(pcccReply.GetBytes());
+					reply.WriteBytes(requestorId);
+					reply.WriteBytes(pcccReply.GetBytes());
 					return reply;
 				}
 
@@ -1494,9 +1494,9 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 					CommandRequest pcccReply = DecodeRequest(PCCCfields, parent);
 					ReplyRequest reply = new ReplyRequest(command, 0, 0, null);
-					reply.Append(firstId);
-					reply.Append(secondId);
-					reply.Append(pcccReply.GetBytes());
+					reply.WriteBytes(firstId);
+					reply.WriteBytes(secondId);
+					reply.WriteBytes(pcccReply.GetBytes());
 					return reply;
 				}
 
@@ -1509,7 +1509,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 					CommandRequest pcccReply = DecodeRequest(PCCCfields, parent);
 					ReplyRequest reply = new ReplyRequest(command, 0, 0, null);
-					reply.Append(pcccReply.GetBytes());
+					reply.WriteBytes(pcccReply.GetBytes());
 					return reply;
 				}
 
