@@ -304,6 +304,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 					if (item == null) continue;
 					try
 					{
+						item.LoadValues();
 						if (values == null)
 							item.WriteValues(ReadItem(item, legacyDevice));
 						else
