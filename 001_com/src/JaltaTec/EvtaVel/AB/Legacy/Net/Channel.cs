@@ -431,7 +431,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 		private byte[] Receive(int count, Device device)
 		{
 			byte[] buffer = new byte[count];
-			if (transport.Read3(buffer, device.TimeoutTransaction) != count)
+			if (count > 0 && transport.Read3(buffer, device.TimeoutTransaction) != count)
 			{
 				ResetConnection();
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.INFO_SOCKET_CLOSED_BY_REMOTE_HOST));
