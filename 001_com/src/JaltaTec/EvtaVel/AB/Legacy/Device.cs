@@ -49,6 +49,12 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 
 		protected Device(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
+			int num = info.GetInt32("groupInfo_Count");
+			for (int i = 0; i < num; i++)
+			{
+				Group g = (Group)info.GetValue("group" + i.ToString(), typeof(Group));
+				this.Groups.Add(g);
+			}
 			_model = (Model)info.GetValue("Model", typeof(Model));
 		}
 
@@ -182,6 +188,16 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
+			int i = 0;
+			info.AddValue("groupInfo_Count", this._groupList.Count);
+			foreach (Group group in this._groupList)
+			{
+				if (group != null)
+				{
+					info.AddValue("group" + i.ToString(), group, typeof(Group));
+					i++;
+				}
+			}
 			info.AddValue("Model", _model, typeof(Model));
 		}
 	}
