@@ -79,6 +79,14 @@ public class LegacyTests
         Assert.Equal(false, Read(channel, device, "T4:0/14"));
         Write(channel, device, "T4:0.1", (short)250);
         Assert.Equal((short)250, ((Legacy.Data.Timer)Read(channel, device, "T4:0")).Preset);
+
+        Write(channel, device, "L10:1", 123456789);
+        Assert.Equal(123456789, Read(channel, device, "L10:1"));
+        Write(channel, device, "C5:2", new Legacy.Data.Counter(true, false, true, false, false, false, 10, 7));
+        Assert.Equal(new Legacy.Data.Counter(true, false, true, false, false, false, 10, 7), Read(channel, device, "C5:2"));
+        Write(channel, device, "R6:0", new Legacy.Data.Control(true, false, true, false, false, false, false, false, 0, 20, 3));
+        Assert.Equal((short)20, ((Legacy.Data.Control)Read(channel, device, "R6:0")).LEN);
+        Assert.Equal(false, Read(channel, device, "I:1/3"));
     }
 
     /// <summary>
