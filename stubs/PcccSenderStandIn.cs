@@ -30,6 +30,9 @@ public sealed class PcccSenderStandIn : IDisposable
 
     public int Port { get; }
 
+    /// <summary>EtherNet/IP's port; CSP's is 2222.</summary>
+    public const int DefaultPort = 44818;
+
     /// <summary>Each reply frame, in the order sent.</summary>
     public List<byte[]> Replies { get; } = new();
 

@@ -34,6 +34,9 @@ public sealed class PcccStandIn : IDisposable
 
     public int Port { get; }
 
+    /// <summary>EtherNet/IP's port; CSP's is 2222.</summary>
+    public const int DefaultPort = 44818;
+
     private void AddFile(int number, byte type, int size) => files[number] = (type, size, new byte[size * 64]);
 
     public void Dispose()
