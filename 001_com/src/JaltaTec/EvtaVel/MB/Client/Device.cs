@@ -82,7 +82,7 @@ namespace JaltaTec.EvtaVel.MB.Client
             {
                 // Drops a fixed prefix of this length from the full type name. The type's
                 // namespace must be at least this long or Substring throws.
-                Description = this.GetType().ToString().Substring("JaltaTec.ASComm.Modbus.Client.".Length);
+                Description = this.GetType().ToString().Substring("JaltaTec.EvtaVel.MB.Client.".Length);
             }
         }
 
@@ -148,10 +148,9 @@ namespace JaltaTec.EvtaVel.MB.Client
                 _wordSwapLong = (bool)info.GetBoolean("_wordSwapLong");
                 _wordSwapFloat = (bool)info.GetBoolean("_wordSwapFloat");
 
-                // The two block-size keys are only read, and GetObjectData never writes them. The
-                // catch therefore always keeps these two at 250 and 246 after a round trip.
                 _maxDataBytesRead = (Int32)info.GetInt32("_maxDataBytesRead");
                 _maxDataBytesWrite = (Int32)info.GetInt32("_maxDataBytesWrite");
+                _writeRegisterFunction = (WriteRegisterFunction)info.GetValue("_writeRegisterFunction", _writeRegisterFunction.GetType());
             }
             catch
             {
@@ -737,7 +736,7 @@ namespace JaltaTec.EvtaVel.MB.Client
 
                 // Writes are applied only to items with no simulation type. A simulated item gets
                 // a per-item error, and its result is set here.
-                if (i.SimType != SimulationType.NONE)
+                if (i.SimType != SimulationType.USER)
                 {
                     // set op result to indicate error
                     ItemEventArgs e1 = new ItemEventArgs(ItemEventArgs.ErrorCodes.WRITE_SIMTYPE_NOT_SUPPORTED);
@@ -920,8 +919,6 @@ namespace JaltaTec.EvtaVel.MB.Client
             }
 
 
-            // The register write function, read block size and write block size are not stored
-            // here, so they return to their defaults after deserialization.
             info.AddValue("_addressType", _addressType, _addressType.GetType());
 
             info.AddValue("_model", _model, _model.GetType());
@@ -932,6 +929,10 @@ namespace JaltaTec.EvtaVel.MB.Client
             info.AddValue("_wordSwapLong", _wordSwapLong, typeof(bool));
 
             info.AddValue("_wordSwapFloat", _wordSwapFloat, typeof(bool));
+
+            info.AddValue("_maxDataBytesRead", _maxDataBytesRead);
+            info.AddValue("_maxDataBytesWrite", _maxDataBytesWrite);
+            info.AddValue("_writeRegisterFunction", _writeRegisterFunction, _writeRegisterFunction.GetType());
 
 
             // Written last and read in its own try, so older streams without this key still load.
