@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
 using Xunit;
 
 namespace JaltaTec.Tests;
@@ -44,5 +46,34 @@ public class LicenceTests
 
         Assert.False(check.Validate());
         Assert.Equal(9400, check.Error.ErrorCode);
+    }
+
+    // The provider behind every channel's LicenseManager.Validate refuses without a licence. (Its
+    // licence-file check sits behind the hidden key halves above, so the refusal comes from the
+    // provider's last step.)
+    [Fact]
+    public void ProviderRefusesAChannelTypeWithoutALicence()
+    {
+        Assert.Throws<LicenseException>(() => LicenseManager.Validate(typeof(JaltaTec.EvtaVel.AB.Logix.Net.Channel), null));
+    }
+
+    // Each floating-licence call is invoked by its own name on ServiceTransport: the method is found
+    // and runs (it then fails in the transport, whose URL format is a hidden string), instead of
+    // MissingMethodException.
+    [Theory]
+    [InlineData(typeof(OpenCall))]
+    [InlineData(typeof(PollCall))]
+    [InlineData(typeof(CloseCall))]
+    [InlineData(typeof(CheckinCall))]
+    [InlineData(typeof(CheckoutCall))]
+    public void FloatingCallReachesItsTransportMethod(Type callType)
+    {
+        // ServiceTransport's constructor reads its URL from a resource that is absent.
+        var transport = BehindTheCheck.Create<ServiceTransport>();
+        var call = (FloatingServiceCall)Activator.CreateInstance(callType, transport, null);
+
+        var ex = Record.Exception(() => call.InvokeService("<request/>"));
+
+        Assert.IsType<TargetInvocationException>(ex);
     }
 }

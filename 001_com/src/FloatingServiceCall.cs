@@ -1,6 +1,6 @@
 /// <summary>
 /// Shared request builder for the five session commands. The command name also serves as
-/// MethodName, so it picks the Post method called on ServiceTransport.
+/// MethodName, so it picks the method of that name called on ServiceTransport.
 /// </summary>
 internal abstract class FloatingServiceCall : ServiceCallBase
 {
