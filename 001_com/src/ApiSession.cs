@@ -498,10 +498,6 @@ internal abstract class ApiSession
 		{
 			return SessionKey;
 		}
-		set
-		{
-			SessionKey = value;
-		}
 	}
 
 	public virtual int RecordId

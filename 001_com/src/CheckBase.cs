@@ -38,7 +38,6 @@ internal abstract class CheckBase
 internal class ActivationCheck : CheckBase
 {
 	public const int REQUIRE_EXACT_MATCH = -1;
-	public const int REQUIRE_AT_LEAST_ONE_MATCH = 1;
 
 	// required matches, authorized identifiers (licence), current identifiers (machine)
 	internal int lxr = REQUIRE_EXACT_MATCH;

@@ -21,10 +21,6 @@ internal abstract class FragmentProvider
 		return CreateItems();
 	}
 
-	public FragmentProvider()
-	{
-	}
-
 	public FragmentProvider(string typeName)
 	{
 		this.sourceName = typeName;
