@@ -30,7 +30,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 		public Channel()
 		{
-			ValidateLicenseLocked("7E571A35-700C-4B04-AE45-BDE75EC27BDA");
+			ValidateLicenseLocked(typeof(Channel), "7E571A35-700C-4B04-AE45-BDE75EC27BDA");
 
 			if (Description.Length == 0)
 			{
@@ -53,81 +53,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			}
 			catch (SerializationException) { }
 
-			ValidateLicenseLocked("61562264-217B-4B6E-8F6E-AE41E3E86A48");
-		}
-
-		/// <summary>
-		/// Licence validation runs under a named system-wide mutex, as in the Logix channel; where
-		/// named mutexes are unsupported, an unnamed one is used.
-		/// </summary>
-		private void ValidateLicenseLocked(string mutexName)
-		{
-			Mutex mymutex;
-			try
-			{
-				mymutex = new Mutex(false, mutexName);
-			}
-			catch (NotSupportedException) // mono does not support any but local mutexes
-			{
-				mymutex = new Mutex();
-			}
-			using (mymutex)
-			{
-				bool lockWasTaken = false;
-				try
-				{
-					lockWasTaken = mymutex.WaitOne();
-				}
-				catch (AbandonedMutexException) { }
-				finally
-				{
-					try
-					{
-						ValidateLicense();
-					}
-					finally
-					{
-						if (lockWasTaken) mymutex.ReleaseMutex();
-					}
-				}
-			}
-		}
-
-		private void ValidateLicense()
-		{
-			try
-			{
-				session = (ProductLicense)LicenseManager.Validate(typeof(Channel), this);
-				_licenseValid = true;
-				if (session.IsTrialOnly)
-				{
-					if (session.IsExpired)
-					{
-						throw new LicenseException(GetType(), this, "THE ALLOTTED TIME FOR THIS TRIAL VERSION HAS EXPIRED.");
-					}
-					if (!session.HasStarted)
-					{
-						throw new LicenseException(GetType(), this, "NON-RUNTIME EXECUTION OF TRIAL VERSION FORBIDDEN.");
-					}
-				}
-			}
-			catch (LicenseException lex)
-			{
-				_licenseValid = false;
-				if (lex.Message.Contains("Value cannot be null."))
-				{
-					throw new LicenseException(GetType(), this, "INVALID LICENSE OR NO EVTAVEL ENTRY IN ..\\BIN\\DEBUG\\LICENSES.LIC (OR ..\\BIN64\\RELEASE\\LICENSES.LIC)");
-				}
-				else
-				{
-					throw;
-				}
-			}
-			catch (Exception ex)
-			{
-				_licenseValid = false;
-				throw new LicenseException(GetType(), this, "LICENSE VALIDATION FAULT: " + ex.Message);
-			}
+			ValidateLicenseLocked(typeof(Channel), "61562264-217B-4B6E-8F6E-AE41E3E86A48");
 		}
 
 		#region Protocol settings and connection state
@@ -207,65 +133,28 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 		internal override void Transact(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransact(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			TransactCore(items, null, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransact(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			await Task.Run(() => TransactCore(items, null, results, device)).ConfigureAwait(false);
 		}
 
 		internal override void Transact(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransact(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			if (values == null) throw new ArgumentNullException("values");
 			TransactCore(items, values, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransact(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			if (values == null) throw new ArgumentNullException("values");
 			await Task.Run(() => TransactCore(items, values, results, device)).ConfigureAwait(false);
-		}
-
-		/// <summary>
-		/// The argument and licence checks at the top of every transaction, as in the Logix channel.
-		/// </summary>
-		private void CheckTransact(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
-		{
-			if (IsDisposed) throw new ObjectDisposedException(Label);
-
-			if (items == null) throw new ArgumentNullException("items");
-			if (results == null) throw new ArgumentNullException("results");
-			if (device == null) throw new ArgumentNullException("device");
-			if (items.Count == 0) throw new ArgumentException("The collection size cannot be zero (0)", "items");
-
-			if (!_licenseValid)
-			{
-				int i = 0;
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs("FATAL ERROR. UNLICENSED USE."), IsDisposed);
-					results[i++].SetSystemMessage("FATAL ERROR. UNLICENSED USE.");
-				}
-				throw new LicenseException(this.GetType(), this, "FATAL ERROR. UNLICENSED USE.");
-			}
-
-			if (session.IsTrialOnly && session.IsExpired)
-			{
-				int i = 0;
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs("TRIAL VERSION EXPIRED."), IsDisposed);
-					results[i++].SetSystemMessage("TRIAL VERSION EXPIRED.");
-				}
-				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
-			}
 		}
 
 		/// <summary>

@@ -34,7 +34,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 
 		public Channel()
 		{
-			ValidateLicenseLocked("7E571A35-700C-4B04-AE45-BDE75EC27BDA");
+			ValidateLicenseLocked(typeof(Channel), "7E571A35-700C-4B04-AE45-BDE75EC27BDA");
 
 			if (Description.Length == 0)
 			{
@@ -52,81 +52,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 				Devices.Add(dev);
 			}
 
-			ValidateLicenseLocked("61562264-217B-4B6E-8F6E-AE41E3E86A48");
-		}
-
-		/// <summary>
-		/// Licence validation runs under a named system-wide mutex, as in the Logix channel; where
-		/// named mutexes are unsupported, an unnamed one is used.
-		/// </summary>
-		private void ValidateLicenseLocked(string mutexName)
-		{
-			Mutex mymutex;
-			try
-			{
-				mymutex = new Mutex(false, mutexName);
-			}
-			catch (NotSupportedException) // mono does not support any but local mutexes
-			{
-				mymutex = new Mutex();
-			}
-			using (mymutex)
-			{
-				bool lockWasTaken = false;
-				try
-				{
-					lockWasTaken = mymutex.WaitOne();
-				}
-				catch (AbandonedMutexException) { }
-				finally
-				{
-					try
-					{
-						ValidateLicense();
-					}
-					finally
-					{
-						if (lockWasTaken) mymutex.ReleaseMutex();
-					}
-				}
-			}
-		}
-
-		private void ValidateLicense()
-		{
-			try
-			{
-				session = (ProductLicense)LicenseManager.Validate(typeof(Channel), this);
-				_licenseValid = true;
-				if (session.IsTrialOnly)
-				{
-					if (session.IsExpired)
-					{
-						throw new LicenseException(GetType(), this, "THE ALLOTTED TIME FOR THIS TRIAL VERSION HAS EXPIRED.");
-					}
-					if (!session.HasStarted)
-					{
-						throw new LicenseException(GetType(), this, "NON-RUNTIME EXECUTION OF TRIAL VERSION FORBIDDEN.");
-					}
-				}
-			}
-			catch (LicenseException lex)
-			{
-				_licenseValid = false;
-				if (lex.Message.Contains("Value cannot be null."))
-				{
-					throw new LicenseException(GetType(), this, "INVALID LICENSE OR NO EVTAVEL ENTRY IN ..\\BIN\\DEBUG\\LICENSES.LIC (OR ..\\BIN64\\RELEASE\\LICENSES.LIC)");
-				}
-				else
-				{
-					throw;
-				}
-			}
-			catch (Exception ex)
-			{
-				_licenseValid = false;
-				throw new LicenseException(GetType(), this, "LICENSE VALIDATION FAULT: " + ex.Message);
-			}
+			ValidateLicenseLocked(typeof(Channel), "61562264-217B-4B6E-8F6E-AE41E3E86A48");
 		}
 
 		#region SRTP constants and state
@@ -172,65 +98,26 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		/// <exception cref="EvtaVel.DeviceException"></exception>
 		internal override void Transact(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransaction(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			TransactCore(items, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransaction(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			await Task.Run(() => TransactCore(items, results, device));
 		}
 
 		internal override void Transact(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransaction(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			TransactCore(items, values, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckTransaction(items, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
 			await Task.Run(() => TransactCore(items, values, results, device));
-		}
-
-		/// <summary>
-		/// The checks every transaction passes first, as in the Logix channel: arguments, then the
-		/// licence state and the trial expiry, which can change after construction. On a licence
-		/// failure every item is marked bad before the exception.
-		/// </summary>
-		private void CheckTransaction(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
-		{
-			if (IsDisposed) throw new ObjectDisposedException(Label);
-
-			if (items == null) throw new ArgumentNullException("items");
-			if (results == null) throw new ArgumentNullException("results");
-			if (device == null) throw new ArgumentNullException("device");
-			if (items.Count == 0) throw new ArgumentException("The collection size cannot be zero (0)", "items");
-
-			if (!_licenseValid)
-			{
-				int i = 0;
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs("FATAL ERROR. UNLICENSED USE."), IsDisposed);
-					results[i++].SetSystemMessage("FATAL ERROR. UNLICENSED USE.");
-				}
-				throw new LicenseException(this.GetType(), this, "FATAL ERROR. UNLICENSED USE." + Environment.NewLine + Environment.NewLine + "LICENSE VALIDATION: Licensed Channel not found in LICENSES.LIC there in ..\\BIN\\DEBUG\\ (or ..\\BIN64\\RELEASE\\)," + Environment.NewLine + Environment.NewLine + "SEE: Lib/Net45/EvtaVel/Docs/EvtaVel_V4_Net45.chm or Lib/NetCore8/EvtaVel/Docs/EvtaVel_V4_NetCore8.chm or Lib/NetCore9/EvtaVel/Docs/EvtaVel_V4_NetCore9.chm (Lib/Netstandard2/EvtaVel/Docs/EvtaVel_V4_Netstandard2.chm) : Type:JaltaTec.EvtaVel.GE.SRTP.Net.Channel for full documentation.");
-			}
-
-			if (session.IsTrialOnly && session.IsExpired)
-			{
-				int i = 0;
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs("TRIAL VERSION EXPIRED."), IsDisposed);
-					results[i++].SetSystemMessage("TRIAL VERSION EXPIRED.");
-				}
-				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
-			}
 		}
 
 		/// <summary>The licence checks of CheckTransaction for the status queries, which carry no items.</summary>

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+
+namespace JaltaTec.EvtaVel
+{
+	public abstract partial class Channel
+	{
+		/// <summary>
+		/// The licence check of a protocol channel, as the Logix channel makes it: it runs under a named
+		/// system-wide mutex (an unnamed one where named mutexes are unsupported), sets the session and
+		/// _licenseValid, and every failure leaves the flag false and leaves as a LicenseException.
+		/// </summary>
+		internal void ValidateLicenseLocked(Type channelType, string mutexName)
+		{
+			Mutex mymutex;
+			try
+			{
+				mymutex = new Mutex(false, mutexName);
+			}
+			catch (NotSupportedException) // mono does not support any but local mutexes
+			{
+				mymutex = new Mutex();
+			}
+			using (mymutex)
+			{
+				bool lockWasTaken = false;
+				try
+				{
+					lockWasTaken = mymutex.WaitOne();
+				}
+				catch (AbandonedMutexException) { }
+				finally
+				{
+					try
+					{
+						ValidateLicense(channelType);
+					}
+					finally
+					{
+						if (lockWasTaken) mymutex.ReleaseMutex();
+					}
+				}
+			}
+		}
+
+		private void ValidateLicense(Type channelType)
+		{
+			try
+			{
+				session = (ProductLicense)LicenseManager.Validate(channelType, this);
+				_licenseValid = true;
+				if (session.IsTrialOnly)
+				{
+					if (session.IsExpired)
+					{
+						throw new LicenseException(GetType(), this, "THE ALLOTTED TIME FOR THIS TRIAL VERSION HAS EXPIRED.");
+					}
+					if (!session.HasStarted)
+					{
+						throw new LicenseException(GetType(), this, "NON-RUNTIME EXECUTION OF TRIAL VERSION FORBIDDEN.");
+					}
+				}
+			}
+			catch (LicenseException lex)
+			{
+				_licenseValid = false;
+				if (lex.Message.Contains("Value cannot be null."))
+				{
+					throw new LicenseException(GetType(), this, "INVALID LICENSE OR NO EVTAVEL ENTRY IN ..\\BIN\\DEBUG\\LICENSES.LIC (OR ..\\BIN64\\RELEASE\\LICENSES.LIC)");
+				}
+				else
+				{
+					throw;
+				}
+			}
+			catch (Exception ex)
+			{
+				_licenseValid = false;
+				throw new LicenseException(GetType(), this, "LICENSE VALIDATION FAULT: " + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// The argument and licence checks every transaction of a protocol channel makes first, as in the
+		/// Logix channel.
+		/// </summary>
+		internal void CheckTransact(Type channelType, IList<Item> items, IList<Result> results, Device device)
+		{
+			if (IsDisposed) throw new ObjectDisposedException(Label);
+
+			if (items == null) throw new ArgumentNullException("items");
+			if (results == null) throw new ArgumentNullException("results");
+			if (device == null) throw new ArgumentNullException("device");
+			if (items.Count == 0) throw new ArgumentException("The collection size cannot be zero (0)", "items");
+
+			if (!_licenseValid)
+			{
+				int i = 0;
+				foreach (Item item in items)
+				{
+					item.MarkBad();
+					item.RaiseError(new ItemEventArgs("FATAL ERROR. UNLICENSED USE."), IsDisposed);
+					results[i++].SetSystemMessage("FATAL ERROR. UNLICENSED USE.");
+				}
+				throw new LicenseException(this.GetType(), this, "FATAL ERROR. UNLICENSED USE." + Environment.NewLine + Environment.NewLine + "LICENSE VALIDATION: Licensed Channel not found in LICENSES.LIC there in ..\\BIN\\DEBUG\\ (or ..\\BIN64\\RELEASE\\)," + Environment.NewLine + Environment.NewLine + "SEE: Lib/Net45/EvtaVel/Docs/EvtaVel_V4_Net45.chm or Lib/NetCore8/EvtaVel/Docs/EvtaVel_V4_NetCore8.chm or Lib/NetCore9/EvtaVel/Docs/EvtaVel_V4_NetCore9.chm (Lib/Netstandard2/EvtaVel/Docs/EvtaVel_V4_Netstandard2.chm) : Type:" + channelType.FullName + " for full documentation.");
+			}
+
+			if (session.IsTrialOnly && session.IsExpired)
+			{
+				int i = 0;
+				foreach (Item item in items)
+				{
+					item.MarkBad();
+					item.RaiseError(new ItemEventArgs("TRIAL VERSION EXPIRED."), IsDisposed);
+					results[i++].SetSystemMessage("TRIAL VERSION EXPIRED.");
+				}
+				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
+			}
+		}
+	}
+}
