@@ -506,3 +506,10 @@ internal static class ResourceStrings
         get => typeof(ResourceAnchor);
     }
 }
+
+/// <summary>
+/// Anchor type of the resource set that ResourceStrings reads.
+/// </summary>
+internal sealed class ResourceAnchor
+{
+}
