@@ -1,6 +1,9 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
+// The stand-ins and the channels' short timeouts share one machine: test classes run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JaltaTec.Tests;
 
 /// <summary>

@@ -8,7 +8,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 {
 	/// <summary>
 	/// Represents an Allen-Bradley legacy PLC (PLC-5, SLC500, MicroLogix) reached through an
-	/// AB.Legacy.Net.Channel. Its protocol members (simulation, routing) come with issue 6.
+	/// AB.Legacy.Net.Channel.
 	/// </summary>
 	[Serializable]
 	[DesignTimeVisible(false)]

@@ -13,8 +13,8 @@ using JaltaTec.Util;
 namespace JaltaTec.EvtaVel.AB.Legacy.Net
 {
 	/// <summary>
-	/// Allen-Bradley legacy (PCCC) channel. What every channel shares (licence check, serialization, devices) is
-	/// here; its protocol work (Transact/TransactAsync) comes with issue 6.
+	/// Allen-Bradley legacy (PCCC) channel: PCCC requests to PLC-5, SLC 500 and MicroLogix controllers over
+	/// the driver its Driver property names (EIP, ENI, CLX_GW or CSP).
 	/// </summary>
 	[Serializable]
 	[LicenseProvider(typeof(ProductLicenseProvider))]
