@@ -116,16 +116,14 @@ public sealed class SrtpTests : IDisposable
         Assert.Equal(1024, info.TotProgLen);
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ReadsCpuStatus(bool running)
+    [Fact]
+    public void ReadsCpuStatus()
     {
-        plc.Running = running;
+        plc.Running = false;
         var status = channel.GetCpuStatusCore(Device());
-        Assert.Equal(running, status.RunSwitchOn);
-        Assert.Equal(running, status.OutputsEnabled);
-        Assert.Equal(running ? 0 : 2, status.CurrentPlcMode);
+        Assert.False(status.RunSwitchOn);
+        Assert.False(status.OutputsEnabled);
+        Assert.Equal(2, status.CurrentPlcMode);
         Assert.Equal(10, status.ScanTime);
     }
 

@@ -57,8 +57,6 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 
 		#region SRTP constants and state
 
-		[NonSerialized]
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private const int DefaultPort = 18245;
 
 		/// <summary>Every SRTP message starts with a 56-byte header.</summary>
@@ -70,7 +68,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		private const byte ServiceTimeOfDay = 0x25;
 		private const byte ServiceControllerType = 0x43;
 
-		/// <summary>Reply message types: ack with up to 6 data bytes in the header, ack with data after it, error.</summary>
+		/// <summary>Reply message types: ack with up to 6 data bytes in the header, error. Any other ack carries its data after the header.</summary>
 		private const byte AckInline = 0xD4;
 		private const byte ErrorReply = 0xD1;
 
@@ -200,44 +198,17 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 			}
 		}
 
-		/// <summary>
-		/// Reads every item with its own request. A channel failure marks every item bad and ends
-		/// the transaction; a PLC status or item error marks that item bad and the others are still
-		/// read. Any failed item ends in ERROR_READ_ONE_OR_MORE_ITEMS.
-		/// </summary>
 		internal void TransactCore(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			Transactions++;
-			using (channelState.Lock())
-			{
-				ConnectForItems(items, results, (Device)device);
-
-				bool allGood = true;
-				int index = -1;
-				foreach (Item item in items)
-				{
-					index++;
-					if (item == null) continue;
-					try
-					{
-						ReadItem(item, (Device)device);
-						results[index].ClearEvArgs();
-					}
-					catch (Exception ex)
-					{
-						allGood = false;
-						if (HandleItemError(ex, item, index, items, results, device))
-							throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS));
-					}
-				}
-				if (!allGood)
-					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS));
-			}
+			TransactCore(items, null, results, device);
 		}
 
 		/// <summary>
-		/// Writes values[i] to items[i], a scalar to the first element or an array to as many
-		/// elements as it holds. Errors are handled as in the read.
+		/// Reads every item (values == null) or writes values[i] to items[i] (a scalar to the first
+		/// element or an array to as many elements as it holds), each with its own request. A
+		/// channel failure marks every item bad and ends the transaction; a PLC status or item
+		/// error marks that item bad and the others are still done. Any failed item ends in
+		/// ERROR_READ_ONE_OR_MORE_ITEMS or ERROR_WRITE_ONE_OR_MORE_ITEMS.
 		/// </summary>
 		internal void TransactCore(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
@@ -254,18 +225,21 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 					if (item == null) continue;
 					try
 					{
-						WriteItem(item, values[index], (Device)device);
+						if (values == null)
+							ReadItem(item, (Device)device);
+						else
+							WriteItem(item, values[index], (Device)device);
 						results[index].ClearEvArgs();
 					}
 					catch (Exception ex)
 					{
 						allGood = false;
 						if (HandleItemError(ex, item, index, items, results, device))
-							throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
+							break;
 					}
 				}
 				if (!allGood)
-					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
+					throw new DeviceException(new DeviceEventArgs(values == null ? DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS : DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
 			}
 		}
 
