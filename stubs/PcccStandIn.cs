@@ -24,7 +24,7 @@ public sealed class PcccStandIn : IDisposable
     {
         AddFile(0, 0x8B, 2); AddFile(1, 0x8C, 2); AddFile(2, 0x84, 2); AddFile(3, 0x85, 2);
         AddFile(4, 0x86, 6); AddFile(5, 0x87, 6); AddFile(6, 0x88, 6); AddFile(7, 0x89, 2);
-        AddFile(8, 0x8A, 4); AddFile(9, 0x8D, 84); AddFile(10, 0x91, 4);
+        AddFile(8, 0x8A, 4); AddFile(9, 0x8D, 84); AddFile(10, 0x91, 4); AddFile(255, 0x89, 2);
         listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;

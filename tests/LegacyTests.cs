@@ -59,6 +59,9 @@ public class LegacyTests
         Write(channel, device, "N7:3", (short)-1234);
         Assert.Equal((short)-1234, Read(channel, device, "N7:3"));
 
+        Write(channel, device, "N255:1", (short)5);
+        Assert.Equal((short)5, Read(channel, device, "N255:1"));
+
         Write(channel, device, "F8:2", 2.5f);
         Assert.Equal(2.5f, Read(channel, device, "F8:2"));
 

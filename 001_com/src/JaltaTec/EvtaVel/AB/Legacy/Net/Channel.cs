@@ -294,18 +294,17 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			}
 			if (sessionRegistered) return;
 
-			byte[] reply;
 			if (driver == Driver.CSP)
 			{
 				transport.Write3(new RequestHeader(CommandCode.Standard, CommandCode2.Open, 0u).Bytes, device.TimeoutTransaction);
-				reply = ReceiveCsp(device, out sessionHandle);
+				ReceiveCsp(device, out sessionHandle);
 			}
 			else
 			{
 				// A Register Session request has the layout of its reply with session handle 0.
 				SessionReply register = new SessionReply(new byte[8], 0u);
 				transport.Write3(register.ToArray(), device.TimeoutTransaction);
-				reply = ReceiveEip(device, out sessionHandle);
+				ReceiveEip(device, out sessionHandle);
 			}
 			sessionRegistered = true;
 		}

@@ -22,9 +22,9 @@ internal struct RequestBuilder
         arrayList.Add(flags);
         flags |= 1;
         arrayList.Add((byte)0);
-        // The file field stays one byte up to 255, unlike the element and sub-element, which
-        // switch to the wide form from 255.
-        if (address.FileNumber < 256)
+        // Like the element and sub-element, the file field switches to the wide form from 255
+        // (a lone 0xFF is the escape byte).
+        if (address.FileNumber < 255)
         {
             flags = (byte)(flags | 2);
             arrayList.Add(JaltaTec.Util.DataHelper.LOBYTE(address.FileNumber));
