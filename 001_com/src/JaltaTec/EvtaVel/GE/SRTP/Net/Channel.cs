@@ -255,13 +255,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 			}
 			catch (Exception ex)
 			{
-				int index = 0;
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs(ex.Message), IsDisposed);
-					results[index++].SetSystemMessage(ex.Message);
-				}
+				MarkAllBad(items, results, ex.Message);
 				if (ex is DeviceException dex)
 				{
 					device.Errors++;
@@ -276,6 +270,17 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 			}
 		}
 
+		private void MarkAllBad(IList<EvtaVel.Item> items, IList<Result> results, string message)
+		{
+			int index = 0;
+			foreach (EvtaVel.Item item in items)
+			{
+				item.MarkBad();
+				item.RaiseError(new ItemEventArgs(message), IsDisposed);
+				results[index++].SetSystemMessage(message);
+			}
+		}
+
 		/// <summary>
 		/// Marks a failed item bad and records its error. A PLC status error (DeviceException) is
 		/// kept as a GE_SRTP item error and raised on the device. Returns true for a channel
@@ -286,13 +291,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		{
 			if (ex is ChannelException cex)
 			{
-				int i = 0;
-				foreach (EvtaVel.Item it in items)
-				{
-					it.MarkBad();
-					it.RaiseError(new ItemEventArgs(cex.Message), IsDisposed);
-					results[i++].SetSystemMessage(cex.Message);
-				}
+				MarkAllBad(items, results, cex.Message);
 				Errors++;
 				FireError(cex.SourceEventArgs);
 				return true;
