@@ -55,6 +55,7 @@ public class LegacyTests
     {
         using var plc = new PcccStandIn(0);
         var (channel, device) = Connect(driver, model, plc.Port);
+        using var channelOwner = channel;
 
         Write(channel, device, "N7:3", (short)-1234);
         Assert.Equal((short)-1234, Read(channel, device, "N7:3"));
@@ -112,6 +113,7 @@ public class LegacyTests
     {
         using var plc = new PcccStandIn(0);
         var (channel, device) = Connect(Driver.EIP, Legacy.Model.SLC500, plc.Port);
+        using var channelOwner = channel;
         var missing = new Legacy.Item("N99:0", "N99:0");
         var good = new Legacy.Item("N7:0", "N7:0");
         var results = new[] { new Result(), new Result() };
@@ -133,6 +135,7 @@ public class LegacyTests
 
         using var plc = new PcccStandIn(0);
         var (channel, device) = Connect(Driver.EIP, Legacy.Model.SLC500, plc.Port);
+        using var channelOwner = channel;
         var unknown = new Legacy.Item("X7:0", "X7:0");
         var result = new Result();
         Assert.Throws<DeviceException>(() => channel.TransactCore(new EvtaVel.Item[] { unknown }, null, new[] { result }, device));
