@@ -4,6 +4,7 @@ using Stubs;
 using Xunit;
 using Channel = JaltaTec.EvtaVel.MB.Client.Net.Channel;
 using Device = JaltaTec.EvtaVel.MB.Client.Device;
+using Group = JaltaTec.EvtaVel.MB.Client.Group;
 using Item = JaltaTec.EvtaVel.MB.Client.Item;
 
 namespace JaltaTec.Tests;
@@ -141,5 +142,28 @@ public class ModbusTests
         Assert.Equal(ChannelEventArgs.ErrorCodes.ERROR_TRANSACTION_ID, ex.ErrorCode);
         Assert.False(results[0].IsOK);
         Assert.Equal(Quality.BAD, item.Quality);
+    }
+
+    [Fact]
+    public void SimulationRampsTogglesAndKeepsWrittenValues()
+    {
+        var device = new Device("127.0.0.1,1") { Simulate = true };
+        var group = new Group(false, 1000);
+        device.Groups.Add(group);
+        var ramp = new Item("ramp", "40001", 1, TagType.HOLDING_REGISTER, DataType.Int16) { SimType = SimulationType.RAMP };
+        var coil = new Item("coil", "00001", 1, TagType.COIL, DataType.Int16) { SimType = SimulationType.RAMP };
+        var user = new Item("user", "40003", 1, TagType.HOLDING_REGISTER, DataType.Single);
+        group.Items.Add(ramp);
+        group.Items.Add(coil);
+        group.Items.Add(user);
+
+        user.Write(2.5f);
+        group.Refresh();
+        group.Refresh();
+
+        Assert.Equal((short)2, ramp.Values[0]);
+        Assert.Equal(false, coil.Values[0]);
+        Assert.Equal(2.5f, user.Values[0]);
+        Assert.Equal(Quality.GOOD, user.Quality);
     }
 }

@@ -736,7 +736,7 @@ namespace JaltaTec.EvtaVel.MB.Client
 
                 // Writes are applied only to items with no simulation type. A simulated item gets
                 // a per-item error, and its result is set here.
-                if (i.SimType != SimulationType.USER)
+                if (i.SimType != SimulationType.NONE)
                 {
                     // set op result to indicate error
                     ItemEventArgs e1 = new ItemEventArgs(ItemEventArgs.ErrorCodes.WRITE_SIMTYPE_NOT_SUPPORTED);

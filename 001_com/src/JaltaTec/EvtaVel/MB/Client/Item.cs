@@ -497,13 +497,13 @@ namespace JaltaTec.EvtaVel.MB.Client
         }
 
         /// <summary>
-        /// Stores freshly read values and marks the changed elements good (every element after a not-good quality).
+        /// Checks values to store (one per element) and loads the cache; false once the item is disposed.
         /// </summary>
-        internal void SetValues(object[] data)
+        private bool Accept(object[] data)
         {
             if (disposed)
             {
-                return;
+                return false;
             }
             if (data == null)
             {
@@ -513,8 +513,19 @@ namespace JaltaTec.EvtaVel.MB.Client
             {
                 throw new ItemException(new ItemEventArgs(ItemEventArgs.ErrorCodes.DATA_BOUNDRY_EXCEEDED));
             }
-
             LoadValues();
+            return true;
+        }
+
+        /// <summary>
+        /// Stores freshly read values and marks the changed elements good (every element after a not-good quality).
+        /// </summary>
+        internal void SetValues(object[] data)
+        {
+            if (!Accept(data))
+            {
+                return;
+            }
             List<int> changes = new List<int>();
             lock (SyncRoot)
             {
@@ -549,20 +560,10 @@ namespace JaltaTec.EvtaVel.MB.Client
         /// </summary>
         internal void WriteSimValues(object[] data)
         {
-            if (disposed)
+            if (!Accept(data))
             {
                 return;
             }
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
-            if (data.Length != Elements)
-            {
-                throw new ItemException(new ItemEventArgs(ItemEventArgs.ErrorCodes.DATA_BOUNDRY_EXCEEDED));
-            }
-
-            LoadValues();
             lock (SyncRoot)
             {
                 SimDataChangedIndexList.Clear();
