@@ -421,7 +421,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 					batches.Add(new List<Part> { part });
 					continue;
 				}
-				if (shared.Count == MaxItemsPerRequest || sharedSize + size(part) > pduSize)
+				if (shared.Count == MaxItemsPerRequest || shared.Count > 0 && sharedSize + size(part) > pduSize)
 				{
 					batches.Add(shared);
 					shared = new List<Part>();
