@@ -130,18 +130,26 @@ public class ModbusTests
     }
 
     [Fact]
-    public void ReplyWithAnotherTransactionIdIsRejected()
+    public void ReplyWithAnotherTransactionIdIsRejectedAfterTheRetries()
     {
         using var server = new ModbusStandIn(0);
         server.WrongTransactionId = true;
+        Device device = NewDevice(server);
+        device.Retries = 2;
         var item = new Item("hr", "1", 1, TagType.HOLDING_REGISTER, DataType.Int16);
         var results = new List<Result> { new Result() };
 
-        var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, results, NewDevice(server)));
+        var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, results, device));
 
         Assert.Equal(ChannelEventArgs.ErrorCodes.ERROR_TRANSACTION_ID, ex.ErrorCode);
         Assert.False(results[0].IsOK);
         Assert.Equal(Quality.BAD, item.Quality);
+
+        // the request was sent once and retried twice: the server's event counter (FC11) says 3
+        server.WrongTransactionId = false;
+        var counter = new Item("events", "", 2, TagType.COMM_EVENT_COUNTER, DataType.Int16);
+        Read(NewChannel(), counter, device);
+        Assert.Equal(new object[] { (ushort)0, (ushort)3 }, counter.Values);
     }
 
     [Fact]
