@@ -36,11 +36,6 @@ internal class DeviceConnection : IDisposable
         this.timeoutTransaction = timeoutTransaction;
     }
 
-    internal uint SessionHandle
-    {
-        get { return sessionHandle; }
-    }
-
     internal int TimeoutTransaction
     {
         get { return timeoutTransaction; }
