@@ -4,6 +4,7 @@ using Stubs;
 using Xunit;
 using Channel = JaltaTec.EvtaVel.MB.Client.Net.Channel;
 using Device = JaltaTec.EvtaVel.MB.Client.Device;
+using Group = JaltaTec.EvtaVel.MB.Client.Group;
 using Item = JaltaTec.EvtaVel.MB.Client.Item;
 
 namespace JaltaTec.Tests;
@@ -129,17 +130,48 @@ public class ModbusTests
     }
 
     [Fact]
-    public void ReplyWithAnotherTransactionIdIsRejected()
+    public void ReplyWithAnotherTransactionIdIsRejectedAfterTheRetries()
     {
         using var server = new ModbusStandIn(0);
         server.WrongTransactionId = true;
+        Device device = NewDevice(server);
+        device.Retries = 2;
         var item = new Item("hr", "1", 1, TagType.HOLDING_REGISTER, DataType.Int16);
         var results = new List<Result> { new Result() };
 
-        var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, results, NewDevice(server)));
+        var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, results, device));
 
         Assert.Equal(ChannelEventArgs.ErrorCodes.ERROR_TRANSACTION_ID, ex.ErrorCode);
         Assert.False(results[0].IsOK);
         Assert.Equal(Quality.BAD, item.Quality);
+
+        // the request was sent once and retried twice: the server's event counter (FC11) says 3
+        server.WrongTransactionId = false;
+        var counter = new Item("events", "", 2, TagType.COMM_EVENT_COUNTER, DataType.Int16);
+        Read(NewChannel(), counter, device);
+        Assert.Equal(new object[] { (ushort)0, (ushort)3 }, counter.Values);
+    }
+
+    [Fact]
+    public void SimulationRampsTogglesAndKeepsWrittenValues()
+    {
+        var device = new Device("127.0.0.1,1") { Simulate = true };
+        var group = new Group(false, 1000);
+        device.Groups.Add(group);
+        var ramp = new Item("ramp", "40001", 1, TagType.HOLDING_REGISTER, DataType.Int16) { SimType = SimulationType.RAMP };
+        var coil = new Item("coil", "00001", 1, TagType.COIL, DataType.Int16) { SimType = SimulationType.RAMP };
+        var user = new Item("user", "40003", 1, TagType.HOLDING_REGISTER, DataType.Single);
+        group.Items.Add(ramp);
+        group.Items.Add(coil);
+        group.Items.Add(user);
+
+        user.Write(2.5f);
+        group.Refresh();
+        group.Refresh();
+
+        Assert.Equal((short)2, ramp.Values[0]);
+        Assert.Equal(false, coil.Values[0]);
+        Assert.Equal(2.5f, user.Values[0]);
+        Assert.Equal(Quality.GOOD, user.Quality);
     }
 }
