@@ -209,6 +209,18 @@ public class ObjectModelTests
     }
 
     [Fact]
+    public void AGroupDisposedAtOnceEndsItsScanThread()
+    {
+        var scanThread = typeof(Group).GetField("_theScanner", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        for (int i = 0; i < 50; i++)
+        {
+            var group = new Logix.Group(true, 10);
+            group.Dispose();
+            Assert.False(((Thread)scanThread.GetValue(group)).IsAlive);
+        }
+    }
+
+    [Fact]
     public void ADeviceFailureIsCountedOnTheDeviceAndRaisedByItsErrorEvent()
     {
         using var plc = new Stubs.LogixStandIn(0);

@@ -79,10 +79,16 @@ class ScanWorker : IDisposable
         _mutex?.Close();
         _scan_thrd = null;
     }
+    /// <summary>
+    /// Starts the thread that runs Run; from then on Stop joins it, even before Run has begun.
+    /// </summary>
+    public void Start(Thread thread)
+    {
+        _scan_thrd = thread;
+        thread.Start();
+    }
     public void Run()
     {
-        // _scan_thrd is set only once Run starts, so a Stop that comes before that returns without
-        // stopping anything.
         _scan_thrd = Thread.CurrentThread;
         DateTime start = DateTime.Now;
         DateTime end = start;

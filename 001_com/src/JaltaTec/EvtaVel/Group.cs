@@ -199,7 +199,7 @@ namespace JaltaTec.EvtaVel
             _scanner = new ScanWorker(this);
             _theScanner = new Thread(new ThreadStart(_scanner.Run));
             _theScanner.Name = _label;
-            _theScanner.Start();
+            _scanner.Start(_theScanner);
             // Enabled is set after Start, so the thread can already be running before the flag is
             // copied.
             _scanner.Enabled = _active;
