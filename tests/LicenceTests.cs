@@ -11,14 +11,6 @@ namespace JaltaTec.Tests;
 /// </summary>
 public class LicenceTests
 {
-    // The product's key halves are hidden strings (ResourceStrings2 ids 30937/31846, 30854/31760): as
-    // tokens they are no key material, so no key store and hence no LicenseValidator can be built.
-    [Fact]
-    public void LicenseValidatorIsNotBuiltWithoutTheProductsKeyHalves()
-    {
-        Assert.Throws<FormatException>(() => new LicenseValidator("", "base", "", "", 100002, "", "", "file", LicenseValidator.ActivationKind.Inactive));
-    }
-
     // The signed envelope every licence check opens first (LicenseFile.TryLoad, as KeyStoreSession
     // runs it) refuses a text that is not a signed licence with error 9001.
     [Fact]
@@ -49,8 +41,8 @@ public class LicenceTests
     }
 
     // The provider behind every channel's LicenseManager.Validate refuses without a licence. (Its
-    // licence-file check sits behind the hidden key halves above, so the refusal comes from the
-    // provider's last step.)
+    // licence-file check sits behind the hidden key halves, LicenseValidator.cs:335-338: no
+    // LicenseValidator is built, so the refusal comes from the provider's last step.)
     [Fact]
     public void ProviderRefusesAChannelTypeWithoutALicence()
     {

@@ -216,7 +216,7 @@ internal abstract class ApiSession
 		if (LastError.ErrorCode == 9020 || keyStore.IsLocked)
 			return false;
 		XmlDecryptionProcessor processor = new XmlDecryptionProcessor(keyStore, text);
-		// Turning ValidateOnLoad off skips only the signature scope; the text is still decrypted.
+		// Turning ValidateOnLoad off skips only the decryption (Scope Low); the signature is still checked.
 		if (!ValidateOnLoad)
 			processor.Scope = Priority.Low;
 		if (!processor.Process())

@@ -6,7 +6,6 @@ internal class FileHandler
 {
 	private string filePath = "";
 	private FileStream fileStream;
-	private Exception lastException;
 
 	public FileHandler(string filePath)
 	{
@@ -22,12 +21,11 @@ internal class FileHandler
 				try
 				{
 					// Setting the length to its current value throws if the stream is closed or
-					// unusable. A failure reports not locked and records the exception.
+					// unusable. A failure reports not locked.
 					this.fileStream.SetLength(this.fileStream.Length);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
-					this.lastException = ex;
 					return false;
 				}
 				return true;
@@ -36,10 +34,9 @@ internal class FileHandler
 		}
 	}
 
-	// Locks the file. A missing file makes it fail; the exception is kept.
+	// Locks the file. A missing file makes it fail.
 	public bool gum()
 	{
-		this.lastException = null;
 		if (this.IsLocked)
 			return true;
 		try
@@ -47,10 +44,9 @@ internal class FileHandler
 			this.fileStream = new FileStream(this.filePath, FileMode.Open);
 			this.fileStream.Lock(0, this.fileStream.Length);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 			this.fileStream = null;
-			this.lastException = ex;
 			return false;
 		}
 		return true;
@@ -59,7 +55,6 @@ internal class FileHandler
 	// Unlocks and closes the file. Unlocking when not locked reports success.
 	public bool gun()
 	{
-		this.lastException = null;
 		if (!this.IsLocked)
 			return true;
 		try
@@ -68,9 +63,8 @@ internal class FileHandler
 			this.fileStream.Close();
 			this.fileStream = null;
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
-			this.lastException = ex;
 			return false;
 		}
 		return true;

@@ -143,10 +143,8 @@ internal class FirstStep : FragmentProvider
 // Which volumes ThirdStep reads (twin: ns HardDiskVolumeSerialFilterType, 002 DriveQueryKind).
 internal enum DriveQueryKind : int
 {
-	AllDrives = 0,
 	SystemDrive = 1,
 	FixedDrives = 2,
-	HashedVolumeIDs = 3,
 }
 
 /// <summary>

@@ -211,7 +211,6 @@ internal enum ConnectionState : int {
     Closed = 0,
     Open = 1,
     Get = 0,
-    Post = 1,
 }
 
 internal interface IXmlConfigItem {

@@ -5,7 +5,6 @@ internal partial class LicenseFile
 {
 	private byte[] fxc;
 	private byte[] fxd;
-	private bool fxe;
 	private RsaXmlCipher fxf;
 	private RsaXmlCipher fxg;
 	private RsaXmlCipher fxh;
@@ -22,7 +21,6 @@ internal partial class LicenseFile
 		// filled in later.
 		fxc = new byte[16];
 		fxd = new byte[32];
-		fxe = true;
 		fxj = string.Empty;
 		// DateTime.MinValue marks that no expiry has been read.
 		fxk = DateTime.MinValue;

@@ -2,20 +2,18 @@ using System;
 using System.IO;
 
 /// <summary>
-/// Reads and writes the text of one document file for FileDocumentStore. The context is the key
-/// store name the file belongs to.
+/// Reads and writes the text of one document file for FileDocumentStore. The context (the key
+/// store name the file belongs to) is not used.
 /// </summary>
 internal class SourceReader
 {
 	private string path;
-	private string context;
 	private string fileBuffer = string.Empty;
 	private ErrorInfo error = new ErrorInfo(0);
 
 	public SourceReader(string path, string context)
 	{
 		this.path = path;
-		this.context = context;
 	}
 
 	public static bool IsAvailable(string path)
