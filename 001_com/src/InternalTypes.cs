@@ -1,8 +1,10 @@
 using System.ComponentModel;
 using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;
+using CipherDetails = System.Security.Cryptography.Xml.KeyInfo;
 
 internal enum ValueKind : byte {
     Bool = 1,
@@ -299,6 +301,23 @@ internal enum DigestFormat : int {
     Raw = 0,
     Hex = 1,
     Base64 = 2,
+}
+
+// The C14N code's namespace context (internal in System.Security.Cryptography.Xml); nothing here calls a member of it.
+internal abstract class DigestOptions {
+}
+
+internal interface IChecksumWriter {
+    bool IsEnabled {
+        get;
+        set;
+    }
+    void AppendTo(StringBuilder builder, DigestFormat format, DigestOptions options);
+    void HashInto(HashAlgorithm hash, DigestFormat format, DigestOptions options);
+}
+
+internal interface IStreamTransform {
+    Stream Transform(EncryptionMethod method, CipherDetails details, Stream stream);
 }
 
 internal enum Compression : int {
