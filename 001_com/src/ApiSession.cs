@@ -221,9 +221,9 @@ internal abstract class ApiSession
 			processor.Scope = Priority.Low;
 		if (!processor.Process())
 		{
-			XmlNode configNode = processor.SourceDocument.SelectSingleNode(ResourceStrings2.Lookup(106551));
+			XmlNode configNode = processor.SourceDocument.SelectSingleNode("QFORM/Procuration/CONFIGURATION[@TAG='HIDE EXCEPTIONS TO IXSAVEX' ]");
 			// The error becomes 9226 only at the High envelope level, below BigEndian level, when
-			// the looked-up node is missing or its value differs from "IXSAVEX".
+			// the CONFIGURATION node is missing or its value differs from "IXSAVEX".
 			if (processor.Provider.Settings.lpj == SamplingRate.High && processor.Level != Endianness.BigEndian && (configNode == null || string.Compare(configNode.Value, "IXSAVEX", StringComparison.OrdinalIgnoreCase) != 0))
 				LastError = new ErrorInfo(9226);
 			else
