@@ -405,14 +405,8 @@ internal abstract class ApiSession
 	public virtual bool ParseRecord(XmlNode node, ref string text)
 	{
 		text = "";
-		ReplyCall call = new ReplyCall(GetConfig());
-		call.ChecksumToken = SessionId;
-		call.RequiresEncryption = IsOnline;
-		if (!call.TryParseNode(ref node))
-		{
-			LastError = call.LastError;
+		if (!TryParseReply(ref node))
 			return false;
-		}
 		XmlHelper.ReadInnerXml(node, ResourceStrings2.Lookup(57175), ref TicketValue);
 		XmlHelper.ReadInnerXml(node, ResourceStrings2.Lookup(56351), ref text);
 		return true;
@@ -421,20 +415,20 @@ internal abstract class ApiSession
 	// Reads a refresh reply produced for the current SessionId and returns its text.
 	public virtual bool LoadTicket(XmlNode node, ref string text)
 	{
-		ReplyCall call = new ReplyCall(GetConfig());
-		call.ChecksumToken = SessionId;
-		call.RequiresEncryption = IsOnline;
-		if (!call.TryParseNode(ref node))
-		{
-			LastError = call.LastError;
+		if (!TryParseReply(ref node))
 			return false;
-		}
 		XmlHelper.ReadInnerXml(node, ResourceStrings2.Lookup(55309), ref text);
 		return true;
 	}
 
 	// Checks a deactivation reply for the current SessionId. No state of this document changes.
 	public virtual bool LoadSummary(XmlNode node)
+	{
+		return TryParseReply(ref node);
+	}
+
+	// Checks a reply produced for the current SessionId; a rejected reply sets LastError.
+	private bool TryParseReply(ref XmlNode node)
 	{
 		ReplyCall call = new ReplyCall(GetConfig());
 		call.ChecksumToken = SessionId;
