@@ -216,14 +216,14 @@ internal abstract class ApiSession
 		if (LastError.ErrorCode == 9020 || keyStore.IsLocked)
 			return false;
 		XmlDecryptionProcessor processor = new XmlDecryptionProcessor(keyStore, text);
-		// Turning ValidateOnLoad off skips only the signature scope; the text is still decrypted.
+		// Turning ValidateOnLoad off skips only the decryption (Scope Low); the signature is still checked.
 		if (!ValidateOnLoad)
 			processor.Scope = Priority.Low;
 		if (!processor.Process())
 		{
-			XmlNode configNode = processor.SourceDocument.SelectSingleNode(ResourceStrings2.Lookup(106551));
+			XmlNode configNode = processor.SourceDocument.SelectSingleNode("QFORM/Procuration/CONFIGURATION[@TAG='HIDE EXCEPTIONS TO IXSAVEX' ]");
 			// The error becomes 9226 only at the High envelope level, below BigEndian level, when
-			// the looked-up node is missing or its value differs from "IXSAVEX".
+			// the CONFIGURATION node is missing or its value differs from "IXSAVEX".
 			if (processor.Provider.Settings.lpj == SamplingRate.High && processor.Level != Endianness.BigEndian && (configNode == null || string.Compare(configNode.Value, "IXSAVEX", StringComparison.OrdinalIgnoreCase) != 0))
 				LastError = new ErrorInfo(9226);
 			else
@@ -405,14 +405,8 @@ internal abstract class ApiSession
 	public virtual bool ParseRecord(XmlNode node, ref string text)
 	{
 		text = "";
-		ReplyCall call = new ReplyCall(GetConfig());
-		call.ChecksumToken = SessionId;
-		call.RequiresEncryption = IsOnline;
-		if (!call.TryParseNode(ref node))
-		{
-			LastError = call.LastError;
+		if (!TryParseReply(ref node))
 			return false;
-		}
 		XmlHelper.ReadInnerXml(node, ResourceStrings2.Lookup(57175), ref TicketValue);
 		XmlHelper.ReadInnerXml(node, ResourceStrings2.Lookup(56351), ref text);
 		return true;
@@ -421,20 +415,20 @@ internal abstract class ApiSession
 	// Reads a refresh reply produced for the current SessionId and returns its text.
 	public virtual bool LoadTicket(XmlNode node, ref string text)
 	{
-		ReplyCall call = new ReplyCall(GetConfig());
-		call.ChecksumToken = SessionId;
-		call.RequiresEncryption = IsOnline;
-		if (!call.TryParseNode(ref node))
-		{
-			LastError = call.LastError;
+		if (!TryParseReply(ref node))
 			return false;
-		}
 		XmlHelper.ReadInnerXml(node, ResourceStrings2.Lookup(55309), ref text);
 		return true;
 	}
 
 	// Checks a deactivation reply for the current SessionId. No state of this document changes.
 	public virtual bool LoadSummary(XmlNode node)
+	{
+		return TryParseReply(ref node);
+	}
+
+	// Checks a reply produced for the current SessionId; a rejected reply sets LastError.
+	private bool TryParseReply(ref XmlNode node)
 	{
 		ReplyCall call = new ReplyCall(GetConfig());
 		call.ChecksumToken = SessionId;
