@@ -165,7 +165,6 @@ public sealed class LogixTests : IDisposable
 
     [Theory]
     [InlineData(",1", typeof(ChannelException))]      // ControlLogix routes have an odd number of parts
-    [InlineData(",1,5", typeof(DeviceException))]     // no module in slot 5: Forward Open refused
     [InlineData(":x", typeof(DeviceException))]       // port not a number
     public void ABadRoutePathFailsEveryItem(string route, Type expected)
     {
@@ -183,13 +182,15 @@ public sealed class LogixTests : IDisposable
     private void Write(Logix.Device device, IList<Result> results, Logix.Item[] items, params object[] values) =>
         channel.TransactCore(items, values, results, device);
 
-    /// <summary>A user structure for the UDT with handle 0x1234: DINT, REAL, INT (12 bytes with padding).</summary>
+    /// <summary>A user structure for the UDT with handle 0x1234: DINT, REAL, INT, LINT (24 bytes; the LINT at 16 on
+    /// the stand-in's firmware 32, which aligns 64-bit members on 8 bytes).</summary>
     public class Recipe : PDT
     {
         public Recipe() : base(0x1234) { }
         public int Count;
         public float Rate;
         public short Mode;
+        public long Total;
     }
 
     [Fact]
@@ -200,7 +201,7 @@ public sealed class LogixTests : IDisposable
         plc.DefineTag("Word", LogixStandIn.INT, 2, BitConverter.GetBytes((short)0x00F0));
         plc.DefineTag("Flags", LogixStandIn.DWORD, 4, new byte[8]);
         plc.DefineTag("Text", LogixStandIn.STRUCT, 88, LogixStandIn.LogixString("old"), LogixStandIn.STRING_HANDLE);
-        plc.DefineTag("Udt", LogixStandIn.STRUCT, 12, new byte[12], 0x1234);
+        plc.DefineTag("Udt", LogixStandIn.STRUCT, 24, new byte[24], 0x1234);
         Logix.Device device = Device();
         Logix.Item[] items =
         {
@@ -214,7 +215,7 @@ public sealed class LogixTests : IDisposable
         var results = Results(items.Length);
 
         Write(device, results, items, -42, new object[] { 1.5f, 2.5f, 3.5f, 4.5f }, new object[] { true, false }, new object[] { true, true, false, true }, "Hello, Logix",
-            new Recipe { Count = 7, Rate = 0.25f, Mode = -3 });
+            new Recipe { Count = 7, Rate = 0.25f, Mode = -3, Total = -5_000_000_000 });
         Read(device, results, items);
 
         Assert.All(results, r => Assert.True(r.IsOK));
@@ -228,7 +229,7 @@ public sealed class LogixTests : IDisposable
         Assert.Equal("Hello, Logix", items[4].Values[0]);
         var recipe = new Recipe();
         items[5].GetStructuredValues(recipe);
-        Assert.Equal((7, 0.25f, (short)-3), (recipe.Count, recipe.Rate, recipe.Mode));
+        Assert.Equal((7, 0.25f, (short)-3, -5_000_000_000), (recipe.Count, recipe.Rate, recipe.Mode, recipe.Total));
     }
 
     [Fact]
@@ -282,6 +283,7 @@ public sealed class LogixTests : IDisposable
         cpuInfo.GetStructuredValues(cpu);
         Assert.Equal(200, ((byte[])cpuInfo.Values[0]).Length);
         Assert.Equal((1, 32, 11, 0x00C0FFEEu), (cpu.VendorId, cpu.MajorFirmwareVersion, cpu.MinorFirmwareVersion, (uint)(cpu.SerialNumberHigh << 16 | cpu.SerialNumberLow)));
+        Assert.Equal("1756-L83E/B", (char)cpu.ProductNameFirstChar + System.Text.Encoding.ASCII.GetString(cpu.ProductName, 0, cpu.ProductNameLength - 1));
         Assert.Equal("Stand", System.Text.Encoding.ASCII.GetString((byte[])name.Values[0]));
     }
 

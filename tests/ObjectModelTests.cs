@@ -219,9 +219,13 @@ public class ObjectModelTests
         var raised = new List<DeviceEventArgs>();
         device.Error += (s, e) => raised.Add(e);
 
-        Assert.Throws<DeviceException>(() => channel.TransactCore(new[] { SimItem("A", Logix.TagType.DINT, SimulationType.USER) }, new[] { new Result() }, device));
+        var item = SimItem("A", Logix.TagType.DINT, SimulationType.USER);
+        var result = new Result();
+        Assert.Throws<DeviceException>(() => channel.TransactCore(new[] { item }, new[] { result }, device));
         channel.Dispose();
 
+        Assert.False(result.IsOK);
+        Assert.Equal(Quality.BAD, item.Quality);
         Assert.Equal(1, device.Errors);
         Assert.NotEmpty(raised);
         Assert.Equal(0, channel.Errors);

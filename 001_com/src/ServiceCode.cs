@@ -12,7 +12,6 @@ namespace JaltaTec.EvtaVel
 		SendRRData = 0x6F,
 		SendUnitData = 0x70,
 		// Connected requests (Multiple Service Packet, Read Tag Fragmented) travel in SendUnitData.
-		ReadTagFragmented = 0x70,
-		ARRAY_READ = 0x70
+		ReadTagFragmented = 0x70
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using System.Threading.Tasks;
+using JaltaTec.EvtaVel.AB.Logix.Data;
 
 namespace JaltaTec.EvtaVel.AB.Logix.Net
 {
@@ -21,52 +22,16 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// <exception cref="EvtaVel.DeviceException"></exception>
 		internal override void Transact(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckWrite(items, values, results, device);
+			CheckTransact(typeof(Channel), items, results, device);
+			if (values == null) throw new ArgumentNullException("values");
 			TransactCore(items, values, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
 		{
-			CheckWrite(items, values, results, device);
-			await TransactCoreAsync(items, values, results, device);
-		}
-
-		/// <summary>
-		/// The argument and licence checks of Transact, for a write.
-		/// </summary>
-		private void CheckWrite(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
-		{
-			if (IsDisposed) throw new ObjectDisposedException(Label);
-
-			if (items == null) throw new ArgumentNullException("items");
+			CheckTransact(typeof(Channel), items, results, device);
 			if (values == null) throw new ArgumentNullException("values");
-			if (results == null) throw new ArgumentNullException("results");
-			if (device == null) throw new ArgumentNullException("device");
-			if (items.Count == 0) throw new ArgumentException("The collection size cannot be zero (0)", "items");
-
-			if (!_licenseValid)
-			{
-				int i = 0;
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs("FATAL ERROR. UNLICENSED USE."), IsDisposed);
-					results[i++].SetSystemMessage("FATAL ERROR. UNLICENSED USE.");
-				}
-				throw new LicenseException(this.GetType(), this, "FATAL ERROR. UNLICENSED USE." + Environment.NewLine + Environment.NewLine + "LICENSE VALIDATION: Licensed Channel not found in LICENSES.LIC there in ..\\BIN\\DEBUG\\ (or ..\\BIN64\\RELEASE\\)," + Environment.NewLine + Environment.NewLine + "SEE: Lib/Net45/EvtaVel/Docs/EvtaVel_V4_Net45.chm or Lib/NetCore8/EvtaVel/Docs/EvtaVel_V4_NetCore8.chm or Lib/NetCore9/EvtaVel/Docs/EvtaVel_V4_NetCore9.chm (Lib/Netstandard2/EvtaVel/Docs/EvtaVel_V4_Netstandard2.chm) : Type:JaltaTec.EvtaVel.AB.Logix.Net.Channel for full documentation.");
-			}
-
-			if (session.IsTrialOnly && session.IsExpired)
-			{
-				int i = 0;
-				foreach (Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs("TRIAL VERSION EXPIRED."), IsDisposed);
-					results[i++].SetSystemMessage("TRIAL VERSION EXPIRED.");
-				}
-				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
-			}
+			await TransactCoreAsync(items, values, results, device);
 		}
 
 		/// <summary>
@@ -89,6 +54,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				{
 					RegisterSession((Device)device);
 					transport.Timeout = device.TimeoutTransaction;
+					ReadRouteRevision((Device)device);
 					if (needsReroute && lastRoutePath != device.RoutePath)
 						CloseRoute((Device)device);
 					if (((Device)device).Initialized)
@@ -116,6 +82,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				{
 					await RegisterSessionAsync((Device)device);
 					transport.Timeout = device.TimeoutTransaction;
+					ReadRouteRevision((Device)device);
 					if (needsReroute && lastRoutePath != device.RoutePath)
 						CloseRoute((Device)device);
 					if (((Device)device).Initialized)
@@ -125,6 +92,21 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				if (!await Task.Run(() => WriteItems(items, values, results, (Device)device)))
 					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
 			}
+		}
+
+		/// <summary>
+		/// The controller's major firmware revision, read once per session as the read path does;
+		/// it decides the alignment of 64-bit fields in the structures written.
+		/// </summary>
+		private void ReadRouteRevision(Device device)
+		{
+			if (device.RouteRevision != 0)
+				return;
+			var cpuItem = new Item(DateTime.Now.ToString(), "@@@CPU_INFO@@@") { StringLength = 200, StructureId = 2, InternalType = DataKind.BINARY };
+			ReadItemSized(cpuItem, new Result(), device);
+			CPU_INFO cpu = new CPU_INFO();
+			cpuItem.GetStructuredValues(cpu);
+			device.RouteRevision = cpu.MajorFirmwareVersion;
 		}
 
 		/// <summary>
