@@ -160,8 +160,6 @@ namespace JaltaTec.EvtaVel
 			frame = new ResponseFrame(bytes, 30);
 		}
 
-		internal uint Status => BitConverter.ToUInt32(Bytes, 8);
-
 		internal ResponseFrame kzl => frame;
 		internal ResponseFrame Data => frame;
 		internal ResponseFrame packet_data => frame;

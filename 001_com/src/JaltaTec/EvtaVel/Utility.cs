@@ -18,9 +18,7 @@ namespace JaltaTec.EvtaVel
 		/// <summary>Item value is assigned randomly</summary>
 		RANDOM,
 		/// <summary>Same as USER: the value comes from writes, as the simulators test it</summary>
-		HARDWARE = USER,
-		/// <summary>Same as USER</summary>
-		NONE = USER
+		HARDWARE = USER
 	}
 
 	/// <summary>
