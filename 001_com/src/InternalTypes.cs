@@ -59,7 +59,6 @@ internal enum GeTagType : int {
 internal enum LogixTagDataType : int {
     // Member names as the Logix item, channel and simulation code use them; synonyms share a value.
     SYSTEM_AUTO = 0,
-    NONE = 0,
     BOOL = 1,
     SYSTEM_BOOL = 1,
     SINT = 2,
