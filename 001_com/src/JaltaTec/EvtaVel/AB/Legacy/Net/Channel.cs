@@ -41,12 +41,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 		protected Channel(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			int deviceCount = info.GetInt32("deviceCount");
-			for (int i = 0; i < deviceCount; i++)
-			{
-				Device dev = (Device)info.GetValue("device" + i.ToString(), typeof(Device));
-				Devices.Add(dev);
-			}
+			ReadDevices(info, typeof(Device));
 			try
 			{
 				driver = (Driver)info.GetValue("Driver", typeof(Driver));
@@ -718,16 +713,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			int index = 0;
-			foreach (Device item in Devices)
-			{
-				if (item != null)
-				{
-					info.AddValue("device" + index.ToString(), item, typeof(Device));
-					index++;
-				}
-			}
-			info.AddValue("deviceCount", index);
+			WriteDevices(info, typeof(Device));
 			info.AddValue("Driver", driver, typeof(Driver));
 		}
 	}

@@ -52,12 +52,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 		protected Channel(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			int deviceCount = info.GetInt32("deviceCount");
-			for (int i = 0; i < deviceCount; i++)
-			{
-				Device dev = (Device)info.GetValue("device" + i.ToString(), typeof(Device));
-				Devices.Add(dev);
-			}
+			ReadDevices(info, typeof(Device));
 
 			ValidateLicenseLocked(typeof(Channel), "61562264-217B-4B6E-8F6E-AE41E3E86A48");
 		}
@@ -820,16 +815,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			int index = 0;
-			foreach (Device item in Devices)
-			{
-				if (item != null)
-				{
-					info.AddValue("device" + index.ToString(), item, typeof(Device));
-					index++;
-				}
-			}
-			info.AddValue("deviceCount", index);
+			WriteDevices(info, typeof(Device));
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using System.Threading;
 
 namespace JaltaTec.EvtaVel
@@ -118,6 +119,36 @@ namespace JaltaTec.EvtaVel
 				}
 				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
 			}
+		}
+
+		/// <summary>
+		/// Reads the devices a protocol channel saved under "deviceCount" and "device" + i, as the
+		/// Logix channel does.
+		/// </summary>
+		internal void ReadDevices(SerializationInfo info, Type deviceType)
+		{
+			int deviceCount = info.GetInt32("deviceCount");
+			for (int i = 0; i < deviceCount; i++)
+			{
+				Devices.Add((Device)info.GetValue("device" + i.ToString(), deviceType));
+			}
+		}
+
+		/// <summary>
+		/// Saves the devices of a protocol channel under "deviceCount" and "device" + i.
+		/// </summary>
+		internal void WriteDevices(SerializationInfo info, Type deviceType)
+		{
+			int index = 0;
+			foreach (Device item in Devices)
+			{
+				if (item != null)
+				{
+					info.AddValue("device" + index.ToString(), item, deviceType);
+					index++;
+				}
+			}
+			info.AddValue("deviceCount", index);
 		}
 	}
 }
