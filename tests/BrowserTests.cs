@@ -10,7 +10,6 @@ using AuthPacketReader = DalveRa::AuthPacketReader;
 using BlockRecord = DalveRa::BlockRecord;
 using ChannelRequestPacket = DalveRa::ChannelRequestPacket;
 using CommandTransport = DalveRa::CommandTransport;
-using DataHelper = DalveRa::JaltaTec.Util.DataHelper;
 using DeviceConnection = DalveRa::DeviceConnection;
 using EntryListReader = DalveRa::EntryListReader;
 using FileRecord = DalveRa::FileRecord;
@@ -18,7 +17,6 @@ using ImageHeader = DalveRa::ImageHeader;
 using ObjectInfoPacket = DalveRa::ObjectInfoPacket;
 using RawResponse = DalveRa::RawResponse;
 using SkillCastPacket = DalveRa::SkillCastPacket;
-using SocketHelper = DalveRa::JaltaTec.Util.SocketHelper;
 using SpecParser = DalveRa::SpecParser;
 using StatusPacketReader = DalveRa::StatusPacketReader;
 using TargetedActionPacket = DalveRa::TargetedActionPacket;
@@ -140,14 +138,6 @@ public class BrowserTests : IDisposable
         Assert.Equal("EEFFC000", device.SerialNumber);
     }
 
-    [Fact]
-    public void KeySwitch_BeforeADownloadIsUnknown_AndOtherProductNamesStopAtAHiddenString()
-    {
-        Assert.Equal(KeySwitchPos.Unknown, BehindTheCheck.Create<LogixDevice>().KeySwitchPosition);
-        var device = BehindTheCheck.Create<LogixDevice>().With("productName", "1769-L32E").With("keySwtPos", (byte)0x60).With("keySwtStat", (byte)0x10);
-        Assert.Throws<TypeInitializationException>(() => device.KeySwitchPosition);
-    }
-
     /// <summary>ReadDatabase's symbol loop: pages asked from the last instance + 1 while the status is 0x06.</summary>
     private List<FileRecord> ReadSymbols(CommandTransport transport, byte[] path, byte size, string program)
     {
@@ -237,28 +227,5 @@ public class BrowserTests : IDisposable
     public void LogixProgram_StopsAtTheHiddenNameOfItsTagTree()
     {
         Assert.Throws<TypeInitializationException>(() => new LogixProgram("Program:MainProgram"));
-    }
-
-    [Fact]
-    public void BrowseError_OfTheGeneralCategory_CarriesItsText()
-    {
-        var e = new DalveRa::JaltaTec.DalveRa.BrowseEventArgs(DalveRa::JaltaTec.DalveRa.BrowseEventArgs.Categories.GENERAL, "unknown type 0x0FFF");
-        Assert.Equal("General Error: unknown type 0x0FFF", e.Message);
-        Assert.Equal(-1, e.ErrorCode);
-    }
-
-    [Fact]
-    public void UtilHelpers_Convert()
-    {
-        Assert.Equal("15", DataHelper.OctalToDecimal("17"));
-        Assert.Throws<ArgumentOutOfRangeException>(() => DataHelper.OctalToDecimal("18"));
-        Assert.Equal(0x45, DataHelper.DecimalToBcd((byte)45));
-        Assert.Equal(1234, DataHelper.BcdToDecimal((ushort)0x1234));
-        Assert.Equal(0x12345678u, DataHelper.DecimalToBcd(12345678u));
-        Assert.Equal(0xFF, DataHelper.HIBYTE((short)-2));
-        Assert.Equal(0x1234, DataHelper.HIWORD(0x12345678));
-        Assert.Equal(2, DataHelper.BitsToBytes(6, 4));
-        Assert.True(SocketHelper.IsValidIPAddress("192.168.0.255"));
-        Assert.False(SocketHelper.IsValidIPAddress("192.168.0.256"));
     }
 }

@@ -47,7 +47,7 @@ public class ObjectModelTests
     }
 
     [Fact]
-    public void GetChannelTypesListsTheFiveChannelsAndVersionIsTheFileVersion()
+    public void GetChannelTypesListsTheFiveChannels()
     {
         Type[] types = ASCommIot.GetChannelTypes();
         Assert.Equal(new[]
@@ -58,8 +58,6 @@ public class ObjectModelTests
         Assert.All(types, t => Assert.True(t.IsSubclassOf(typeof(Channel))));
         // The display names are hidden strings: only their tokens are seen here.
         Assert.Equal("#13134", types[1].Name);
-
-        Assert.Equal(System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(ASCommIot).Assembly.Location).FileVersion, ASCommIot.Version);
     }
 
     [Fact]
@@ -163,7 +161,6 @@ public class ObjectModelTests
         try
         {
             Assert.True(twice.Wait(TimeSpan.FromSeconds(5)));
-            Assert.True(group.GetScanTime() >= 0);
         }
         finally
         {

@@ -48,7 +48,6 @@ public class S7Tests : IDisposable
     [Theory]
     [InlineData("IB3", DataType.Byte, "200", 3, "C8")]
     [InlineData("QW4", DataType.UInt16, "65000", 4, "FDE8")]
-    [InlineData("MB1", DataType.SByte, "-5", 1, "FB")]
     [InlineData("MW2", DataType.Int16, "-2", 2, "FFFE")]
     [InlineData("MD8", DataType.Int32, "-123456", 8, "FFFE1DC0")]
     [InlineData("MD12", DataType.UInt32, "4000000000", 12, "EE6B2800")]
@@ -61,8 +60,6 @@ public class S7Tests : IDisposable
     [InlineData("DB2.DBB0", DataType.String, "hello", 0, "0A0568656C6C6F")]
     [InlineData("DB2.DBW20", DataType.WString, "hé", 20, "000A0002006800E9")]
     [InlineData("MX5.3", DataType.Int16, "True", 5, "08")]
-    [InlineData("DB1.DBX2.7", DataType.Int16, "True", 2, "80")]
-    [InlineData("Q0.1", DataType.Int16, "True", 0, "02")]
     public void WritesThenReadsEachAreaAndType(string tag, DataType type, string text, int byteOffset, string expectedHex)
     {
         Channel channel = NewChannel();

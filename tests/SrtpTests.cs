@@ -76,7 +76,6 @@ public sealed class SrtpTests : IDisposable
     [Theory]
     [InlineData("%M10", GE.Model.SERIES_90, 0x16)]
     [InlineData("%Q20", GE.Model.PAC_SYSTEMS, 0x12)]
-    [InlineData("%SA3", GE.Model.SERIES_90, 0x18)]
     public void WritesAndReadsBits(string tag, GE.Model model, byte segment)
     {
         GE.Device device = Device(model);

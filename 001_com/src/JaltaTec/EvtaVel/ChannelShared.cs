@@ -95,7 +95,14 @@ namespace JaltaTec.EvtaVel
 			if (results == null) throw new ArgumentNullException("results");
 			if (device == null) throw new ArgumentNullException("device");
 			if (items.Count == 0) throw new ArgumentException("The collection size cannot be zero (0)", "items");
+			CheckLicensed(channelType, items, results);
+		}
 
+		/// <summary>
+		/// The licence part of CheckTransact; the status queries, which carry no items, call it alone.
+		/// </summary>
+		internal void CheckLicensed(Type channelType, IList<Item> items, IList<Result> results)
+		{
 			if (!_licenseValid)
 			{
 				int i = 0;

@@ -150,7 +150,6 @@ namespace JaltaTec.EvtaVel.MB.Client
 
                 _maxDataBytesRead = (Int32)info.GetInt32("_maxDataBytesRead");
                 _maxDataBytesWrite = (Int32)info.GetInt32("_maxDataBytesWrite");
-                _writeRegisterFunction = (WriteRegisterFunction)info.GetValue("_writeRegisterFunction", _writeRegisterFunction.GetType());
             }
             catch
             {
@@ -932,7 +931,6 @@ namespace JaltaTec.EvtaVel.MB.Client
 
             info.AddValue("_maxDataBytesRead", _maxDataBytesRead);
             info.AddValue("_maxDataBytesWrite", _maxDataBytesWrite);
-            info.AddValue("_writeRegisterFunction", _writeRegisterFunction, _writeRegisterFunction.GetType());
 
 
             // Written last and read in its own try, so older streams without this key still load.

@@ -56,9 +56,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private Driver driver = Driver.EIP;
 
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private bool isOpen;
-
 		[NonSerialized]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private TcpTransport transport = new TcpTransport(EipPort);
@@ -100,26 +97,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 				driver = value;
 				ResetConnection();
 			}
-		}
-
-		[DefaultValue(false)]
-		[Browsable(false)]
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		[Description("Determines whether the Channel will use the Nagle algorithm. Default is false.")]
-		public bool TcpNoDelay
-		{
-			get { return transport.NoDelay; }
-			set { transport.NoDelay = value; }
-		}
-
-		[DefaultValue(false)]
-		[Category("Channel Settings")]
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
-		[Description("Gets or sets a flag that indicates whether to notify your application via an event when the remote host disconnects.")]
-		public bool NotifyOnRemoteDisconnect
-		{
-			get { return isOpen; }
-			set { isOpen = value; }
 		}
 
 		#endregion
@@ -281,8 +258,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 				ResetConnection();
 			if (!transport.IsConnected())
 			{
-				if (currentEndPoint != null && isOpen)
-					FireError(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.INFO_SOCKET_CLOSED_BY_REMOTE_HOST));
 				sessionRegistered = false;
 				transport.Connect(ep, device.TimeoutConnect);
 				currentEndPoint = ep;

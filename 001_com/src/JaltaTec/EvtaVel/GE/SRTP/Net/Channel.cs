@@ -118,10 +118,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		{
 			if (IsDisposed) throw new ObjectDisposedException(Label);
 			if (device == null) throw new ArgumentNullException("device");
-			if (!_licenseValid)
-				throw new LicenseException(this.GetType(), this, "FATAL ERROR. UNLICENSED USE.");
-			if (session.IsTrialOnly && session.IsExpired)
-				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
+			CheckLicensed(typeof(Channel), new EvtaVel.Item[0], new Result[0]);
 		}
 
 		/// <summary>Controller type and identity (SRTP service 0x43); Device.srtpGetControllerInformation calls this.</summary>
