@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Threading;
+using JaltaTec.Util;
 
 namespace JaltaTec.EvtaVel
 {
@@ -126,6 +129,30 @@ namespace JaltaTec.EvtaVel
 				}
 				throw new LicenseException(this.GetType(), this, "TRIAL VERSION EXPIRED.");
 			}
+		}
+
+		/// <summary>
+		/// The end point of a route path's first part, "ip[:port]" (defaultPort when no port is given); a host
+		/// name resolves to its first IPv4 address. A port that is not a number from 0 to 65535 is
+		/// ERROR_INVALID_ROUTEPATH_FORMAT.
+		/// </summary>
+		internal static IPEndPoint ParseEndPoint(string part0, int defaultPort)
+		{
+			int port = defaultPort;
+			string ip = part0;
+			int colon = part0.IndexOf(':');
+			if (colon != -1)
+			{
+				ushort givenPort;
+				if (!ushort.TryParse(part0.Substring(colon + 1), out givenPort))
+					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
+				port = givenPort;
+				ip = part0.Substring(0, colon);
+			}
+			ip = ip.Trim();
+			if (SocketHelper.IsValidIPAddress(ip))
+				return new IPEndPoint(IPAddress.Parse(ip), port);
+			return new IPEndPoint(Array.Find(Dns.GetHostEntry(ip).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork), port);
 		}
 
 		/// <summary>

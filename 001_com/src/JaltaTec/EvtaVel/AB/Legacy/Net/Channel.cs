@@ -234,25 +234,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			string ip = pathParts[0].Trim();
 			if (ip.Length == 0 || (driver == Driver.CLX_GW) != (pathParts.Length > 1))
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH));
-			int port = driver == Driver.CSP ? CspPort : EipPort;
-			int colon = ip.IndexOf(':');
-			if (colon != -1)
-			{
-				try
-				{
-					port = UInt16.Parse(ip.Substring(colon + 1));
-					ip = ip.Substring(0, colon);
-				}
-				catch
-				{
-					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
-				}
-			}
-			IPEndPoint ep;
-			if (SocketHelper.IsValidIPAddress(ip))
-				ep = new IPEndPoint(IPAddress.Parse(ip), port);
-			else
-				ep = new IPEndPoint(Array.Find(Dns.GetHostEntry(ip).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork), port);
+			IPEndPoint ep = ParseEndPoint(ip, driver == Driver.CSP ? CspPort : EipPort);
 
 			if (currentEndPoint != null && !currentEndPoint.Equals(ep))
 				ResetConnection();

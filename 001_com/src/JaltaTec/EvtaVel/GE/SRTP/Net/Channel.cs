@@ -317,25 +317,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		private void Connect(Device device)
 		{
 			string part0 = device.RoutePath.Split(',')[0].Trim();
-			string host = part0;
-			int port = DefaultPort;
-			int colon = part0.IndexOf(':');
-			if (colon != -1)
-			{
-				ushort p;
-				if (!ushort.TryParse(part0.Substring(colon + 1), out p))
-					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
-				port = p;
-				host = part0.Substring(0, colon).Trim();
-			}
-			IPAddress address;
-			if (!IPAddress.TryParse(host, out address))
-			{
-				address = Array.Find(Dns.GetHostEntry(host).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
-				if (address == null)
-					throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH));
-			}
-			IPEndPoint ep = new IPEndPoint(address, port);
+			IPEndPoint ep = ParseEndPoint(part0, DefaultPort);
 			if (!ep.Equals(currentEndPoint))
 				transport.Close();
 			if (!transport.IsConnected())

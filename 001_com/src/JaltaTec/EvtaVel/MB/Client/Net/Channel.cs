@@ -245,35 +245,7 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 			{
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH));
 			}
-			int port = DefaultPort;
-			string ip = part0;
-			int colon = part0.IndexOf(':');
-			if (colon != (-1))
-			{
-				try
-				{
-					port = System.UInt16.Parse(part0.Substring(colon + 1));
-					ip = part0.Substring(0, colon);
-				}
-				catch
-				{
-					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
-				}
-			}
-			ip = ip.Trim();
-			IPEndPoint ep;
-			if (SocketHelper.IsValidIPAddress(ip))
-			{
-				ep = new IPEndPoint(IPAddress.Parse(ip), port);
-			}
-			else
-			{
-				ep = new IPEndPoint
-					(
-						Array.Find<IPAddress>(Dns.GetHostEntry(ip).AddressList, match: item => item.AddressFamily == AddressFamily.InterNetwork),
-						port
-					);
-			}
+			IPEndPoint ep = ParseEndPoint(part0, DefaultPort);
 			if (currentEndPoint != null && !Equals(currentEndPoint, ep))
 			{
 				transport.Close();

@@ -203,23 +203,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 			int rack = 0, slot = 0;
 			if (pathParts.Length != 3 || !int.TryParse(pathParts[1].Trim(), out rack) || !int.TryParse(pathParts[2].Trim(), out slot) || rack < 0 || rack > 7 || slot < 0 || slot > 31)
 				throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
-			int port = DefaultPort;
-			string ip = pathParts[0];
-			int colon = ip.IndexOf(':');
-			if (colon != -1)
-			{
-				ushort givenPort;
-				if (!ushort.TryParse(ip.Substring(colon + 1), out givenPort))
-					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
-				port = givenPort;
-				ip = ip.Substring(0, colon);
-			}
-			ip = ip.Trim();
-			IPEndPoint ep;
-			if (SocketHelper.IsValidIPAddress(ip))
-				ep = new IPEndPoint(IPAddress.Parse(ip), port);
-			else
-				ep = new IPEndPoint(Array.Find(Dns.GetHostEntry(ip).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork), port);
+			IPEndPoint ep = ParseEndPoint(pathParts[0], DefaultPort);
 
 			// Remote TSAP: the connection type (PG 1, OP 2, PC 3) in the high byte, rack * 32 +
 			// slot in the low byte. The S7-200 has fixed TSAPs.
