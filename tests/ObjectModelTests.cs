@@ -134,6 +134,58 @@ public class ObjectModelTests
     }
 
     [Fact]
+    public void OneValueWrittenToAUserArrayFillsElementZeroAndTheOthersKeepTheirs()
+    {
+        var item = SimItem("Y", Logix.TagType.INT, SimulationType.USER, 3);
+        using var group = SimulatedGroup(item);
+        item.Write(new object[] { 1, 2, 3 });
+
+        item.Write((short)9);
+        item.Read();
+
+        Assert.Equal(new object[] { (short)9, (short)2, (short)3 }, item.Values);
+        Assert.Equal(Quality.GOOD, item.Quality);
+    }
+
+    [Fact]
+    public void AUserWriteOfTheHeldValueIsReadBackGoodAndRaisesDataChanged()
+    {
+        var item = SimItem("Z", Logix.TagType.DINT, SimulationType.USER);
+        using var group = SimulatedGroup(item);
+        item.Read();
+        var changed = new List<int>();
+        item.DataChanged += (s, e) => changed.AddRange(e.DataChangedIndexList);
+
+        item.Write(0);
+        item.Read();
+
+        Assert.Equal(new object[] { 0 }, item.Values);
+        Assert.Equal(Quality.GOOD, item.Quality);
+        Assert.Equal(new[] { 0 }, changed);
+    }
+
+    [Fact]
+    public void ASimulatedLogixDeviceRoundTripsWithItsGroupAndItem()
+    {
+        var device = new Logix.Device("127.0.0.1,1,0") { Simulate = true, Label = "D" };
+        var group = new Logix.Group(false, 500) { Label = "G" };
+        device.Groups.Add(group);
+        group.Items.Add(new Logix.Item("Lvl", "Tank_Lvl", 1, Logix.TagType.REAL) { SimType = SimulationType.RAMP });
+        var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Logix.Device),
+            new[] { typeof(Logix.Group), typeof(Logix.Item), typeof(Logix.Model), typeof(Logix.TagType), typeof(SimulationType) });
+        using var stream = new MemoryStream();
+
+        serializer.WriteObject(stream, device);
+        stream.Position = 0;
+        var copy = (Logix.Device)serializer.ReadObject(stream);
+
+        Assert.True(copy.Simulate);
+        Assert.Equal("G", copy.Groups[0].Label);
+        var item = (Logix.Item)copy.Groups[0].Items[0];
+        Assert.Equal(("Lvl", "Tank_Lvl", Logix.TagType.REAL, SimulationType.RAMP), (item.Label, item.HWTagName, item.HWTagType, item.SimType));
+    }
+
+    [Fact]
     public void GroupRefreshReadsEveryActiveItemAndMarksTheInactiveOnes()
     {
         var a = SimItem("A", Logix.TagType.DINT, SimulationType.RAMP);

@@ -366,7 +366,9 @@ namespace JaltaTec.EvtaVel.AB.Legacy
             lock (SyncRoot)
             {
                 for (int i = 0; i < Elements; i++)
-                    if (!this.values[i].Equals(values[i]))
+                    if (values[i] == null)
+                        values[i] = this.values[i];
+                    else
                         SimDataChangedIndexList.Add(i);
                 if (this.values.Length == Elements)
                     Array.Copy(values, this.values, Elements);

@@ -796,7 +796,9 @@ namespace JaltaTec.EvtaVel.AB.Logix
 				{
 					for (int i = 0; i < this.Elements; i++)
 					{
-						if (!this.values[i].Equals(values[i]))
+						if (values[i] == null)
+							values[i] = this.values[i];
+						else
 							this.SimDataChangedIndexList.Add(i);
 					}
 				}
@@ -1255,13 +1257,7 @@ namespace JaltaTec.EvtaVel.AB.Logix
 		/// <param name="context">StreamingContext used to temporary storage during serialization.</param>
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue("_label", this._label);
-			info.AddValue("_hwTagName", this._hwTagName);
-			info.AddValue("_elements", this._elements);
-			info.AddValue("_active", this._active);
-			info.AddValue("_description", this._description);
-			info.AddValue("_simType", this._simType);
-			info.AddValue("_tag" , this._tag);
+			base.GetObjectData(info, context);
 			info.AddValue("_hwTagType", this._hwTagType);
 		}
 
