@@ -3,7 +3,8 @@
 // then Send RR Data with Execute PCCC 0x4B, directly or inside an Unconnected Send 0x52 as a
 // ControlLogix gateway passes it on) and CSP (28-byte big-endian header: Open, then Execute PCCC).
 // Every reply is computed from the data table below: SLC typed reads/writes (0x0F A2/AA/AB) and
-// PLC-5 typed reads/writes (0x0F 68/67, read-modify-write 26). Other commands get STS 0x10; an
+// PLC-5 typed reads/writes (0x0F 68/67, read-modify-write 26). Other commands, and an SLC typed
+// write whose data does not match its size, get STS 0x10 (illegal command or format); an
 // address outside the table gets STS 0xF0 with EXT STS 0x06.
 using System.Net;
 using System.Net.Sockets;
@@ -258,6 +259,7 @@ public sealed class PcccStandIn : IDisposable
                 int sub = Field(r, ref p);
                 var f = File(file, type);
                 int offset = element * f.Size + sub * 2;
+                if (fnc == 0xAA && r.Length - p != size) throw new PcccError(0x10);
                 Check(f, offset, size);
                 if (fnc == 0xA2) return f.Data.Skip(offset).Take(size).ToArray();
                 if (fnc == 0xAA) { Buffer.BlockCopy(r, p, f.Data, offset, size); return Array.Empty<byte>(); }

@@ -26,6 +26,7 @@ public static class Program
             : ctor.Invoke(ctorArgs);
         using ((IDisposable)standIn)
         {
+            if (type == typeof(PcccSenderStandIn)) return 0; // a sender: its replies are printed, and leaving closes its connection
             Console.WriteLine(type.Name + " on 127.0.0.1:" + type.GetProperty("Port")?.GetValue(standIn) + "; Ctrl+C stops it");
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };

@@ -127,6 +127,22 @@ public class LegacyTests
         Assert.True(results[1].IsOK);
     }
 
+    /// <summary>An SLC item's size is one byte: 64 floats (256 bytes) are refused, not written with a wrapped size.</summary>
+    [Fact]
+    public void SlcItemOver255BytesIsRefusedNotReportedWritten()
+    {
+        using var plc = new PcccStandIn(0);
+        var (channel, device) = Connect(Driver.EIP, Legacy.Model.SLC500, plc.Port);
+        using var channelOwner = channel;
+        var item = new Legacy.Item("F8:0", "F8:0", 64);
+        var result = new Result();
+
+        Assert.Throws<DeviceException>(() => channel.TransactCore(new EvtaVel.Item[] { item }, new object[] { Enumerable.Repeat(1.5f, 64).ToArray() }, new[] { result }, device));
+
+        Assert.Equal((int)ItemEventArgs.ErrorCodes.DATA_BOUNDRY_EXCEEDED, result.EvArgs.ErrorCode);
+        Assert.Equal(0f, Read(channel, device, "F8:0"));
+    }
+
     [Fact]
     public void BadAddressIsRefusedByTheParser()
     {

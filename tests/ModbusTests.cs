@@ -102,6 +102,26 @@ public class ModbusTests
     }
 
     [Fact]
+    public void SmallestBlockLimitsStillCarryOneElementPerRequest()
+    {
+        using var server = new ModbusStandIn(0);
+        Channel channel = NewChannel();
+        Device device = NewDevice(server);
+        device.MaxDataBytesRead = 1;
+        device.MaxDataBytesWrite = 1;
+        var record = new Item("r", "1:5", 2, TagType.FILE_RECORD, DataType.UInt16);
+        var hr = new Item("hr", "41", 2, TagType.HOLDING_REGISTER, DataType.UInt16);
+        server.Files[0][5] = 7;
+        server.Files[0][6] = 8;
+
+        Read(channel, record, device);
+        Write(channel, hr, new object[] { (ushort)1, (ushort)2 }, device);
+
+        Assert.Equal(new object[] { (ushort)7, (ushort)8 }, record.Values);
+        Assert.Equal(new ushort[] { 1, 2 }, server.HoldingRegisters[40..42]);
+    }
+
+    [Fact]
     public void InputRegistersAreReadAsInt32HighWordFirst()
     {
         using var server = new ModbusStandIn(0);

@@ -487,10 +487,12 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 
 		/// <summary>
 		/// SLC 500 / MicroLogix protected typed logical command with three address fields (0xA2
-		/// read, 0xAA write, 0xAB masked write).
+		/// read, 0xAA write, 0xAB masked write). Its size is one byte: a larger item is refused.
 		/// </summary>
 		internal List<byte> SlcCommand(byte function, TagAddress2 address, int size)
 		{
+			if (size > 255)
+				throw new ItemException(new ItemEventArgs(ItemEventArgs.ErrorCodes.DATA_BOUNDRY_EXCEEDED));
 			List<byte> command = NewCommand(function);
 			command.Add((byte)size);
 			AddField(command, address.FileNumber);

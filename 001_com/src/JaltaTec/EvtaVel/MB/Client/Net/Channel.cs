@@ -461,12 +461,12 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 		}
 
 		/// <summary>
-		/// FC3/FC4 in blocks of MaxDataBytesRead / 2 registers.
+		/// FC3/FC4 in blocks of MaxDataBytesRead / 2 registers (at least one).
 		/// </summary>
 		private UInt16[] ReadRegisters(byte function, int start, int count, Device device)
 		{
 			UInt16[] regs = new UInt16[count];
-			int block = device.MaxDataBytesRead / 2;
+			int block = Math.Max(1, device.MaxDataBytesRead / 2);
 			for (int done = 0; done < count; done += block)
 			{
 				int qty = Math.Min(block, count - done);
@@ -481,12 +481,12 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 		}
 
 		/// <summary>
-		/// FC20, one sub-request per block of (MaxDataBytesRead - 2) / 2 registers.
+		/// FC20, one sub-request per block of (MaxDataBytesRead - 2) / 2 registers (at least one).
 		/// </summary>
 		private UInt16[] ReadRecords(int file, int record, int count, Device device)
 		{
 			UInt16[] regs = new UInt16[count];
-			int block = (device.MaxDataBytesRead - 2) / 2;
+			int block = Math.Max(1, (device.MaxDataBytesRead - 2) / 2);
 			for (int done = 0; done < count; done += block)
 			{
 				int qty = Math.Min(block, count - done);
@@ -552,7 +552,7 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 						}
 						else
 						{
-							int block = device.MaxDataBytesWrite / 2;
+							int block = Math.Max(1, device.MaxDataBytesWrite / 2);
 							for (int done = 0; done < regs.Length; done += block)
 							{
 								int qty = Math.Min(block, regs.Length - done);
@@ -573,7 +573,7 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 				case TagType.FILE_RECORD:
 					{
 						UInt16[] regs = item.ToRegisters(data, device.WordSwapLong, device.WordSwapFloat);
-						int block = (device.MaxDataBytesWrite - 8) / 2;
+						int block = Math.Max(1, (device.MaxDataBytesWrite - 8) / 2);
 						for (int done = 0; done < regs.Length; done += block)
 						{
 							int qty = Math.Min(block, regs.Length - done);
