@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Stubs;
 
-public class LogixBrowseStandIn : IDisposable
+public class LogixBrowseStandIn : StandIn
 {
     /// <summary>One symbol: instance id, type word (low 12 bits type code or template handle, 0x1000 system,
     /// 0x2000/0x4000/0x6000 dimensions, 0x8000 structure), element size and dimensions.</summary>
@@ -20,8 +20,6 @@ public class LogixBrowseStandIn : IDisposable
 
     public record Template(string Name, bool StringFamily, Member[] Members);
 
-    private readonly TcpListener listener;
-    private readonly List<TcpClient> clients = new List<TcpClient>();
     private uint nextSession = 0x1000;
 
     public string ControllerName { get; set; } = "Line3_Press";
@@ -51,12 +49,10 @@ public class LogixBrowseStandIn : IDisposable
     /// <summary>Message Router requests answered, for the tests to count pages.</summary>
     public int Requests { get; private set; }
 
-    public int Port { get; }
-
     public const int DefaultPort = 44818;
 
 
-    public LogixBrowseStandIn(int port)
+    public LogixBrowseStandIn(int port) : base(port)
     {
         Symbols[""] = new List<Symbol>
         {
@@ -90,42 +86,18 @@ public class LogixBrowseStandIn : IDisposable
             new Member("X", 0, 0x00CA, 0),
             new Member("Y", 0, 0x00CA, 4),
         });
-
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        _ = AcceptAsync();
     }
 
-    private async Task AcceptAsync()
-    {
-        while (true)
-        {
-            TcpClient client;
-            try
-            {
-                client = await listener.AcceptTcpClientAsync();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            lock (clients)
-                clients.Add(client);
-            _ = ServeAsync(client);
-        }
-    }
-
-    private async Task ServeAsync(TcpClient client)
+    protected override void Serve(TcpClient client)
     {
         try
         {
             using NetworkStream stream = client.GetStream();
             byte[] header = new byte[24];
-            while (await ReadExactlyAsync(stream, header, 24))
+            while (ReadExactly(stream, header, 0, 24))
             {
                 byte[] data = new byte[BitConverter.ToUInt16(header, 2)];
-                if (!await ReadExactlyAsync(stream, data, data.Length))
+                if (!ReadExactly(stream, data, 0, data.Length))
                     break;
                 ushort command = BitConverter.ToUInt16(header, 0);
                 byte[] reply;
@@ -147,7 +119,7 @@ public class LogixBrowseStandIn : IDisposable
                 header.CopyTo(frame, 0);
                 BitConverter.GetBytes((ushort)reply.Length).CopyTo(frame, 2);
                 reply.CopyTo(frame, 24);
-                await stream.WriteAsync(frame);
+                stream.Write(frame);
             }
         }
         catch (Exception)
@@ -157,19 +129,6 @@ public class LogixBrowseStandIn : IDisposable
         {
             client.Dispose();
         }
-    }
-
-    private static async Task<bool> ReadExactlyAsync(NetworkStream stream, byte[] buffer, int count)
-    {
-        int done = 0;
-        while (done < count)
-        {
-            int n = await stream.ReadAsync(buffer.AsMemory(done, count - done));
-            if (n == 0)
-                return false;
-            done += n;
-        }
-        return true;
     }
 
     /// <summary>Takes the Message Router request out of the unconnected data item (unwrapping an
@@ -331,13 +290,5 @@ public class LogixBrowseStandIn : IDisposable
         int length = Math.Min(Math.Min(count, MaxReplyData), definition.Length - (int)offset);
         bool more = offset + length < definition.Length;
         return Reply(0x4C, more ? (byte)0x06 : (byte)0, definition.AsSpan((int)offset, length).ToArray());
-    }
-
-    public void Dispose()
-    {
-        listener.Stop();
-        lock (clients)
-            foreach (TcpClient client in clients)
-                client.Dispose();
     }
 }

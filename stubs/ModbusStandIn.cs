@@ -6,18 +6,15 @@ using System.Text;
 
 namespace Stubs;
 
-public sealed class ModbusStandIn : IDisposable
+public sealed class ModbusStandIn : StandIn
 {
     public const int DefaultPort = 502;
     public const int TableSize = 1000;
 
-    private readonly TcpListener listener;
     private readonly object gate = new object();
-    private readonly List<TcpClient> clients = new List<TcpClient>();
     private readonly List<byte> eventLog = new List<byte>();
     private ushort eventCount;
     private ushort messageCount;
-    private volatile bool disposed;
 
     public bool[] Coils { get; } = new bool[TableSize];
     public bool[] DiscreteInputs { get; } = new bool[TableSize];
@@ -30,29 +27,9 @@ public sealed class ModbusStandIn : IDisposable
     /// <summary>When set, every reply carries a transaction id one higher than the request's.</summary>
     public bool WrongTransactionId { get; set; }
 
-    public int Port { get; }
+    public ModbusStandIn(int port) : base(port) { }
 
-    public ModbusStandIn(int port)
-    {
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        new Thread(AcceptLoop) { IsBackground = true }.Start();
-    }
-
-    private void AcceptLoop()
-    {
-        while (!disposed)
-        {
-            TcpClient client;
-            try { client = listener.AcceptTcpClient(); }
-            catch { return; }
-            lock (clients) clients.Add(client);
-            new Thread(() => Serve(client)) { IsBackground = true }.Start();
-        }
-    }
-
-    private void Serve(TcpClient client)
+    protected override void Serve(TcpClient client)
     {
         try
         {
@@ -62,11 +39,11 @@ public sealed class ModbusStandIn : IDisposable
                 byte[] header = new byte[7];
                 while (!disposed)
                 {
-                    if (!ReadAll(stream, header, 7)) return;
+                    if (!ReadExactly(stream, header, 0, 7)) return;
                     int length = header[4] << 8 | header[5];
                     if (length < 2) return;
                     byte[] pdu = new byte[length - 1];
-                    if (!ReadAll(stream, pdu, pdu.Length)) return;
+                    if (!ReadExactly(stream, pdu, 0, pdu.Length)) return;
                     byte[] reply;
                     lock (gate) reply = Answer(pdu);
                     int tid = (header[0] << 8 | header[1]) + (WrongTransactionId ? 1 : 0);
@@ -84,18 +61,6 @@ public sealed class ModbusStandIn : IDisposable
         catch (IOException) { }
         catch (ObjectDisposedException) { }
         catch (SocketException) { }
-    }
-
-    private static bool ReadAll(NetworkStream stream, byte[] buffer, int count)
-    {
-        int done = 0;
-        while (done < count)
-        {
-            int n = stream.Read(buffer, done, count - done);
-            if (n == 0) return false;
-            done += n;
-        }
-        return true;
     }
 
     private static int Word(byte[] b, int at) => b[at] << 8 | b[at + 1];
@@ -273,16 +238,5 @@ public sealed class ModbusStandIn : IDisposable
             reply[3 + 2 * i] = (byte)table[start + i];
         }
         return reply;
-    }
-
-    public void Dispose()
-    {
-        disposed = true;
-        listener.Stop();
-        lock (clients)
-        {
-            foreach (TcpClient client in clients) client.Dispose();
-            clients.Clear();
-        }
     }
 }

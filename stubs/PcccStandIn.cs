@@ -11,54 +11,25 @@ using System.Net.Sockets;
 
 namespace Stubs;
 
-public sealed class PcccStandIn : IDisposable
+public sealed class PcccStandIn : StandIn
 {
     // file number -> (SLC file type code, bytes per element, data)
     private readonly Dictionary<int, (byte Type, int Size, byte[] Data)> files = new();
-    private readonly TcpListener listener;
-    private readonly Thread acceptThread;
-    private readonly List<TcpClient> clients = new();
-    private volatile bool stopped;
     private uint nextSession = 0x1000;
 
-    public PcccStandIn(int port)
+    public PcccStandIn(int port) : base(port)
     {
         AddFile(0, 0x8B, 2); AddFile(1, 0x8C, 2); AddFile(2, 0x84, 2); AddFile(3, 0x85, 2);
         AddFile(4, 0x86, 6); AddFile(5, 0x87, 6); AddFile(6, 0x88, 6); AddFile(7, 0x89, 2);
         AddFile(8, 0x8A, 4); AddFile(9, 0x8D, 84); AddFile(10, 0x91, 4); AddFile(255, 0x89, 2);
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        acceptThread = new Thread(AcceptLoop) { IsBackground = true };
-        acceptThread.Start();
     }
-
-    public int Port { get; }
 
     /// <summary>EtherNet/IP's port; CSP's is 2222.</summary>
     public const int DefaultPort = 44818;
 
     private void AddFile(int number, byte type, int size) => files[number] = (type, size, new byte[size * 64]);
 
-    public void Dispose()
-    {
-        stopped = true;
-        listener.Stop();
-        lock (clients) foreach (TcpClient c in clients) c.Close();
-    }
-
-    private void AcceptLoop()
-    {
-        while (!stopped)
-        {
-            TcpClient client;
-            try { client = listener.AcceptTcpClient(); } catch { return; }
-            lock (clients) clients.Add(client);
-            new Thread(() => Serve(client)) { IsBackground = true }.Start();
-        }
-    }
-
-    private void Serve(TcpClient client)
+    protected override void Serve(TcpClient client)
     {
         using (client)
         {
@@ -78,14 +49,7 @@ public sealed class PcccStandIn : IDisposable
     private static byte[] ReadExact(NetworkStream stream, int count)
     {
         byte[] buffer = new byte[count];
-        int read = 0;
-        while (read < count)
-        {
-            int n = stream.Read(buffer, read, count - read);
-            if (n <= 0) return null;
-            read += n;
-        }
-        return buffer;
+        return ReadExactly(stream, buffer, 0, count) ? buffer : null;
     }
 
     // ---------------- EtherNet/IP ----------------

@@ -5,15 +5,12 @@ using System.Net.Sockets;
 
 namespace Stubs;
 
-public sealed class S7StandIn : IDisposable
+public sealed class S7StandIn : StandIn
 {
     // Area codes of the read/write var item address.
     public const byte AreaI = 0x81, AreaQ = 0x82, AreaM = 0x83, AreaDB = 0x84, AreaC = 0x1C, AreaT = 0x1D;
 
-    private readonly TcpListener listener;
-    private readonly List<TcpClient> clients = new();
     private readonly object memoryLock = new();
-    private volatile bool stopped;
 
     /// <summary>Process image of inputs, outputs, markers; timers and counters are 2-byte words.</summary>
     public byte[] Inputs { get; } = new byte[1024];
@@ -32,36 +29,17 @@ public sealed class S7StandIn : IDisposable
     /// <summary>The CPU sits in rack 0; a connect to another rack is refused (COTP DR).</summary>
     public int Rack { get; set; } = 0;
 
-    public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
     public const int DefaultPort = 102;
 
-    public S7StandIn(int port)
-    {
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        new Thread(Accept) { IsBackground = true }.Start();
-    }
+    public S7StandIn(int port) : base(port) { }
 
-    private void Accept()
-    {
-        while (!stopped)
-        {
-            TcpClient client;
-            try { client = listener.AcceptTcpClient(); }
-            catch { return; }
-            lock (clients) clients.Add(client);
-            new Thread(() => Serve(client)) { IsBackground = true }.Start();
-        }
-    }
-
-    private void Serve(TcpClient client)
+    protected override void Serve(TcpClient client)
     {
         int pdu = MaxPduSize;
         try
         {
             using NetworkStream stream = client.GetStream();
-            while (!stopped)
+            while (!disposed)
             {
                 byte[] packet = ReadPacket(stream);
                 if (packet == null) return;
@@ -128,18 +106,6 @@ public sealed class S7StandIn : IDisposable
         byte[] packet = new byte[length];
         header.CopyTo(packet, 0);
         return ReadExactly(stream, packet, 4, length - 4) ? packet : null;
-    }
-
-    private static bool ReadExactly(NetworkStream stream, byte[] buffer, int offset, int count)
-    {
-        while (count > 0)
-        {
-            int n = stream.Read(buffer, offset, count);
-            if (n == 0) return false;
-            offset += n;
-            count -= n;
-        }
-        return true;
     }
 
     /// <summary>TPKT + COTP DT + ack-data header (32 03) with the job's reference, then param and data.</summary>
@@ -269,15 +235,5 @@ public sealed class S7StandIn : IDisposable
             }
         }
         return Reply(job, new byte[] { 5, (byte)items }, codes, 0);
-    }
-
-    public void Dispose()
-    {
-        stopped = true;
-        listener.Stop();
-        lock (clients)
-        {
-            foreach (TcpClient client in clients) client.Close();
-        }
     }
 }

@@ -8,7 +8,7 @@ using System.Text;
 
 namespace Stubs;
 
-public sealed class SrtpStandIn : IDisposable
+public sealed class SrtpStandIn : StandIn
 {
     public const int DefaultPort = 18245;
     const int HeaderLength = 56;
@@ -19,8 +19,6 @@ public sealed class SrtpStandIn : IDisposable
     public const byte MinorBadSegment = 0xF3;
     public const byte MinorOutOfRange = 0xF4;
 
-    readonly TcpListener listener;
-    readonly List<TcpClient> clients = new();
     readonly object sync = new();
 
     // Memory tables by segment selector. Registers (%R %AI %AQ) are addressed in words, the
@@ -56,15 +54,7 @@ public sealed class SrtpStandIn : IDisposable
     /// <summary>Added to the sequence number echoed in replies (0: echo it as received).</summary>
     public int SequenceSkew { get; set; }
 
-    public int Port { get; }
-
-    public SrtpStandIn(int port)
-    {
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        new Thread(AcceptLoop) { IsBackground = true, Name = "SrtpStandIn" }.Start();
-    }
+    public SrtpStandIn(int port) : base(port) { }
 
     public DateTime Clock => DateTime.Now + ClockOffset;
 
@@ -79,21 +69,7 @@ public sealed class SrtpStandIn : IDisposable
         lock (sync) data.CopyTo(memory[segment], byteOffset);
     }
 
-    void AcceptLoop()
-    {
-        try
-        {
-            while (true)
-            {
-                TcpClient client = listener.AcceptTcpClient();
-                lock (clients) clients.Add(client);
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
-        }
-        catch (Exception) { /* listener stopped */ }
-    }
-
-    void Serve(TcpClient client)
+    protected override void Serve(TcpClient client)
     {
         try
         {
@@ -101,10 +77,10 @@ public sealed class SrtpStandIn : IDisposable
             {
                 NetworkStream stream = client.GetStream();
                 byte[] header = new byte[HeaderLength];
-                while (ReadFull(stream, header))
+                while (ReadExactly(stream, header, 0, header.Length))
                 {
                     byte[] text = new byte[BinaryPrimitives.ReadUInt16LittleEndian(header.AsSpan(4))];
-                    if (text.Length > 0 && !ReadFull(stream, text)) return;
+                    if (text.Length > 0 && !ReadExactly(stream, text, 0, text.Length)) return;
                     if (Mute) continue;
                     byte[] reply = header[0] == 0x02 ? Answer(header, text) : SessionReply();
                     stream.Write(reply, 0, reply.Length);
@@ -112,18 +88,6 @@ public sealed class SrtpStandIn : IDisposable
             }
         }
         catch (Exception) { /* connection closed */ }
-    }
-
-    static bool ReadFull(NetworkStream stream, byte[] buffer)
-    {
-        int got = 0;
-        while (got < buffer.Length)
-        {
-            int n = stream.Read(buffer, got, buffer.Length - got);
-            if (n == 0) return false;
-            got += n;
-        }
-        return true;
     }
 
     static byte[] SessionReply()
@@ -252,15 +216,5 @@ public sealed class SrtpStandIn : IDisposable
         reply[37] = 0x10;
         reply[40] = 0x01;
         reply[41] = 0x01;
-    }
-
-    public void Dispose()
-    {
-        listener.Stop();
-        lock (clients)
-        {
-            foreach (TcpClient c in clients) c.Dispose();
-            clients.Clear();
-        }
     }
 }
