@@ -163,6 +163,52 @@ public sealed class LogixTests : IDisposable
         Assert.Equal(3, second.Values[0]);
     }
 
+    [Fact]
+    public void ALongTimeoutStillClosesTheConnectionOnARouteChange()
+    {
+        // The Forward Close of the route change sends 8500 ms as tick 6 (64 ms) and 132 ticks.
+        plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(3));
+        Logix.Device first = Device(), second = Device("");
+        first.TimeoutTransaction = second.TimeoutTransaction = 8500;
+        var item = new Logix.Item("D", "D");
+        var results = Results(1);
+
+        Read(first, Results(1), new Logix.Item("D", "D"));
+        Read(second, results, item);
+
+        Assert.True(results[0].IsOK);
+        Assert.Equal(3, item.Values[0]);
+    }
+
+    [Fact]
+    public void ARefusedForwardCloseGivesTheControllersGeneralAndExtendedStatus()
+    {
+        plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(3));
+        Read(Device(), Results(1), new Logix.Item("D", "D"));
+        // Serials are drawn below 0xFFFF, so the stand-in holds no connection with this one.
+        channel.With("sequenceId", ushort.MaxValue);
+
+        var ex = Assert.Throws<DeviceException>(() => Read(Device(""), Results(1), new Logix.Item("D", "D")));
+
+        // General status 01 with extended status 0107: connection not found.
+        Assert.Equal(DeviceEventArgs.Categories.AB_CIP, ex.Category);
+        Assert.Equal(0x01070101, (int)ex.ErrorCode);
+    }
+
+    [Fact]
+    public void ARoutePartThatIsNotANumberIsARouteFormatError()
+    {
+        plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(5));
+        var item = new Logix.Item("D", "D");
+        var results = Results(1);
+
+        var ex = Assert.Throws<DeviceException>(() => Read(Device(",1,0,A,3,1,0"), results, item));
+
+        Assert.Equal(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT, ex.ErrorCode);
+        Assert.False(results[0].IsOK);
+        Assert.Equal(Quality.BAD, item.Quality);
+    }
+
     [Theory]
     [InlineData(",1", typeof(ChannelException))]      // ControlLogix routes have an odd number of parts
     [InlineData(":x", typeof(DeviceException))]       // port not a number

@@ -225,6 +225,21 @@ public class S7Tests : IDisposable
     }
 
     [Fact]
+    public void AFailedItemStaysBadWhenItsValuesAreRead()
+    {
+        Item missing = new Item("m", "DB8.DBW0", DataType.Int16);
+        Item refused = new Item("r", "MW0", DataType.Int16);
+
+        Assert.Throws<DeviceException>(() => Read(NewChannel(), NewDevice(), missing));
+        Assert.Throws<ChannelException>(() => Read(NewChannel(), NewDevice(rackSlot: "3,2"), refused));
+        _ = missing.Values;
+        _ = refused.Values;
+
+        Assert.Equal(Quality.BAD, missing.Quality);
+        Assert.Equal(Quality.BAD, refused.Quality);
+    }
+
+    [Fact]
     public void ErrorInTheReplyHeaderIsAnS7DeviceError()
     {
         plc.Protected = true;

@@ -162,6 +162,10 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			Device legacyDevice = (Device)device;
 			using (channelState.Lock())
 			{
+				// Values are loaded before the work, so an item that fails stays BAD when its
+				// Values are read (the getter would load them as UNCERTAIN).
+				foreach (EvtaVel.Item item in items)
+					item?.LoadValues();
 				try
 				{
 					ConnectToDevice(legacyDevice);
@@ -188,7 +192,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 					if (item == null) continue;
 					try
 					{
-						item.LoadValues();
 						if (values == null)
 							item.WriteValues(ReadItem(item, legacyDevice));
 						else

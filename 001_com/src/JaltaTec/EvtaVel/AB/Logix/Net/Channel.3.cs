@@ -397,9 +397,15 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				path.dsb(6);
 				path.dsb(36);
 				path.dsb(1);
-				// The device timeout is clamped to 32767 so the cast to short cannot overflow.
+				// The device timeout is clamped to 32767 so the cast to short cannot overflow. It is
+				// sent as a tick of 2^timeTick ms and a count of ticks, with the smallest tick whose
+				// count fits a byte: 8500 ms gives tick 6 and 132 ticks, 32767 ms tick 7 and 255.
 				short timeout = ((device.TimeoutTransaction <= 32767) ? ((short)device.TimeoutTransaction) : ((short)32767));
-				byte timeTick = (byte)(timeout / 256);
+				byte timeTick = 0;
+				while (timeout >> timeTick > 255)
+				{
+					timeTick++;
+				}
 				path.dsb(timeTick);
 				byte timeoutTicks = Convert.ToByte(timeout >> timeTick);
 				path.dsb(timeoutTicks);
@@ -498,9 +504,13 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			}
 			if (table.Field2 != 0)
 			{
-				// For a close failure, the status is read as a little-endian 32-bit value from
-				// bytes 6 to 9, not from Field2 and Field4.
-				status = table.Bytes[9] << 24 | table.Bytes[8] << 16 | table.Bytes[7] << 8 | table.Bytes[6];
+				// As for the other replies, a general status with an extended status (Field2 above
+				// 255) has the extended status word packed into the upper 16 bits.
+				status = table.Field2;
+				if (status > 255)
+				{
+					status |= table.Field4 << 16;
+				}
 				DeviceEventArgs eventArgs2 = new DeviceEventArgs(DeviceEventArgs.Categories.AB_CIP, status);
 				throw new DeviceException(eventArgs2);
 			}

@@ -113,6 +113,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// </summary>
 		private CipRequest BuildForwardOpenRequest(Device device)
 		{
+			// A fresh serial for every request, as ForwardOpenAsync draws for cyn, so a retry does
+			// not resend the triad the controller refused.
+			sequenceId = (ushort)(transactionRandom.Next(0, 65535) & 0xFFFF);
 			return ForwardOpenRequest(device, 0x5B, MaxTimeout);
 		}
 
@@ -137,7 +140,16 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			path.dsu(2000000);							// T->O RPI
 			if (service == 0x5B) path.dsu((uint)(0x42000000 | size)); else path.dsf((ushort)(0x4200 | size));
 			path.dsb(0xA3);								// transport class 3, application trigger
-			cyj(device, true, out byte[] route, out int words);
+			byte[] route;
+			int words;
+			try
+			{
+				cyj(device, true, out route, out words);
+			}
+			catch
+			{
+				throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
+			}
 			path.dsb((byte)words);
 			path.dsa(route);
 			RoutePathBuilder2 cpf = new RoutePathBuilder2();

@@ -44,6 +44,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			Transactions++;
 			using (channelState.Lock())
 			{
+				// Values first, as in the read, so a failed item stays BAD when they are read.
+				foreach (EvtaVel.Item item in items)
+					_ = item?.Values;
 				if (!transport.IsConnected())
 				{
 					ResetConnection();
@@ -72,6 +75,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			Transactions++;
 			using (channelState.Lock())
 			{
+				// Values first, as in the read, so a failed item stays BAD when they are read.
+				foreach (EvtaVel.Item item in items)
+					_ = item?.Values;
 				if (!transport.IsConnected())
 				{
 					ResetConnection();

@@ -623,6 +623,10 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             // channelState across the whole transaction serialises all devices using this channel.
             using (channelState.Lock())
             {
+                // Values are loaded before the work (the getter loads them where none are held),
+                // so an item that fails below stays BAD when its Values are read.
+                foreach (EvtaVel.Item item in items)
+                    _ = item?.Values;
 
                 #region Connect/Register Routines
 
@@ -1258,6 +1262,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             // asynchronous transaction just as in the synchronous path.
             using (channelState.Lock())
             {
+                // Values first, as in TransactCore, so a failed item stays BAD when they are read.
+                foreach (EvtaVel.Item item in items)
+                    _ = item?.Values;
 
                 #region Connect/Register Routines
 

@@ -210,6 +210,10 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 			Transactions++;
 			using (channelState.Lock())
 			{
+				// Values are loaded before the work, so an item that fails stays BAD when its
+				// Values are read (the getter would load them as UNCERTAIN).
+				foreach (EvtaVel.Item item in items)
+					item?.LoadValues();
 				ConnectForItems(items, results, (Device)device);
 
 				bool allGood = true;

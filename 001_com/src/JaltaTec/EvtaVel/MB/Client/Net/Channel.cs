@@ -136,6 +136,12 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 			Transactions++;
 			using (channelState.Lock())
 			{
+				// Values are loaded before the work, so an item that fails stays BAD when its
+				// Values are read (the getter would load them as UNCERTAIN).
+				foreach (EvtaVel.Item i in items)
+				{
+					i?.LoadValues();
+				}
 				bool allGood = true;
 				int index = -1;
 				try

@@ -100,6 +100,9 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 					if (items[index] == null) continue;
 					items[index].dataIndex = index;
 					results[index].ClearEvArgs();
+					// Values are loaded before the work, so an item that fails stays BAD when its
+					// Values are read (the getter would load them as UNCERTAIN).
+					items[index].LoadValues();
 				}
 				bool allGood = true;
 				try
@@ -511,7 +514,6 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 				}
 				try
 				{
-					item.LoadValues();
 					item.UpdateValues(Decode(item, buffers[item]));
 				}
 				catch (Exception ex)
