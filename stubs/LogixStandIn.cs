@@ -11,7 +11,7 @@ namespace Stubs;
 /// requests, Read Tag, Read Tag Fragmented, Write Tag, Write Tag Fragmented and Multiple Service
 /// Packet, all computed from its memory.
 /// </summary>
-public sealed class LogixStandIn : IDisposable
+public sealed class LogixStandIn : StandIn
 {
     public const ushort BOOL = 0xC1, SINT = 0xC2, INT = 0xC3, DINT = 0xC4, LINT = 0xC5, USINT = 0xC6, UINT = 0xC7, UDINT = 0xC8,
         ULINT = 0xC9, REAL = 0xCA, LREAL = 0xCB, DWORD = 0xD3, SHORT_STRING = 0xDA, STRUCT = 0x02A0, STRING_HANDLE = 0x0FCE;
@@ -24,13 +24,8 @@ public sealed class LogixStandIn : IDisposable
         public byte[] Data;
     }
 
-    private readonly TcpListener listener;
     private readonly Dictionary<string, Tag> tags = new(StringComparer.OrdinalIgnoreCase);
-    private readonly List<TcpClient> clients = new();
     private uint nextSession = 0x1000, nextConnection = 0x2000;
-    private volatile bool disposed;
-
-    public int Port { get; }
 
     /// <summary>A Micro800 answers no Large Forward Open and no Multiple Service Packet.</summary>
     public bool Micro800 { get; set; }
@@ -44,13 +39,7 @@ public sealed class LogixStandIn : IDisposable
     public const int DefaultPort = 44818;
 
 
-    public LogixStandIn(int port)
-    {
-        listener = new TcpListener(IPAddress.Loopback, port);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        new Thread(AcceptLoop) { IsBackground = true }.Start();
-    }
+    public LogixStandIn(int port) : base(port) { }
 
     /// <summary>
     /// Defines (or replaces) a tag: CIP type code, bytes of one element, and the element bytes
@@ -76,38 +65,7 @@ public sealed class LogixStandIn : IDisposable
         return element;
     }
 
-    public void Dispose()
-    {
-        disposed = true;
-        listener.Stop();
-        lock (clients) foreach (TcpClient c in clients) c.Close();
-    }
-
-    private void AcceptLoop()
-    {
-        while (!disposed)
-        {
-            TcpClient client;
-            try { client = listener.AcceptTcpClient(); }
-            catch { return; }
-            lock (clients) clients.Add(client);
-            new Thread(() => Serve(client)) { IsBackground = true }.Start();
-        }
-    }
-
-    private static bool ReadExactly(NetworkStream stream, byte[] buffer, int offset, int count)
-    {
-        while (count > 0)
-        {
-            int n = stream.Read(buffer, offset, count);
-            if (n == 0) return false;
-            offset += n;
-            count -= n;
-        }
-        return true;
-    }
-
-    private void Serve(TcpClient client)
+    protected override void Serve(TcpClient client)
     {
         var connections = new Dictionary<uint, uint>();   // O->T id -> T->O id
         var serials = new Dictionary<ushort, uint>();     // connection serial -> O->T id
