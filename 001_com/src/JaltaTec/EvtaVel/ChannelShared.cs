@@ -132,6 +132,39 @@ namespace JaltaTec.EvtaVel
 		}
 
 		/// <summary>
+		/// Marks every item of a failed transaction bad, raises its error and sets its result's message.
+		/// </summary>
+		protected void MarkAllBad(IList<Item> items, IList<Result> results, string message)
+		{
+			for (int i = 0; i < items.Count; i++)
+			{
+				if (items[i] == null) continue;
+				items[i].MarkBad();
+				items[i].RaiseError(new ItemEventArgs(message), IsDisposed);
+				results[i].SetSystemMessage(message);
+			}
+		}
+
+		/// <summary>
+		/// A transaction that failed before its items were done: every item bad, the error charged to
+		/// the device (DeviceException) or to the channel (anything else). The caller rethrows.
+		/// </summary>
+		protected void FailTransaction(Exception ex, IList<Item> items, IList<Result> results, Device device)
+		{
+			MarkAllBad(items, results, ex.Message);
+			if (ex is DeviceException dex)
+			{
+				device.Errors++;
+				device.FireError(dex.SourceArgs);
+			}
+			else
+			{
+				Errors++;
+				FireError(ex is ChannelException cex ? cex.SourceEventArgs : new ChannelEventArgs(ex.Message));
+			}
+		}
+
+		/// <summary>
 		/// The end point of a route path's first part, "ip[:port]" (defaultPort when no port is given); a host
 		/// name resolves to its first IPv4 address. A port that is not a number from 0 to 65535 is
 		/// ERROR_INVALID_ROUTEPATH_FORMAT.

@@ -211,17 +211,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 			}
 		}
 
-		private void MarkAllBad(IList<EvtaVel.Item> items, IList<Result> results, string message)
-		{
-			for (int i = 0; i < items.Count; i++)
-			{
-				if (items[i] == null) continue;
-				items[i].MarkBad();
-				items[i].RaiseError(new ItemEventArgs(message), IsDisposed);
-				results[i].SetSystemMessage(message);
-			}
-		}
-
 		#endregion
 
 		#region Connection

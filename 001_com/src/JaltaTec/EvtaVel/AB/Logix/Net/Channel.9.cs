@@ -121,46 +121,13 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// </summary>
 		private async Task Route(Func<Task> setup, IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			int index = 0;
 			try
 			{
 				await setup();
 			}
-			catch (ChannelException cex)
-			{
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs(cex.Message), IsDisposed);
-					results[index++].SetSystemMessage(cex.Message);
-				}
-				Errors++;
-				FireError(cex.SourceEventArgs);
-				throw;
-			}
-			catch (DeviceException dex)
-			{
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs(dex.Message), IsDisposed);
-					results[index++].SetSystemMessage(dex.Message);
-				}
-				device.Errors++;
-				device.FireError(dex.SourceArgs);
-				throw;
-			}
 			catch (Exception ex)
 			{
-				var ce = new ChannelEventArgs(ex.Message);
-				foreach (EvtaVel.Item item in items)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs(ex.Message), IsDisposed);
-					results[index++].SetSystemMessage(ex.Message);
-				}
-				Errors++;
-				FireError(ce);
+				FailTransaction(ex, items, results, device);
 				throw;
 			}
 		}
@@ -187,13 +154,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 				catch (ChannelException cex)
 				{
-					int i = 0;
-					foreach (EvtaVel.Item anItem in items)
-					{
-						anItem.MarkBad();
-						anItem.RaiseError(new ItemEventArgs(cex.Message), IsDisposed);
-						results[i++].SetSystemMessage(cex.Message);
-					}
+					MarkAllBad(items, results, cex.Message);
 					Errors++;
 					FireError(cex.SourceEventArgs);
 					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));

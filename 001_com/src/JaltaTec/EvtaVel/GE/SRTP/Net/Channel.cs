@@ -251,29 +251,8 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 			}
 			catch (Exception ex)
 			{
-				MarkAllBad(items, results, ex.Message);
-				if (ex is DeviceException dex)
-				{
-					device.Errors++;
-					device.FireError(dex.SourceArgs);
-				}
-				else
-				{
-					Errors++;
-					FireError(ex is ChannelException cex ? cex.SourceEventArgs : new ChannelEventArgs(ex.Message));
-				}
+				FailTransaction(ex, items, results, device);
 				throw;
-			}
-		}
-
-		private void MarkAllBad(IList<EvtaVel.Item> items, IList<Result> results, string message)
-		{
-			int index = 0;
-			foreach (EvtaVel.Item item in items)
-			{
-				item.MarkBad();
-				item.RaiseError(new ItemEventArgs(message), IsDisposed);
-				results[index++].SetSystemMessage(message);
 			}
 		}
 

@@ -198,25 +198,9 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 						}
 					}
 				}
-				catch (ChannelException cex)
-				{
-					MarkAllBad(items, results, cex.Message);
-					Errors++;
-					FireError(cex.SourceEventArgs);
-					throw;
-				}
-				catch (DeviceException dex)
-				{
-					MarkAllBad(items, results, dex.Message);
-					device.Errors++;
-					device.FireError(dex.SourceArgs);
-					throw;
-				}
 				catch (Exception ex)
 				{
-					MarkAllBad(items, results, ex.Message);
-					Errors++;
-					FireError(new ChannelEventArgs(ex.Message));
+					FailTransaction(ex, items, results, device);
 					throw;
 				}
 
@@ -224,20 +208,6 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 				{
 					throw new DeviceException(new DeviceEventArgs(values == null ? DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS : DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
 				}
-			}
-		}
-
-		private void MarkAllBad(IList<EvtaVel.Item> items, IList<Result> results, string message)
-		{
-			int index = 0;
-			foreach (EvtaVel.Item item in items)
-			{
-				if (item != null)
-				{
-					item.MarkBad();
-					item.RaiseError(new ItemEventArgs(message), IsDisposed);
-				}
-				results[index++].SetSystemMessage(message);
 			}
 		}
 

@@ -142,7 +142,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 					// Codes below 8000h are this side's (disconnect, bad framing): the connection
 					// starts over. Codes from the PLC leave it open.
 					if (sex.ErrorCode < 0x8000) ResetConnection();
-					FailAll(items, results, sex.Message);
+					MarkAllBad(items, results, sex.Message);
 					DeviceEventArgs args = new DeviceEventArgs(DeviceEventArgs.Categories.SI_S7, sex.ErrorCode);
 					device.Errors++;
 					device.FireError(args);
@@ -150,7 +150,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 				}
 				catch (DeviceException dex)
 				{
-					FailAll(items, results, dex.Message);
+					MarkAllBad(items, results, dex.Message);
 					device.Errors++;
 					device.FireError(dex.SourceArgs);
 					throw;
@@ -158,7 +158,7 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 				catch (ChannelException cex)
 				{
 					ResetConnection();
-					FailAll(items, results, cex.Message);
+					MarkAllBad(items, results, cex.Message);
 					Errors++;
 					FireError(cex.SourceEventArgs);
 					throw;
@@ -166,24 +166,13 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 				catch (Exception ex)
 				{
 					ResetConnection();
-					FailAll(items, results, ex.Message);
+					MarkAllBad(items, results, ex.Message);
 					Errors++;
 					FireError(new ChannelEventArgs(ex.Message));
 					throw;
 				}
 				if (!allGood)
 					throw new DeviceException(new DeviceEventArgs(values == null ? DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS : DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
-			}
-		}
-
-		private void FailAll(IList<EvtaVel.Item> items, IList<Result> results, string message)
-		{
-			foreach (EvtaVel.Item item in items)
-			{
-				if (item == null) continue;
-				item.MarkBad();
-				item.RaiseError(new ItemEventArgs(message), IsDisposed);
-				results[item.dataIndex].SetSystemMessage(message);
 			}
 		}
 
