@@ -114,7 +114,8 @@ public class ModbusTests
         server.Files[0][5] = 7;
         server.Files[0][6] = 8;
 
-        Read(channel, record, device);
+        // A block of no element would repeat its request forever.
+        Assert.True(Task.Run(() => Read(channel, record, device)).Wait(TimeSpan.FromSeconds(10)));
         Write(channel, hr, new object[] { (ushort)1, (ushort)2 }, device);
 
         Assert.Equal(new object[] { (ushort)7, (ushort)8 }, record.Values);
