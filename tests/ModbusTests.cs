@@ -102,7 +102,7 @@ public class ModbusTests
     }
 
     [Fact]
-    public void SmallestBlockLimitsStillCarryOneElementPerRequest()
+    public async Task SmallestBlockLimitsStillCarryOneElementPerRequest()
     {
         using var server = new ModbusStandIn(0);
         Channel channel = NewChannel();
@@ -115,7 +115,7 @@ public class ModbusTests
         server.Files[0][6] = 8;
 
         // A block of no element would repeat its request forever.
-        Assert.True(Task.Run(() => Read(channel, record, device)).Wait(TimeSpan.FromSeconds(10)));
+        await Task.Run(() => Read(channel, record, device)).WaitAsync(TimeSpan.FromSeconds(10));
         Write(channel, hr, new object[] { (ushort)1, (ushort)2 }, device);
 
         Assert.Equal(new object[] { (ushort)7, (ushort)8 }, record.Values);
