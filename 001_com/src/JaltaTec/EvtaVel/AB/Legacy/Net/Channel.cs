@@ -20,14 +20,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 	[LicenseProvider(typeof(ProductLicenseProvider))]
 	public partial class Channel : EvtaVel.Channel
 	{
-		[Category("Channel Collections")]
-		[Description("The device collection for this channel.")]
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public override EvtaVel.Channel.DeviceCollection Devices
-		{
-			get { return _devices ?? (_devices = new EvtaVel.Channel.DeviceCollection(this)); }
-		}
-
 		public Channel()
 		{
 			ValidateLicenseLocked(typeof(Channel), "7E571A35-700C-4B04-AE45-BDE75EC27BDA");
@@ -147,18 +139,9 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 				{
 					ConnectToDevice(legacyDevice);
 				}
-				catch (ChannelException cex)
+				catch (Exception ex) when (ex is ChannelException || ex is DeviceException)
 				{
-					MarkAllBad(items, results, cex.Message);
-					Errors++;
-					FireError(cex.SourceEventArgs);
-					throw;
-				}
-				catch (DeviceException dex)
-				{
-					MarkAllBad(items, results, dex.Message);
-					device.Errors++;
-					device.FireError(dex.SourceArgs);
+					FailTransaction(ex, items, results, device);
 					throw;
 				}
 
@@ -185,16 +168,12 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 					}
 					catch (ChannelException cex)
 					{
-						MarkAllBad(items, results, cex.Message);
-						Errors++;
-						FireError(cex.SourceEventArgs);
+						FailTransaction(cex, items, results, device);
 						throw new DeviceException(new DeviceEventArgs(values == null ? DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS : DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
 					}
 					catch (DeviceException dex)
 					{
-						MarkAllBad(items, results, dex.Message);
-						device.Errors++;
-						device.FireError(dex.SourceArgs);
+						FailTransaction(dex, items, results, device);
 						throw;
 					}
 					catch (Exception ex)

@@ -110,10 +110,6 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             // holding it.
             using (IDisposable lockHandle = await channelState.LockAsync(default(CancellationToken)))
             {
-                // Values first, as in TransactCore, so a failed item stays BAD when they are read.
-                foreach (EvtaVel.Item ltItem in items)
-                    _ = ltItem?.Values;
-
                 #region Open the Channel
 
                 // A dropped link resets the endpoint and session state so that

@@ -154,9 +154,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 				catch (ChannelException cex)
 				{
-					MarkAllBad(items, results, cex.Message);
-					Errors++;
-					FireError(cex.SourceEventArgs);
+					FailTransaction(cex, items, results, device);
 					throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_WRITE_ONE_OR_MORE_ITEMS));
 				}
 				catch (DeviceException dex)

@@ -24,14 +24,6 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 	[LicenseProvider(typeof(ProductLicenseProvider))]
 	public partial class Channel : EvtaVel.Channel
 	{
-		[Category("Channel Collections")]
-		[Description("The device collection for this channel.")]
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public override EvtaVel.Channel.DeviceCollection Devices
-		{
-			get { return _devices ?? (_devices = new EvtaVel.Channel.DeviceCollection(this)); }
-		}
-
 		public Channel()
 		{
 			ValidateLicenseLocked(typeof(Channel), "7E571A35-700C-4B04-AE45-BDE75EC27BDA");
@@ -264,11 +256,9 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		/// </summary>
 		private bool HandleItemError(Exception ex, Item item, int index, IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
-			if (ex is ChannelException cex)
+			if (ex is ChannelException)
 			{
-				MarkAllBad(items, results, cex.Message);
-				Errors++;
-				FireError(cex.SourceEventArgs);
+				FailTransaction(ex, items, results, device);
 				return true;
 			}
 			ItemEventArgs mie;

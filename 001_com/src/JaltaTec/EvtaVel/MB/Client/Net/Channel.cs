@@ -52,14 +52,6 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 			set { driver = value; }
 		}
 
-		[Category("Channel Collections")]
-		[Description("The device collection for this channel.")]
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public override EvtaVel.Channel.DeviceCollection Devices
-		{
-			get { return _devices ?? (_devices = new EvtaVel.Channel.DeviceCollection(this)); }
-		}
-
 		public Channel()
 		{
 			ValidateLicenseLocked(typeof(Channel), "7E571A35-700C-4B04-AE45-BDE75EC27BDA");

@@ -20,14 +20,6 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 	[LicenseProvider(typeof(ProductLicenseProvider))]
 	public partial class Channel : EvtaVel.Channel
 	{
-		[Category("Channel Collections")]
-		[Description("The device collection for this channel.")]
-		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
-		public override EvtaVel.Channel.DeviceCollection Devices
-		{
-			get { return _devices ?? (_devices = new EvtaVel.Channel.DeviceCollection(this)); }
-		}
-
 		private const int DefaultPort = 102;
 		private const int RequestedPduSize = 960;
 		private const int MaxItemsPerRequest = 20;
@@ -148,27 +140,10 @@ namespace JaltaTec.EvtaVel.SI.S7.Net
 					device.FireError(args);
 					throw new DeviceException(args);
 				}
-				catch (DeviceException dex)
-				{
-					MarkAllBad(items, results, dex.Message);
-					device.Errors++;
-					device.FireError(dex.SourceArgs);
-					throw;
-				}
-				catch (ChannelException cex)
-				{
-					ResetConnection();
-					MarkAllBad(items, results, cex.Message);
-					Errors++;
-					FireError(cex.SourceEventArgs);
-					throw;
-				}
 				catch (Exception ex)
 				{
-					ResetConnection();
-					MarkAllBad(items, results, ex.Message);
-					Errors++;
-					FireError(new ChannelEventArgs(ex.Message));
+					if (!(ex is DeviceException)) ResetConnection();
+					FailTransaction(ex, items, results, device);
 					throw;
 				}
 				if (!allGood)

@@ -247,7 +247,7 @@ namespace JaltaTec.DalveRa.AB.Logix.Net
         {
             get
             {
-                if ((productName != null) && ((productName.Contains("8.0")) || (productName.Contains("8.2")) || (productName.Contains("9.0")) || (productName.Contains("9.3")) || (productName.Contains("10")) || (productName.Contains(Strings.GetString(25258)))))
+                if ((productName.Contains("8.0")) || (productName.Contains("8.2")) || (productName.Contains("9.0")) || (productName.Contains("9.3")) || (productName.Contains("10")) || (productName.Contains(Strings.GetString(25258))))
                 {
                     if (keySwtPos == RUN && keySwtStat == 0x11)
                         return KeySwitchPos.Run;
