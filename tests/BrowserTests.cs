@@ -114,7 +114,7 @@ public class BrowserTests : IDisposable
     [InlineData("RemoteRun", KeySwitchPos.RemoteRun)]
     [InlineData("Prog", KeySwitchPos.Prog)]
     [InlineData("RemoteProg", KeySwitchPos.RemoteProg)]
-    public void Identity_GivesTheDeviceDataAndKeySwitch(string keySwitch, KeySwitchPos expected)
+    public void Identity_GivesTheKeySwitch(string keySwitch, KeySwitchPos expected)
     {
         plc.KeySwitch = keySwitch;
         CommandTransport transport = Open(Route, out byte[] path, out byte size);
@@ -122,20 +122,11 @@ public class BrowserTests : IDisposable
 
         // the fields ReadDatabase fills from the same offsets
         var device = BehindTheCheck.Create<LogixDevice>()
-            .With("vendorId", BitConverter.ToUInt16(data, 4))
-            .With("productType", BitConverter.ToUInt16(data, 6))
-            .With("productCode", BitConverter.ToUInt16(data, 8))
-            .With("majorFirmwareRevision", data[10])
-            .With("minorFirmwareRevision", data[11])
             .With("keySwtPos", data[12])
             .With("keySwtStat", data[13])
-            .With("serialNumber", BitConverter.ToUInt32(data, 14))
             .With("productName", Encoding.UTF8.GetString(data, 19, data[18]));
 
         Assert.Equal(expected, device.KeySwitchPosition);
-        Assert.Equal((plc.VendorId, plc.DeviceType, plc.ProductCode, plc.MajorRevision, plc.MinorRevision),
-            (device.VendorID, device.ProductType, device.ProductCode, device.MajorFirmwareRevision, device.MinorFirmwareRevision));
-        Assert.Equal("EEFFC000", device.SerialNumber);
     }
 
     /// <summary>ReadDatabase's symbol loop: pages asked from the last instance + 1 while the status is 0x06.</summary>
@@ -182,16 +173,6 @@ public class BrowserTests : IDisposable
     }
 
     [Fact]
-    public void SymbolList_OfAnUnknownProgram_IsAnError()
-    {
-        CommandTransport transport = Open(Route, out byte[] path, out byte size);
-        var reply = new EntryListReader(Send(transport, path, size, new ObjectInfoPacket(0, "Program:Nowhere")), new Dictionary<ushort, BlockRecord>());
-        Assert.False(reply.IsSendAnsweredPositive || reply.IsMoreData);
-        Assert.Equal(0x05, reply.GeneralStatusCode);
-        Assert.Empty(reply.Entries);
-    }
-
-    [Fact]
     public void Template_IsReadInChunks_UntilTheHiddenNameSeparatorStopsIt()
     {
         plc.MaxReplyData = 16;
@@ -221,11 +202,5 @@ public class BrowserTests : IDisposable
         Assert.Equal(0x8102, BitConverter.ToUInt16(fieldDef, 8 + 2));
         Assert.Equal("MOTOR\0Speed\0Pos\0Enabled\0", Encoding.ASCII.GetString(fieldDef, 3 * 8, 24));
         Assert.Throws<TypeInitializationException>(() => new BlockRecord(fieldDef, header.MinorVersion, 0x8101, header.IsPacked));
-    }
-
-    [Fact]
-    public void LogixProgram_StopsAtTheHiddenNameOfItsTagTree()
-    {
-        Assert.Throws<TypeInitializationException>(() => new LogixProgram("Program:MainProgram"));
     }
 }

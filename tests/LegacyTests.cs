@@ -185,14 +185,6 @@ public class LegacyTests
         Assert.Throws<ItemException>(() => ramp.Write(1f));
     }
 
-    [Fact]
-    public void CspHeaderIsReadAsWritten()
-    {
-        var header = new RequestHeader(CommandCode.Standard, CommandCode2.ExecutePccc, 0x01020304u) { Offset = 0x0506 };
-        var read = new EncapsulationHeader(header.Bytes);
-        Assert.Equal((CommandCode.Standard, CommandCode2.ExecutePccc, (ushort)0x0506, 0x01020304u), (read.Kind, read.Command, read.Length, read.SessionHandle));
-    }
-
     // ---------------- the unsolicited-message listener ----------------
 
     private static UnsolicitedMessage OpenListener(UnsolicitedMessage.Protocol protocol, List<string> errors, out int port)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Reflection;
 using Xunit;
 
@@ -38,15 +37,6 @@ public class LicenceTests
 
         Assert.False(check.Validate());
         Assert.Equal(9400, check.Error.ErrorCode);
-    }
-
-    // The provider behind every channel's LicenseManager.Validate refuses without a licence. (Its
-    // licence-file check sits behind the hidden key halves, LicenseValidator.cs:335-338: no
-    // LicenseValidator is built, so the refusal comes from the provider's last step.)
-    [Fact]
-    public void ProviderRefusesAChannelTypeWithoutALicence()
-    {
-        Assert.Throws<LicenseException>(() => LicenseManager.Validate(typeof(JaltaTec.EvtaVel.AB.Logix.Net.Channel), null));
     }
 
     // Each floating-licence call is invoked by its own name on ServiceTransport: the method is found

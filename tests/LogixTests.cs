@@ -109,8 +109,8 @@ public sealed class LogixTests : IDisposable
     [Fact]
     public async Task TheAsyncReadAndWriteValidateTheLicenceAgainAndStopThere()
     {
-        // RegisterSessionAsync (and ConnectToDeviceAsync) call ValidateLicense on every call, as
-        // written, so behind Transact's own checks the asynchronous read still ends at the licence.
+        // RegisterSessionAsync calls ValidateLicense on every call, as written, so behind Transact's
+        // own checks the asynchronous read still ends at the licence.
         plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(77));
         var item = new Logix.Item("D", "D");
         var results = Results(1);
@@ -149,24 +149,10 @@ public sealed class LogixTests : IDisposable
     }
 
     [Fact]
-    public void AnotherRoutePathClosesTheConnectionBeforeOpeningItsOwn()
-    {
-        // Forward Close must name the connection the Forward Open made (serial, vendor, originator
-        // serial), or the controller refuses it.
-        plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(3));
-        var first = new Logix.Item("D", "D");
-        var second = new Logix.Item("D", "D");
-
-        Read(Device(), Results(1), first);
-        Read(Device(""), Results(1), second);
-
-        Assert.Equal(3, second.Values[0]);
-    }
-
-    [Fact]
     public void ALongTimeoutStillClosesTheConnectionOnARouteChange()
     {
-        // The Forward Close of the route change sends 8500 ms as tick 6 (64 ms) and 132 ticks.
+        // The route change's Forward Close names the connection the Forward Open made (serial, vendor,
+        // originator serial), or the controller refuses it; it sends 8500 ms as tick 6 (64 ms) and 132 ticks.
         plc.DefineTag("D", LogixStandIn.DINT, 4, BitConverter.GetBytes(3));
         Logix.Device first = Device(), second = Device("");
         first.TimeoutTransaction = second.TimeoutTransaction = 8500;

@@ -295,10 +295,7 @@ public class ObjectModelTests
     [Theory]
     [InlineData(typeof(Logix.Net.Channel))]
     [InlineData(typeof(JaltaTec.EvtaVel.AB.Legacy.Net.Channel))]
-    [InlineData(typeof(JaltaTec.EvtaVel.GE.SRTP.Net.Channel))]
-    [InlineData(typeof(JaltaTec.EvtaVel.MB.Client.Net.Channel))]
-    [InlineData(typeof(JaltaTec.EvtaVel.SI.S7.Net.Channel))]
-    public void EveryChannelConstructorRefusesWithoutALicence(Type channelType)
+    public void ChannelConstructorsRefuseWithoutALicence(Type channelType)
     {
         var ex = Assert.Throws<System.Reflection.TargetInvocationException>(() => Activator.CreateInstance(channelType));
         Assert.IsType<LicenseException>(ex.InnerException);

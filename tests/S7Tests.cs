@@ -216,24 +216,10 @@ public class S7Tests : IDisposable
 
         Assert.Equal(DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS, ex.ErrorCode);
         Assert.Contains("PLC does not recognize as valid", results[0].EvArgs.Message);
+        _ = missing.Values; // a failed item stays BAD when its values are read
         Assert.Equal(Quality.BAD, missing.Quality);
         Assert.True(results[1].IsOK);
         Assert.Equal(Quality.GOOD, present.Quality);
-    }
-
-    [Fact]
-    public void AFailedItemStaysBadWhenItsValuesAreRead()
-    {
-        Item missing = new Item("m", "DB8.DBW0", DataType.Int16);
-        Item refused = new Item("r", "MW0", DataType.Int16);
-
-        Assert.Throws<DeviceException>(() => Read(NewChannel(), NewDevice(), missing));
-        Assert.Throws<ChannelException>(() => Read(NewChannel(), NewDevice(rackSlot: "3,2"), refused));
-        _ = missing.Values;
-        _ = refused.Values;
-
-        Assert.Equal(Quality.BAD, missing.Quality);
-        Assert.Equal(Quality.BAD, refused.Quality);
     }
 
     [Fact]
@@ -262,6 +248,7 @@ public class S7Tests : IDisposable
         var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new EvtaVel.Item[] { item }, null, results, NewDevice(rackSlot: "3,2")));
 
         Assert.Equal(ChannelEventArgs.ErrorCodes.ISO_CONNECT_ERROR, ex.ErrorCode);
+        _ = item.Values;
         Assert.Equal(Quality.BAD, item.Quality);
         Assert.False(results[0].IsOK);
     }

@@ -200,7 +200,7 @@ internal class ThirdStep : FragmentProvider
 		}
 		else if (PlatformDetector.Platform == Channel2.MacOsX)
 		{
-			return new UserNameItem(string.Format(ResourceStrings2.Lookup(36402), ResourceStrings2.Lookup(36463)), ReadOsVersionString());
+			return new UserNameItem(string.Format(ResourceStrings2.Lookup(36402), ResourceStrings2.Lookup(36463)), ValueExtractor.ReadValue());
 		}
 
 		SystemIdentity volume = new SystemIdentity(driveLetter);
@@ -223,29 +223,6 @@ internal class ThirdStep : FragmentProvider
 
 	[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
 	private static extern bool GetVolumeInformation(string rootPathName, StringBuilder volumeNameBuffer, uint volumeNameSize, ref uint volumeSerialNumber, ref uint maximumComponentLength, ref uint fileSystemFlags, StringBuilder fileSystemNameBuffer, uint nFileSystemNameSize);
-
-	// Reads a labelled value from a system command's output (twin: 002 OsVersionReader).
-	private static string ReadOsVersionString()
-	{
-		ShellCommand command = new ShellCommand();
-		command.FileName = ResourceStrings2.Lookup(54562);
-		command.Arguments = ResourceStrings2.Lookup(54621);
-		command.RunCapturingBothStreams();
-
-		string output = command.StandardOutput;
-		if (String.IsNullOrEmpty(output))
-			return String.Empty;
-
-		int start = output.IndexOf(ResourceStrings2.Lookup(54652));
-		if (start == -1)
-			return String.Empty;
-		// The fixed 14 is the length of the searched label.
-		start += 14;
-		int end = output.IndexOf(Environment.NewLine, start);
-		if (end == -1)
-			return String.Empty;
-		return output.Substring(start, end - start).TrimStart(Array.Empty<char>());
-	}
 
 	private static readonly Channel2[] supportedPlatforms = new Channel2[] { Channel2.Windows, Channel2.Linux, Channel2.MacOsX };
 }
