@@ -20,7 +20,7 @@ public class ModbusTests
     private static Device NewDevice(ModbusStandIn server) => new Device("127.0.0.1:" + server.Port + ",1", 1000, 1000);
 
     private static void Read(Channel channel, Item item, Device device) =>
-        channel.TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, new List<Result> { new Result() }, device);
+        channel.TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, null, new List<Result> { new Result() }, device);
 
     private static void Write(Channel channel, Item item, object value, Device device) =>
         channel.TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, new object[] { value }, new List<Result> { new Result() }, device);
@@ -142,7 +142,7 @@ public class ModbusTests
         var item = new Item("past", "1000", 2, TagType.HOLDING_REGISTER, DataType.Int16);
         var results = new List<Result> { new Result() };
 
-        var ex = Assert.Throws<DeviceException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, results, NewDevice(server)));
+        var ex = Assert.Throws<DeviceException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, null, results, NewDevice(server)));
 
         Assert.Equal(DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS, ex.ErrorCode);
         Assert.Equal(ItemEventArgs.Categories.MODBUS, results[0].EvArgs.Category);
@@ -160,7 +160,7 @@ public class ModbusTests
         var item = new Item("hr", "1", 1, TagType.HOLDING_REGISTER, DataType.Int16);
         var results = new List<Result> { new Result() };
 
-        var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, results, device));
+        var ex = Assert.Throws<ChannelException>(() => NewChannel().TransactCore(new List<JaltaTec.EvtaVel.Item> { item }, null, results, device));
 
         Assert.Equal(ChannelEventArgs.ErrorCodes.ERROR_TRANSACTION_ID, ex.ErrorCode);
         Assert.False(results[0].IsOK);

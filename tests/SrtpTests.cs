@@ -34,7 +34,7 @@ public sealed class SrtpTests : IDisposable
     Result Read(GE.Device device, GE.Item item)
     {
         var result = new Result();
-        channel.TransactCore(new List<Item> { item }, new List<Result> { result }, device);
+        channel.TransactCore(new List<Item> { item }, null, new List<Result> { result }, device);
         return result;
     }
 
@@ -146,7 +146,7 @@ public sealed class SrtpTests : IDisposable
         device.Error += (s, e) => raised = e;
         var results = new List<Result> { new Result(), new Result() };
 
-        var ex = Assert.Throws<DeviceException>(() => channel.TransactCore(new List<Item> { bad, good }, results, device));
+        var ex = Assert.Throws<DeviceException>(() => channel.TransactCore(new List<Item> { bad, good }, null, results, device));
 
         Assert.Equal(DeviceEventArgs.ErrorCodes.ERROR_READ_ONE_OR_MORE_ITEMS, ex.ErrorCode);
         Assert.Equal(ItemEventArgs.Categories.GE_SRTP, results[0].EvArgs.Category);

@@ -84,13 +84,13 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 		internal override void Transact(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
 			CheckTransact(typeof(Channel), items, results, device);
-			TransactCore(items, results, device);
+			TransactCore(items, null, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
 			CheckTransact(typeof(Channel), items, results, device);
-			await Task.Run(() => TransactCore(items, results, device));
+			await Task.Run(() => TransactCore(items, null, results, device));
 		}
 
 		internal override void Transact(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
@@ -180,11 +180,6 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Net
 					throw;
 				}
 			}
-		}
-
-		internal void TransactCore(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
-		{
-			TransactCore(items, null, results, device);
 		}
 
 		/// <summary>

@@ -79,13 +79,13 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 		internal override void Transact(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
 			CheckTransact(typeof(Channel), items, results, device);
-			TransactCore(items, results, device);
+			TransactCore(items, null, results, device);
 		}
 
 		internal override async Task TransactAsync(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
 		{
 			CheckTransact(typeof(Channel), items, results, device);
-			await Task.Run(() => TransactCore(items, results, device)).ConfigureAwait(false);
+			await Task.Run(() => TransactCore(items, null, results, device)).ConfigureAwait(false);
 		}
 
 		internal override void Transact(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
@@ -103,28 +103,14 @@ namespace JaltaTec.EvtaVel.MB.Client.Net
 		}
 
 		/// <summary>
-		/// Reads every item from the device, one request per block; the work behind the licence check.
-		/// </summary>
-		internal void TransactCore(IList<EvtaVel.Item> items, IList<Result> results, EvtaVel.Device device)
-		{
-			Execute(items, null, results, (Device)device);
-		}
-
-		/// <summary>
-		/// Writes values[i] to items[i]; the work behind the licence check.
-		/// </summary>
-		internal void TransactCore(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device device)
-		{
-			Execute(items, values, results, (Device)device);
-		}
-
-		/// <summary>
-		/// One transaction: connect, then each item on its own. A channel failure (socket, framing, transaction or
+		/// One transaction, the work behind the licence check: connect, then each item on its own (values == null
+		/// reads, else values[i] is written to items[i]). A channel failure (socket, framing, transaction or
 		/// protocol id) marks every item bad and is rethrown; an item failure (address, Modbus exception reply) marks
 		/// that item bad, and the transaction ends with a DeviceException.
 		/// </summary>
-		private void Execute(IList<EvtaVel.Item> items, object[] values, IList<Result> results, Device device)
+		internal void TransactCore(IList<EvtaVel.Item> items, object[] values, IList<Result> results, EvtaVel.Device anyDevice)
 		{
+			Device device = (Device)anyDevice;
 			Transactions++;
 			using (channelState.Lock())
 			{
