@@ -56,18 +56,8 @@ internal class DataAddressInfo
 		int p = 1;
 		for (int bit = 0; bit < 8; bit++)
 		{
-			if ((mask & (1 << bit)) == 0)
-				continue;
-			if (payload[p] == 0xFF)
-			{
-				levels[bit] = BitConverter.ToUInt16(payload, p + 1);
-				p += 3;
-			}
-			else
-			{
-				levels[bit] = payload[p];
-				p += 1;
-			}
+			if ((mask & (1 << bit)) != 0)
+				levels[bit] = TypedWriteRequest.ReadField(payload, ref p);
 		}
 		DFSize = p;
 		FileType = levels[1];
@@ -149,7 +139,7 @@ internal class TypedWriteRequest
 		Buffer.BlockCopy(packet, p, Data, 0, Data.Length * 2);
 	}
 
-	private static int ReadField(byte[] packet, ref int p)
+	internal static int ReadField(byte[] packet, ref int p)
 	{
 		if (packet[p] == 0xFF)
 		{
