@@ -2,6 +2,10 @@ using System.ComponentModel;
 using JaltaTec.EvtaVel;
 using Xunit;
 using Logix = JaltaTec.EvtaVel.AB.Logix;
+using Legacy = JaltaTec.EvtaVel.AB.Legacy;
+using GE = JaltaTec.EvtaVel.GE.SRTP;
+using MB = JaltaTec.EvtaVel.MB.Client;
+using S7 = JaltaTec.EvtaVel.SI.S7;
 
 namespace JaltaTec.Tests;
 
@@ -131,35 +135,41 @@ public class ObjectModelTests
         Assert.Equal("text", other.Values[0]);
     }
 
-    [Fact]
-    public void OneValueWrittenToAUserArrayFillsElementZeroAndTheOthersKeepTheirs()
+    [Theory]
+    [InlineData("Logix")]
+    [InlineData("Legacy")]
+    [InlineData("SRTP")]
+    [InlineData("Modbus")]
+    [InlineData("S7")]
+    public void AUserItemReportsOnlyTheElementsAWriteChangesAndAFirstZeroReadsGood(string family)
     {
-        var item = SimItem("Y", Logix.TagType.INT, SimulationType.USER, 3);
-        using var group = SimulatedGroup(item);
-        item.Write(new object[] { 1, 2, 3 });
+        (Device device, Group group, Item item) = family switch
+        {
+            "Logix" => ((Device)new Logix.Device("127.0.0.1,1,0"), (Group)new Logix.Group(false, 500), (Item)SimItem("U", Logix.TagType.INT, SimulationType.USER, 2)),
+            "Legacy" => (new Legacy.Device("127.0.0.1"), new Legacy.Group(false, 500), new Legacy.Item("N7:0", "N7:0", 2)),
+            "SRTP" => (new GE.Device("127.0.0.1,1,0", GE.Model.PAC_SYSTEMS), new GE.Group(false, 500), new GE.Item("%R1", "%R1", 2, GE.DataType.Int16)),
+            "Modbus" => (new MB.Device("127.0.0.1,1"), new MB.Group(false, 500), new MB.Item("r", "40001", 2, MB.TagType.HOLDING_REGISTER, MB.DataType.Int16)),
+            _ => (new S7.Device("127.0.0.1,0,2", S7.Model.S7_300), new S7.Group(false, 500), new S7.Item("w", "MW0", 2, S7.DataType.Int16)),
+        };
+        device.Simulate = true;
+        device.Groups.Add(group);
+        group.Items.Add(item);
+        using var scan = group;
+        item.Read();
+        var changed = new List<int[]>();
+        item.DataChanged += (s, e) => changed.Add(e.DataChangedIndexList.ToArray());
 
-        item.Write((short)9);
+        foreach (var values in new[] { new object[] { (short)0, (short)0 }, new object[] { (short)0, (short)0 }, new object[] { (short)0, (short)5 } })
+        {
+            item.Write(values);
+            item.Read();
+        }
+        item.Write((short)7);
         item.Read();
 
-        Assert.Equal(new object[] { (short)9, (short)2, (short)3 }, item.Values);
+        Assert.Equal(new object[] { (short)7, (short)5 }, item.Values);
         Assert.Equal(Quality.GOOD, item.Quality);
-    }
-
-    [Fact]
-    public void AUserWriteOfTheHeldValueIsReadBackGoodAndRaisesDataChanged()
-    {
-        var item = SimItem("Z", Logix.TagType.DINT, SimulationType.USER);
-        using var group = SimulatedGroup(item);
-        item.Read();
-        var changed = new List<int>();
-        item.DataChanged += (s, e) => changed.AddRange(e.DataChangedIndexList);
-
-        item.Write(0);
-        item.Read();
-
-        Assert.Equal(new object[] { 0 }, item.Values);
-        Assert.Equal(Quality.GOOD, item.Quality);
-        Assert.Equal(new[] { 0 }, changed);
+        Assert.Equal(new[] { new[] { 0, 1 }, new[] { 1 }, new[] { 0 } }, changed);
     }
 
     [Fact]

@@ -366,10 +366,12 @@ namespace JaltaTec.EvtaVel.AB.Legacy
             lock (SyncRoot)
             {
                 for (int i = 0; i < Elements; i++)
+                {
                     if (values[i] == null)
                         values[i] = this.values[i];
-                    else
+                    if (this.Quality != EvtaVel.Quality.GOOD || !this.values[i].Equals(values[i]))
                         SimDataChangedIndexList.Add(i);
+                }
                 if (this.values.Length == Elements)
                     Array.Copy(values, this.values, Elements);
                 else

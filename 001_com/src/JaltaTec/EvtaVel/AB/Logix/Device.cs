@@ -203,8 +203,8 @@ namespace JaltaTec.EvtaVel.AB.Logix
 
                 switch (item.SimType)
                 {
-                    // USER values are set from outside; only the indices written since the last
-                    // read are marked good, and the list is cleared so each write is reported
+                    // USER values are set from outside; only the indices changed since the last
+                    // read are marked good, and the list is cleared so each change is reported
                     // once.
                     case SimulationType.USER:
                         if (item.SimDataChangedIndexList.Count > 0)

@@ -798,7 +798,7 @@ namespace JaltaTec.EvtaVel.AB.Logix
 					{
 						if (values[i] == null)
 							values[i] = this.values[i];
-						else
+						if (this.Quality != Quality.GOOD || !this.values[i].Equals(values[i]))
 							this.SimDataChangedIndexList.Add(i);
 					}
 				}

@@ -168,7 +168,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 		}
 
 		/// <summary>
-		/// Stores simulated values written to the item and records the written elements in
+		/// Stores simulated values written to the item and records the changed elements in
 		/// SimDataChangedIndexList; the next simulated read marks them good. Quality is not changed
 		/// here. Elements left null by the caller keep their value.
 		/// </summary>
@@ -185,11 +185,13 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 			{
 				for (int i = 0; i < this.Elements; i++)
 				{
-					if (data[i] != null)
+					if (data[i] != null && !data[i].Equals(values[i]))
 					{
 						values[i] = data[i];
 						this.SimDataChangedIndexList.Add(i);
 					}
+					else if (this.Quality != Quality.GOOD)
+						this.SimDataChangedIndexList.Add(i);
 				}
 			}
 		}

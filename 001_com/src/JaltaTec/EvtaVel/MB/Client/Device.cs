@@ -477,7 +477,7 @@ namespace JaltaTec.EvtaVel.MB.Client
                     switch (i.SimType)
                     {
                         case SimulationType.USER:
-                            // User values are set elsewhere. Here only the written indexes are
+                            // User values are set elsewhere. Here only the changed indexes are
                             // marked good, and the list is cleared so each index is reported once.
                             if (i.SimDataChangedIndexList.Count > 0)
                             {

@@ -555,7 +555,7 @@ namespace JaltaTec.EvtaVel.MB.Client
         }
 
         /// <summary>
-        /// Write path of the simulation: stores the written values (null slots keep their value) and records the written
+        /// Write path of the simulation: stores the written values (null slots keep their value) and records the changed
         /// elements in SimDataChangedIndexList, which the next USER simulated read marks good.
         /// </summary>
         internal void WriteSimValues(object[] data)
@@ -569,9 +569,13 @@ namespace JaltaTec.EvtaVel.MB.Client
                 SimDataChangedIndexList.Clear();
                 for (int i = 0; i < Elements; i++)
                 {
-                    if (data[i] != null)
+                    if (data[i] != null && !data[i].Equals(values[i]))
                     {
                         values[i] = data[i];
+                        SimDataChangedIndexList.Add(i);
+                    }
+                    else if (Quality != Quality.GOOD)
+                    {
                         SimDataChangedIndexList.Add(i);
                     }
                 }

@@ -196,8 +196,8 @@ namespace JaltaTec.EvtaVel.SI.S7
           item.LoadValues();
           if (item.SimType == SimulationType.USER)
           {
-            // USER values are set by SimWrite. Here only the written indexes are marked good, and
-            // the list is cleared so each write is reported once.
+            // USER values are set by SimWrite. Here only the changed indexes are marked good, and
+            // the list is cleared so each change is reported once.
             if (item.SimDataChangedIndexList.Count > 0)
             {
               item.MarkGood(item.SimDataChangedIndexList);

@@ -401,7 +401,7 @@ namespace JaltaTec.EvtaVel.SI.S7
         }
 
         /// <summary>
-        /// This works like UpdateValues for simulated data, but it records written indices in
+        /// This works like UpdateValues for simulated data, but it records changed indices in
         /// SimDataChangedIndexList and does not change quality.
         /// </summary>
         internal void SetSimulatedValues(object[] data)
@@ -416,8 +416,8 @@ namespace JaltaTec.EvtaVel.SI.S7
 
             this.SimDataChangedIndexList.Clear();
 
-            // Placeholders are created first if a refresh is pending, so an element left null below
-            // always has a held value to keep.
+            // Placeholders are created first if a refresh is pending, so the comparison below
+            // always has a values array of the right length.
             LoadValues();
 
             lock (SyncRoot)
@@ -426,8 +426,18 @@ namespace JaltaTec.EvtaVel.SI.S7
                 {
                     if (data[i] == null)
                         data[i] = values[i];
-                    else
+                    if (this.Quality != Quality.GOOD)
                         this.SimDataChangedIndexList.Add(i);
+                    else if (data[i].GetType().IsArray)
+                    {
+                        if (EqualityHelper.ListsEqual(Values[i] as System.Collections.IList, data[i] as System.Collections.IList) == false)
+                            this.SimDataChangedIndexList.Add(i);
+                    }
+                    else
+                    {
+                        if (data[i].Equals(values[i]) == false)
+                            this.SimDataChangedIndexList.Add(i);
+                    }
                 }
                 if (values.Length == Elements)
                     Array.Copy(data, values, Elements);
