@@ -167,6 +167,8 @@ internal class HttpTransport
                     }
                 }
                 objHandler.DefaultProxyCredentials = Credentials;
+                if (m_objCredentials != null)
+                    objHandler.Credentials = m_objCredentials;
             }
             catch (System.Exception ex)
             {
