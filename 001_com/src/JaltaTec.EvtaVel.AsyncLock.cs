@@ -230,7 +230,7 @@ internal class ReentrantAsyncLock
         }
 
         /// <summary>
-        /// For synchronous callers the owner thread must match and stateGate is always released
+        /// For synchronous callers the owner thread and flow must match and stateGate is always released
         /// here. For async callers stateGate stays held on success, and the caller releases it
         /// after it records its thread.
         /// </summary>
@@ -245,7 +245,7 @@ internal class ReentrantAsyncLock
                     {
                         owner.OwnerThreadId = CurrentThreadId;
                     }
-                    else if (owner.OwnerThreadId != CurrentThreadId)
+                    else if (owner.OwnerThreadId != CurrentThreadId || owner.OwnerFlowId != savedFlowId)
                     {
                         return false;
                     }
@@ -280,13 +280,15 @@ internal class ReentrantAsyncLock
 
         /// <summary>
         /// Release runs on a thread-pool task, so the count may still be nonzero right after
-        /// Dispose returns. It puts back the saved owner ids so an outer hold owns the lock again.
+        /// Dispose returns. It puts back the saved owner ids and the caller's flow id so an outer
+        /// hold owns the lock again.
         /// </summary>
         public void Dispose()
         {
             LockHandle handle = this;
             long flowId = savedFlowId;
             int threadId = savedThreadId;
+            currentFlowId.Value = flowId;
             System.Threading.Tasks.Task.Run(async () =>
             {
                 await handle.owner.stateGate.WaitAsync();
