@@ -68,7 +68,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy
             info.AddValue("Active", _active);
             info.AddValue("UpdateRate", _updateRate);
             info.AddValue("Tag", _tag);
-            info.AddValue("ItemCount", this.Items.Count);
 
             // The index advances only for non-null items, so the saved keys stay consecutive.
             int i = 0;
@@ -80,6 +79,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy
                     i++;
                 }
             }
+            info.AddValue("ItemCount", i);
         }
         #endregion
     }
