@@ -98,8 +98,8 @@ namespace JaltaTec.EvtaVel.AB.Logix
         /// </summary>
         protected Device(SerializationInfo info, StreamingContext context) : base(info, context)
         {
-            // The count written by GetObjectData is the raw list count, including null entries
-            // that were skipped, so keys may run short of it.
+            // The count written by GetObjectData is the number of non-null groups written, so
+            // every key up to it is present.
             int num = info.GetInt32("groupInfo_Count");
 
             for (int i = 0; i < num; i++)
@@ -597,9 +597,8 @@ namespace JaltaTec.EvtaVel.AB.Logix
             info.AddValue("Tag", this._tag);
 
             int i = 0;
-            // Writes the raw count including nulls, while group keys below are numbered only for
+            // The count is written after the loop so it matches the keys numbered only for
             // non-null groups.
-            info.AddValue("groupInfo_Count", this._groupList.Count);
 
             foreach (Group group in this._groupList)
             {
@@ -611,6 +610,7 @@ namespace JaltaTec.EvtaVel.AB.Logix
                     i++;
                 }
             }
+            info.AddValue("groupInfo_Count", i);
             
             info.AddValue("Model", this.m_model, typeof(Model));
         }
