@@ -808,8 +808,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                     aItems[index].MarkBad();
                                 }
                                 tag.RaiseError(errorEventArgs, IsDisposed);
-                                // Unlike the synchronous path, this failure does not clear
-                                // shouldReturn.
+                                shouldReturn = false;
                                 break;
                             }
                             catch (Exception ex)
@@ -821,8 +820,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                     aItems[index].MarkBad();
                                 }
                                 tag.RaiseError(errorEventArgs, IsDisposed);
-                                // Unlike the synchronous path, this failure does not clear
-                                // shouldReturn.
+                                shouldReturn = false;
                                 break;
                             }
                             finally
