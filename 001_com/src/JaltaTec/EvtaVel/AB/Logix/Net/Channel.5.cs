@@ -77,6 +77,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
         while (elementIndex < elementCount)
         {
           ItemRequest itemRequest = new ItemRequest(PacketWriter.SubtractTwenty(this.currentTimeout), currentItem);
+          int requestStartElement = elementIndex;
           try
           {
             // Build advances elementIndex by however many elements fit in one request, so one item
@@ -102,8 +103,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
           // + 300 + 6 + 8 = 414 bytes against the limit.
           if (responseSize + packetOffset + 6 + (packetBuilder.EntryCount + 1) * 2 > this.currentTimeout)
           {
-            // -1 forces the current packet to be sent without this request; elementIndex has
-            // already advanced, so this request's elements are not re-queued.
+            // -1 forces the current packet to be sent without this request; elementIndex is
+            // rewound so this request's elements are built again for the next packet.
+            elementIndex = requestStartElement;
             addResult = -1;
           }
           if (addResult >= 0)
@@ -170,6 +172,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
               }
               targetDevice.FireError(ex.SourceArgs);
               keepReading = false;
+              responseStartIndex = groupStartIndex;
               break;
             }
             catch (ItemException ex)
@@ -250,7 +253,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
               items[l].MarkBad();
             }
             keepReading = false;
-            break;
+            return keepReading;
           }
           int resultItemIndex = responseStartIndex;
           int entry = 0;
