@@ -58,11 +58,12 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 currentEndPoint = ep;
             }
 
-            // currentEndPoint is set only once and never updated here, so a later switch compares
-            // against the first endpoint ever used, not the most recent one.
+            // currentEndPoint is updated on every switch, so a later switch compares
+            // against the most recent endpoint.
             if (!currentEndPoint.Equals(ep))
             {
                 ResetConnection();
+                currentEndPoint = ep;
             }
 
             if (this.transport.IsConnected())
