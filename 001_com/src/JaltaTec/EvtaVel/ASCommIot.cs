@@ -452,7 +452,7 @@ namespace JaltaTec.EvtaVel {
                 // A channel that already belongs to a component is removed from that component
                 // first, so it is held by only one owner.
                 if (chanItem.Parent != null) {
-                    chanItem.Parent.Channels.Remove(chanItem);
+                    chanItem.Parent.Channels.InnerList.Remove(chanItem);
                 }
                 chanItem.Parent = owner;
                 // The object is added as given. It was cast to Channel above, so a non-Channel
