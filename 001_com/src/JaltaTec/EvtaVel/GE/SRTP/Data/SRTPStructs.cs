@@ -636,6 +636,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP.Data
                            && a.RunSwitchOn == b.RunSwitchOn
                            && a.OemProtectedBit == b.OemProtectedBit
                            && a.ProgramChanged == b.ProgramChanged
+                           && a.CurrentPlcMode == b.CurrentPlcMode
                            )
                         {
                             return true;
