@@ -182,7 +182,7 @@ namespace JaltaTec.EvtaVel
 			if (_owner == null) {throw new NullReferenceException( "Device Parent is null. Unable to scan items.");}
 			if (Items.Count < 1) {return;}
 			List<Item> items = new List<Item>();
-			foreach( Item item in this.Items ) { if (item.Active) { items.Add( item ); } else { item.MarkInactive(); } }
+			lock (_itemList) { foreach( Item item in this.Items ) { if (item.Active) { items.Add( item ); } else { item.MarkInactive(); } } }
 			// Returns before calling the device when no item is active, so the device is never
 			// asked to read an empty list.
 			if (items.Count == 0) {return;}
@@ -199,6 +199,7 @@ namespace JaltaTec.EvtaVel
             _scanner = new ScanWorker(this);
             _theScanner = new Thread(new ThreadStart(_scanner.Run));
             _theScanner.Name = _label;
+            _theScanner.IsBackground = true;
             _scanner.Start(_theScanner);
             // Enabled is set after Start, so the thread can already be running before the flag is
             // copied.
@@ -381,10 +382,13 @@ namespace JaltaTec.EvtaVel
 			public void Insert( int index, Item item )
 			{
 				if (item == null) { throw new ArgumentNullException( "item", "Null passed to ItemCollection::Insert." ); }
-				if (index < 0 || index > InnerList.Count) { throw new ArgumentOutOfRangeException( "index" ); }
-				if (item.Parent != null) { item.Parent._itemList.Remove( item ); }
-				item.Parent = _owner;
-				InnerList.Insert( index, item );
+				lock (InnerList)
+				{
+					if (index < 0 || index > InnerList.Count) { throw new ArgumentOutOfRangeException( "index" ); }
+					if (item.Parent != null) { item.Parent._itemList.Remove( item ); }
+					item.Parent = _owner;
+					InnerList.Insert( index, item );
+				}
 			}
 
 
@@ -396,10 +400,13 @@ namespace JaltaTec.EvtaVel
 
 			public void RemoveAt( int index )
 			{
-				if (index < 0 || index >= InnerList.Count) { throw new ArgumentOutOfRangeException( "index" ); }
-				Item item = (Item)InnerList[index];
-				InnerList.RemoveAt( index );
-				item.Parent = null;
+				lock (InnerList)
+				{
+					if (index < 0 || index >= InnerList.Count) { throw new ArgumentOutOfRangeException( "index" ); }
+					Item item = (Item)InnerList[index];
+					InnerList.RemoveAt( index );
+					item.Parent = null;
+				}
 			}
 
 			#region IList Members
