@@ -56,8 +56,8 @@ namespace JaltaTec.EvtaVel.MB.Client
             // add each serialized item into its collection
             for (Int32 x = 0; x < itemCount; ++x)
             {
-                // Items are read as "_item0" and onward. Like the device's groups, the stored
-                // count includes nulls while the keys skip them.
+                // Items are read as "_item0" and onward. The stored count matches the keys,
+                // which skip null items.
                 Item itemOn = (Item)info.GetValue("_item" + x.ToString(), typeof(Item));
                 // Items is created on first use, so deserialized items go into a collection owned
                 // by this group.
@@ -88,10 +88,6 @@ namespace JaltaTec.EvtaVel.MB.Client
             info.AddValue("UpdateRate", _updateRate);
             info.AddValue("Tag", _tag);
 
-            // A null item makes this count higher than the number of "_item" keys written, and
-            // loading then throws on the missing key.
-            info.AddValue("_itemCount", Items.Count);
-
             Int32 x = 0;
             foreach (Item m in Items)
             {
@@ -101,6 +97,9 @@ namespace JaltaTec.EvtaVel.MB.Client
                     x++;
                 }
             }
+
+            // The count matches the number of "_item" keys written; null items are skipped.
+            info.AddValue("_itemCount", x);
         }
     }
 }
