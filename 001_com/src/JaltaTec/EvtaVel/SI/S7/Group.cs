@@ -63,9 +63,8 @@ namespace JaltaTec.EvtaVel.SI.S7
             info.AddValue("Active", _active);
             info.AddValue("UpdateRate", _updateRate);
             info.AddValue("Tag", _tag);
-            // The count is written before the loop. The loop numbers its keys with its own
+            // The count is written after the loop. The loop numbers its keys with its own
             // counter, so keys stay consecutive from "Item0".
-            info.AddValue("ItemCount", Items.Count);
             int cnt = 0;
             foreach (Item item in Items)
             {
@@ -75,6 +74,7 @@ namespace JaltaTec.EvtaVel.SI.S7
                 info.AddValue("Item" + cnt, item, typeof(Item));
                 ++cnt;
             }
+            info.AddValue("ItemCount", cnt);
         }
         #endregion
     }
