@@ -56,12 +56,12 @@ namespace JaltaTec.EvtaVel
 					index += 2;
 					break;
 				case 1:
-					value = BitConverter.ToUInt16(path, index + 1);
-					index += 3;
+					value = BitConverter.ToUInt16(path, index + 2);
+					index += 4;
 					break;
 				case 2:
-					value = BitConverter.ToUInt32(path, index + 1);
-					index += 5;
+					value = BitConverter.ToUInt32(path, index + 2);
+					index += 6;
 					break;
 				default:
 					throw new ApplicationException("Cannot decode logical segment in path");
