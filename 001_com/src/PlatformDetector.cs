@@ -109,7 +109,7 @@ internal static class PlatformDetector
         {
             // A name made only of the path separator maps to a fixed name instead of becoming a
             // lone "-".
-            if (fileOrDirName == Path.PathSeparator.ToString())
+            if (fileOrDirName == Path.DirectorySeparatorChar.ToString())
             {
                 return ResourceStrings2.Lookup(90236);
             }
@@ -117,8 +117,8 @@ internal static class PlatformDetector
             fName = ResourceStrings2.Lookup(90236) + fName;
         }
 
-        // Path.PathSeparator is the list separator (';' or ':'), not the directory separator.
-        fName = fName.Replace(Path.PathSeparator,'-');
+        // Path.DirectorySeparatorChar is the directory separator, not the list separator.
+        fName = fName.Replace(Path.DirectorySeparatorChar,'-');
 
         return fName;
     }
