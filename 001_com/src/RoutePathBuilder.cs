@@ -94,7 +94,7 @@ internal class RoutePathBuilder
                 else if (tinfo.IsBoolArray)
                     arrayix = subix;
                 else
-                    arrayix = tv.Dim1Index + subix;
+                    arrayix = tv.Dim1Index + ((period == -1 || tname.IndexOf('[', period + 1) == -1) ? subix : 0);
                 // Index segments use the smallest form: one byte up to 255, a padded 16-bit value
                 // up to 65535, else a padded 32-bit value, low byte first.
                 if (arrayix <= 0xFF)
