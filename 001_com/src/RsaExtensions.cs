@@ -50,12 +50,12 @@ internal static class RsaExtensions
         return string.Format(ResourceStrings2.Lookup(100342),
         Convert.ToBase64String(rsaParameters.Modulus),
         Convert.ToBase64String(rsaParameters.Exponent),
-        Convert.ToBase64String(rsaParameters.P),
-        Convert.ToBase64String(rsaParameters.Q),
-        Convert.ToBase64String(rsaParameters.DP),
-        Convert.ToBase64String(rsaParameters.DQ),
-        Convert.ToBase64String(rsaParameters.InverseQ),
-        Convert.ToBase64String(rsaParameters.D)
+        Convert.ToBase64String(rsaParameters.P ?? new byte[0]),
+        Convert.ToBase64String(rsaParameters.Q ?? new byte[0]),
+        Convert.ToBase64String(rsaParameters.DP ?? new byte[0]),
+        Convert.ToBase64String(rsaParameters.DQ ?? new byte[0]),
+        Convert.ToBase64String(rsaParameters.InverseQ ?? new byte[0]),
+        Convert.ToBase64String(rsaParameters.D ?? new byte[0])
         ); // return string.Format
     }
 }
