@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Security.Permissions;
 using System.Text;
@@ -142,20 +145,36 @@ internal class ShellCommand
         using (Process p = Process.Start(startInfo))
         using (StreamReader output = p.StandardOutput)
         {
+            Task<string> outputTask = output.ReadToEndAsync();
+            Task<string> errorTask = p.StandardError.ReadToEndAsync();
+
             // TimeoutSeconds is converted to milliseconds, e.g. 5 becomes 5000. Zero or negative
             // waits without limit.
             if (protectedTimeoutSeconds > 0)
             {
-                p.WaitForExit(protectedTimeoutSeconds * 1000);
+                if (!p.WaitForExit(protectedTimeoutSeconds * 1000))
+                {
+                    try
+                    {
+                        p.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                    catch (Win32Exception)
+                    {
+                    }
+                    p.WaitForExit();
+                }
             }
             else
             {
                 p.WaitForExit();
             }
 
-            // Only stdout is read here. stderr is redirected but never read, so StandardError
-            // keeps its previous value.
-            protectedStdOutput = output.ReadToEnd();
+            // stdout and stderr are read concurrently while the process runs.
+            protectedStdOutput = outputTask.Result;
+            protectedStdError = errorTask.Result;
 
         }
     }
@@ -230,8 +249,7 @@ internal class ShellCommand
     }
 
     /// <summary>
-    /// Unknown yields the entry assembly location (a file path, not a directory). Any other kind
-    /// yields an empty list.
+    /// Unknown yields the directory of the entry assembly. Any other kind yields an empty list.
     /// </summary>
     internal static List<string> BuildSearchPaths(SearchPathKind platform)
     {
@@ -239,7 +257,7 @@ internal class ShellCommand
         switch (platform)
         {
             case SearchPathKind.Unknown:
-                LIST.Add(System.Reflection.Assembly.GetEntryAssembly().Location);
+                LIST.Add(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location));
                 break;
             case SearchPathKind.Unix:
                 LIST.Add(ResourceStrings2.Lookup(90259));
