@@ -64,9 +64,9 @@ internal class TagAddress2
         isIndirect = false;
         if (colonIndex != -1 && dotIndex != -1 && slashIndex != -1)
         {
-            // The result of ToUpper is discarded, so the comparisons below see the tag in its
+            // The tag is upper-cased first, so the comparisons below do not depend on its
             // original case.
-            tag.ToUpper();
+            tag = tag.ToUpper();
             isWord = false;
             hasSubElement = true;
             isIndirect = true;
@@ -126,7 +126,7 @@ internal class TagAddress2
         }
         else if (colonIndex != -1 && dotIndex != -1)
         {
-            tag.ToUpper();
+            tag = tag.ToUpper();
             hasSubElement = true;
             isIndirect = false;
             fileDesignator = tag.Substring(0, colonIndex);
@@ -135,7 +135,7 @@ internal class TagAddress2
         }
         else if (colonIndex != -1 && slashIndex != -1)
         {
-            tag.ToUpper();
+            tag = tag.ToUpper();
             isWord = true;
             hasSubElement = false;
             isIndirect = true;
@@ -211,7 +211,7 @@ internal class TagAddress2
         }
         else if (colonIndex != -1)
         {
-            tag.ToUpper();
+            tag = tag.ToUpper();
             isWord = true;
             hasSubElement = false;
             isIndirect = false;
@@ -221,7 +221,7 @@ internal class TagAddress2
         }
         else if (slashIndex != -1)
         {
-            tag.ToUpper();
+            tag = tag.ToUpper();
             isWord = true;
             hasSubElement = false;
             isIndirect = true;
