@@ -139,11 +139,10 @@ internal class TcpTransport : IDisposable
                 Socket socket = this.socketClient.Client;
                 // Poll reports a socket readable when data is waiting or when the connection has
                 // been closed or reset. With nothing to read, only the second case is left, so the
-                // zero-byte Send probes it. Any exception from that probe makes this method return
-                // false.
+                // method returns false, as it does for any exception from the poll.
                 if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
                 {
-                    socket.Send(new byte[0], 0, SocketFlags.None);
+                    return false;
                 }
                 return true;
             }
@@ -278,7 +277,7 @@ internal class TcpTransport : IDisposable
                 {
                     // This retry runs inside the catch block, so its exceptions leave the method
                     // directly, without the Close and wrapping done by the catch below.
-                    if (ex.ErrorCode == 10056)
+                    if (ex.SocketErrorCode == SocketError.IsConnected)
                     {
                         //Completed the connect operation so socket seems to be already connected, so close and restart
                         Close();
@@ -297,7 +296,11 @@ internal class TcpTransport : IDisposable
                             throw new ChannelException(new ChannelEventArgs(socketException.Message), socketException);
                         }
                     }
-                    // else ignore all other socket exceptions
+                    else
+                    {
+                        Close();
+                        throw new ChannelException(new ChannelEventArgs(ex.Message), ex);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -372,6 +375,8 @@ internal class TcpTransport : IDisposable
                             SocketException socketException = new SocketException(TimeoutErrorCode);
                             throw new ChannelException(new ChannelEventArgs(socketException.Message), socketException);
                         }
+
+                        await connect.ConfigureAwait(false);
 
                         this.ipEndPoint = ipEndPoint; // If connection is successful we set the endpoint
 
@@ -473,6 +478,8 @@ internal class TcpTransport : IDisposable
                     Close();
                     throw new ChannelException(new ChannelEventArgs(new SocketException(TimeoutErrorCode)));
                 }
+
+                await write.ConfigureAwait(false);
             }
             catch (ObjectDisposedException e)
             {
