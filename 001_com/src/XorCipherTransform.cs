@@ -17,15 +17,15 @@ internal sealed class XorCipherTransform : SymmetricAlgorithm, ICryptoTransform 
 
 	public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
 	{
-		rgbKey.CopyTo(this.Key, 0);
-		rgbIV.CopyTo(this.IV, 0);
+		this.Key = rgbKey;
+		this.IV = rgbIV;
 		return this;
 	}
 
 	public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
 	{
-		rgbKey.CopyTo(this.Key, 0);
-		rgbIV.CopyTo(this.IV, 0);
+		this.Key = rgbKey;
+		this.IV = rgbIV;
 		return this;
 	}
 
