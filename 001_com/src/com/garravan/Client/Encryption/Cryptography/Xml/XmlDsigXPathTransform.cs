@@ -159,7 +159,7 @@ namespace com.garravan.Client.Encryption.Cryptography.Xml {
                 // Walks every descendant node, attribute and namespace node of the document. Each
                 // one is tested against the combined expression.
                 XPathNodeIterator intersectIterator = navigator.Select(".//. | .//@* | .//namespace::*");
-                XPathExpression expr = navigator.Compile("(" + mXPathExpression + ") | (.//. | .//@* | .//namespace::*)");
+                XPathExpression expr = navigator.Compile("boolean(" + mXPathExpression + ")");
                 expr.SetContext(mNsm);
 
                 while (intersectIterator.MoveNext()) {
@@ -172,7 +172,8 @@ namespace com.garravan.Client.Encryption.Cryptography.Xml {
                 XPathNodeIterator subtractIterator = navigator.Select(".//node() | .//@* | .//namespace::*");
                 while (subtractIterator.MoveNext()) {
                     XmlNode currentNode = ((IHasXmlNode)subtractIterator.Current).GetNode();
-                    xmlNodeList.Add(currentNode);
+                    if ((bool)subtractIterator.Current.Evaluate(expr) && !xmlNodeList.Contains(currentNode))
+                        xmlNodeList.Add(currentNode);
                 }
 
             }
