@@ -26,12 +26,12 @@ namespace com.garravan.Client.Encryption.Cryptography.Xml {
         }
 
         /// <summary>
-        /// Sets a different Algorithm URI and turns on comment retention when node lists or
+        /// Keeps the XSLT Algorithm URI and turns on comment retention when node lists or
         /// documents are serialized in LoadInput.
         /// </summary>
         public XmlDsigXsltTransform(bool includeComments) {
             mIncludeCommentsInOutput = includeComments;
-            Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments";
+            Algorithm = "http://www.w3.org/TR/1999/REC-xslt-19991116";
         }
 
         public override Type[] InputTypes {
