@@ -73,10 +73,10 @@ namespace com.garravan.Client.Utils
                 return;
             }
 
-            // Every "T" is stripped so an ISO 8601 stamp such as 2024-05-01T13:45:00 parses as
-            // "2024-05-0113:45:00"; parsing uses the current culture, and any failure yields
+            // An ISO 8601 stamp such as 2024-05-01T13:45:00 is parsed with its "T" separator kept;
+            // parsing uses the current culture, and any failure yields
             // DateTime.MinValue.
-            if (!DateTime.TryParse(node.InnerText.Replace("T", string.Empty), out value))
+            if (!DateTime.TryParse(node.InnerText, out value))
                 value = DateTime.MinValue;
         }
 
@@ -87,9 +87,9 @@ namespace com.garravan.Client.Utils
             XmlHelper.GetNodeValue(xml, xpath, ref valueStr);
 
             DateTime dateTime = DateTime.MinValue;
-            // Same "T" stripping as the plain DateTime reader; a missing node gives an empty
+            // Parsed the same way as the plain DateTime reader; a missing node gives an empty
             // string, which fails to parse and ends as DateTime.MinValue.
-            if (DateTime.TryParse(valueStr.Replace("T", string.Empty), out dateTime))
+            if (DateTime.TryParse(valueStr, out dateTime))
             {
                 // ToLocalTime treats an Unspecified kind as UTC, so a stamp without an offset is
                 // shifted by the machine's UTC offset.
@@ -172,7 +172,7 @@ namespace com.garravan.Client.Utils
         public static XmlElement AddNewElement(ref XmlDocument xml, string tagName, DateTime value)
         {
             // Writes local wall-clock time with no offset or fractional seconds, e.g.
-            // 2024-05-01T13:45:00; the "T" is what the date readers strip again.
+            // 2024-05-01T13:45:00; the date readers parse this form back, "T" included.
             return XmlHelper.AddNewElement(ref xml, tagName, value.ToString("yyyy-MM-dd") + "T" +
                                                              value.ToString("HH:mm:ss"));
         }
