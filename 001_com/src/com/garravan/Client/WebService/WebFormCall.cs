@@ -159,11 +159,11 @@ namespace com.garravan.Client.WebService
 					try
 					{
 						if (Method == WebFormCallHttpMethod.Get)
-							httpResponse = webClient.GetAsync(callUrl).Result;
+							httpResponse = webClient.GetAsync(callUrl).GetAwaiter().GetResult();
 						else
 						{
 							StringContent content = new StringContent(ParameterValues, ContentEncoding, ContentType);
-							httpResponse = webClient.PostAsync(callUrl, content).Result;
+							httpResponse = webClient.PostAsync(callUrl, content).GetAwaiter().GetResult();
 						}
 						httpResponse.EnsureSuccessStatusCode();
 						ParseResponse(httpResponse);
