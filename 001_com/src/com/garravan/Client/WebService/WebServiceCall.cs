@@ -323,7 +323,7 @@ namespace com.garravan.Client.WebService
         /// <returns>True if the node passes validation, else viceversa.</returns>
         public virtual bool ValidateWebServiceResponseFormat(XmlNode response)
         {
-            XmlNode resultNode = response.SelectSingleNode("XmlResult");
+            XmlNode resultNode = ((response as XmlDocument)?.DocumentElement ?? response).SelectSingleNode("XmlResult");
             //it must have the XmlResult element
             if (resultNode == null || string.IsNullOrEmpty(resultNode.InnerText))
             {
@@ -381,7 +381,7 @@ namespace com.garravan.Client.WebService
                 else
                 {
                     //switch to SSL and try again
-                    WebServiceClient.Url = "https://" + WebServiceClient.Url.Substring(8);
+                    WebServiceClient.Url = "https://" + WebServiceClient.Url.Substring(7);
                     try
                     {
                         response = CallWebService(xml);
@@ -601,6 +601,8 @@ namespace com.garravan.Client.WebService
                         }
                     }
                     httpHandler.DefaultProxyCredentials = Credentials;
+                    if (Credentials != null)
+                        httpHandler.Credentials = Credentials;
                 }
                 catch (Exception ex)
                 {
