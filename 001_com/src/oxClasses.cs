@@ -660,9 +660,8 @@ internal class ColumnDefinition : LockableBase
 	internal ColumnDefinition(System.Xml.XmlNode Node)
 	{
 		XmlHelper.ReadInt( Node, ResourceStrings2.Lookup(104723), ref ordinal);
-		// The key is read as inner XML, not text, so any markup inside the element is kept as a
-		// string.
-		XmlHelper.ReadInnerXml(Node, ResourceStrings2.Lookup(104626), ref key);
+		// The key is read as text, like the other string fields.
+		XmlHelper.ReadText(Node, ResourceStrings2.Lookup(104626), ref key, true);
 		XmlHelper.ReadText(Node, ResourceStrings2.Lookup(104548), ref title, true);
 		XmlHelper.ReadText(Node, ResourceStrings2.Lookup(104502), ref format, true);
 		XmlHelper.ReadText(Node, ResourceStrings2.Lookup(106377), ref width, true);
@@ -824,8 +823,8 @@ internal class ColumnDefinition : LockableBase
 
 		if (!string.IsNullOrEmpty(Key))
 		{
-			// The key is written back with AppendElement, so markup that was kept as inner XML
-			// when read is written here as element text.
+			// The key is written back with AppendElement as element text, matching how it is
+			// read.
 			XmlHelper.AppendElement(ref rc, ResourceStrings2.Lookup(99861), Key);
 		}
 
