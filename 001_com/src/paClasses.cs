@@ -614,7 +614,7 @@ internal class Threshold : LockableBase
 
 		if(Limit > 0)
 		{
-			XmlHelper.AppendElement(ref X, ResourceStrings2.Lookup(87439), Label);
+			XmlHelper.AppendIntElement(ref X, ResourceStrings2.Lookup(87638), Limit);
 		}
 
 		if(!(string.IsNullOrEmpty(Label)))
