@@ -166,11 +166,11 @@ internal abstract class HttpRequestBase
                 try
                 {
                     if (Method == HttpMethod.Get)
-                        response = client.GetAsync(requestUrl).Result;
+                        response = client.GetAsync(requestUrl).GetAwaiter().GetResult();
                     else
                     {
                         var content = new StringContent(EncodedParameters, Encoding, Strings.GetString(235));
-                        response = client.PostAsync(requestUrl, content).Result;
+                        response = client.PostAsync(requestUrl, content).GetAwaiter().GetResult();
                     }
 
                     response.EnsureSuccessStatusCode();
