@@ -144,6 +144,7 @@ internal class HttpTransportBase {
 				}
 
 				handler.DefaultProxyCredentials = Credentials;
+				if (Credentials != null && !UseDefaultCredentials) handler.Credentials = Credentials;
 			} catch (Exception ex) {
 				return new OperationResult(false, ex, null);
 			}
