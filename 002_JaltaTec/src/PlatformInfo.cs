@@ -137,7 +137,7 @@ internal static class PlatformInfo
 		if (PlatformInfo.Platform != OsPlatform.Windows)
 		{
 			// A name that is only the path separator maps straight to the prefix string alone.
-			if (strSkip == System.IO.Path.PathSeparator.ToString())
+			if (strSkip == System.IO.Path.DirectorySeparatorChar.ToString())
 			{
 				return Strings.GetString(53606);
 			}
@@ -145,7 +145,7 @@ internal static class PlatformInfo
 			strFName = Strings.GetString(53606) + strFName;
 		}
 
-		strFName = strFName.Replace(System.IO.Path.PathSeparator, '-');
+		strFName = strFName.Replace(System.IO.Path.DirectorySeparatorChar, '-');
 		return strFName;
 	}
 
