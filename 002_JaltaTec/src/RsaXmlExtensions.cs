@@ -34,8 +34,12 @@ internal static class RsaXmlExtensions {
         RSAParameters parameters = key.ExportParameters(includePrivateParameters);
         return string.Format(Strings.GetString(47696),
           Convert.ToBase64String(parameters.Modulus), Convert.ToBase64String(parameters.Exponent),
-          Convert.ToBase64String(parameters.P), Convert.ToBase64String(parameters.Q),
-          Convert.ToBase64String(parameters.DP), Convert.ToBase64String(parameters.DQ),
-          Convert.ToBase64String(parameters.InverseQ), Convert.ToBase64String(parameters.D));
+          ToBase64OrEmpty(parameters.P), ToBase64OrEmpty(parameters.Q),
+          ToBase64OrEmpty(parameters.DP), ToBase64OrEmpty(parameters.DQ),
+          ToBase64OrEmpty(parameters.InverseQ), ToBase64OrEmpty(parameters.D));
+    }
+
+    private static string ToBase64OrEmpty(byte[] data) {
+        return data == null ? string.Empty : Convert.ToBase64String(data);
     }
 }
