@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Security;
@@ -135,17 +136,21 @@ internal class ShellCommand
 		psiShell.WindowStyle = ProcessWindowStyle.Hidden;
 		psiShell.CreateNoWindow = true;
 
-		// Only standard output is read; standard error is redirected but never drained, so a child
-		// that fills the error pipe can block.
+		// Standard output and standard error are both read while the child runs, so neither
+		// pipe can fill and block it.
 		using (Process pChk = Process.Start(psiShell))
 		using (StreamReader srErr = pChk.StandardOutput)
 		{
-			// With a timeout the wait may end while the process still runs; ReadToEnd below then
-			// blocks until the child closes its output.
+			Task<string> tOut = srErr.ReadToEndAsync();
+			Task<string> tErr = pChk.StandardError.ReadToEndAsync();
+			bool blnExited = true;
+
+			// With a timeout the wait may end while the process still runs; the output is then
+			// left empty rather than blocking.
 			if (timeoutSeconds > 0)
 			{
 				// stop waiting if the processing time exceeds the max
-				pChk.WaitForExit(timeoutSeconds * 1000);
+				blnExited = pChk.WaitForExit(timeoutSeconds * 1000);
 			}
 			else
 			{
@@ -153,9 +158,10 @@ internal class ShellCommand
 				pChk.WaitForExit();
 			}
 
-			// Reading after the wait can deadlock if the child fills the output pipe before
-			// exiting.
-			output = srErr.ReadToEnd();
+			// The streams were drained during the wait, so their results are complete once the
+			// child has exited.
+			output = blnExited ? tOut.Result : "";
+			errorOutput = blnExited ? tErr.Result : "";
 			return;
 		}
 	}
@@ -239,9 +245,8 @@ internal class ShellCommand
 		switch (oLocation)
 		{
 			case CommandKind.CurrentAssemblyLocation: // current assembly location
-				// Location is the assembly file path, not its directory, so Path.Combine builds a
-				// path beneath the file.
-				strSearchLocations.Add(Assembly.GetEntryAssembly().Location);
+				// Location is the assembly file path, so its directory is used.
+				strSearchLocations.Add(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
 				break;
 
 			case CommandKind.CurrentWorkingDirectory: // execution directory
