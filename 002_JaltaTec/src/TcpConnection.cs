@@ -162,6 +162,9 @@ internal class TcpConnection : IDisposable
         // no-op.
         if (IsConnected())
             return;
+        // A socket that exists but is not connected is stale and is closed before reconnecting.
+        if (HasSocket())
+            Disconnect();
         // 4-19-2006: If the socket is not valid, create a new socket object.
         if (!HasSocket())
         {
@@ -256,10 +259,12 @@ internal class TcpConnection : IDisposable
             var resultTask = await Task.WhenAny(connectTask, timeoutTask).Unwrap().ConfigureAwait(false);
 
             // Assign the result to the _TcpClient member variable.
+            if (_TcpClient != null)
+                _TcpClient.Dispose();
             _TcpClient = resultTask;
 
-            // The client created at the top of the method is replaced by the race result and is
-            // not disposed here.
+            // The client created at the top of the method is replaced by the race result and was
+            // disposed just before the assignment.
             if (_TcpClient == null)
             {
                 // On timeout the attempt may still complete later, so the temporary client is
