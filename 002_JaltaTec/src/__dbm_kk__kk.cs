@@ -505,15 +505,15 @@ internal class SeverityEntry : EditableBase
     }
 
     /// <summary>
-    /// A positive Severity adds the Detail text under the same element name that the Detail check
-    /// below also uses. The Severity number itself is not written here.
+    /// A positive Severity is written as a number under the element name that the XML constructor
+    /// reads it from. The Detail text is written only when it is non-empty.
     /// </summary>
     internal virtual System.Xml.XmlDocument ToXml()
     {
         System.Xml.XmlDocument xndDoc = XmlHelper.CreateDocument(Strings.GetString(38152));
 
         if (Severity > 0)
-            XmlHelper.AddElement(ref xndDoc, Strings.GetString(38175), Detail);
+            XmlHelper.AddIntElement(ref xndDoc, Strings.GetString(38276), Severity);
 
         if (!string.IsNullOrEmpty(Detail))
             XmlHelper.AddElement(ref xndDoc, Strings.GetString(38175), Detail);
