@@ -189,7 +189,6 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 		{
 			base.GetObjectData(info, context);
 			int i = 0;
-			info.AddValue("groupInfo_Count", this._groupList.Count);
 			foreach (Group group in this._groupList)
 			{
 				if (group != null)
@@ -198,6 +197,7 @@ namespace JaltaTec.EvtaVel.AB.Legacy
 					i++;
 				}
 			}
+			info.AddValue("groupInfo_Count", i);
 			info.AddValue("Model", _model, typeof(Model));
 		}
 	}

@@ -29,8 +29,7 @@ namespace JaltaTec.EvtaVel.AB.Logix
         /// </summary>
         protected Group(SerializationInfo info, StreamingContext context) : base(info, context)
         {
-            // Items_Count counts null entries too, while only non-null items are stored, so a
-            // collection holding nulls cannot be read back.
+            // Items_Count counts only the non-null items, which are the ones stored.
             int itemsCount = info.GetInt32("Items_Count");
             for (int i = 0; i < itemsCount; i++)
             {
@@ -59,10 +58,6 @@ namespace JaltaTec.EvtaVel.AB.Logix
             info.AddValue("Active", this._active);
             info.AddValue("UpdateRate", this._updateRate);
             info.AddValue("Tag", this._tag);
-            // Written before the loop, and nulls are skipped there, so this count can exceed the
-            // number of keys written.
-            info.AddValue("Items_Count", this.Items.Count);
-
             int i = 0;
             foreach (Item item in this.Items)
             {
@@ -74,6 +69,8 @@ namespace JaltaTec.EvtaVel.AB.Logix
                     i++;
                 }
             }
+            // Written after the loop, so it counts only the non-null items given keys there.
+            info.AddValue("Items_Count", i);
         }
     }
 }

@@ -689,10 +689,9 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 			info.AddValue("_timeoutConnect", this._timeoutConnect);
 			info.AddValue("_timeoutTransaction", this._timeoutTransaction);
 			info.AddValue("_tag", this._tag);
-			// Nulls are skipped, so j can end up below the stored count. The deserializing
-			// constructor then asks for "g"+j keys that do not exist and throws.
+			// Nulls are skipped, so the count written after the loop is j, the number of "g"+j
+			// keys.
 			int j = 0;
-			info.AddValue("_groupList.Count", this._groupList.Count);
 			foreach (Group g in this._groupList)
 			{
 				if (g != null)
@@ -701,6 +700,7 @@ namespace JaltaTec.EvtaVel.GE.SRTP
 					j++;
 				}
 			}
+			info.AddValue("_groupList.Count", j);
 			// The model is stored under its runtime type; the constructor below reads it back
 			// using the field's default value's type.
 			info.AddValue("_model", this._model, this._model.GetType());

@@ -120,8 +120,8 @@ namespace JaltaTec.EvtaVel.MB.Client
         protected Device(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // Must match the count written by GetObjectData, which counts null groups as well. A
-            // null in the list leaves a key missing, and GetValue then throws.
+            // Must match the count written by GetObjectData, which counts only the non-null
+            // groups it stores.
             Int32 groupCount = info.GetInt32("_groupCount");
 
             for (Int32 x = 0; x < groupCount; ++x)
@@ -904,10 +904,6 @@ namespace JaltaTec.EvtaVel.MB.Client
             // serialize group items
             Int32 x = 0;
 
-            // Writes the full list count, nulls included, but the keys below skip nulls. The count
-            // and the keys only agree when no group is null.
-            info.AddValue("_groupCount", _groupList.Count);
-
             foreach (Group g in _groupList)
             {
                 if (g != null)
@@ -916,6 +912,8 @@ namespace JaltaTec.EvtaVel.MB.Client
                     x++;
                 }
             }
+            // Written after the loop, so it matches the "_group" keys, which skip null groups.
+            info.AddValue("_groupCount", x);
 
 
             info.AddValue("_addressType", _addressType, _addressType.GetType());

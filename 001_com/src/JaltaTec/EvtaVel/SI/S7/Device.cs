@@ -654,14 +654,14 @@ namespace JaltaTec.EvtaVel.SI.S7
       info.AddValue(ResourceStrings2.Lookup(27789), this._timeoutTransaction);
       info.AddValue(ResourceStrings2.Lookup(25503), this._tag);
       int index = 0;
-      // The count written is the full list size, but null groups are skipped and indexes stay
-      // dense. With a null present, fewer group keys exist than the count.
-      info.AddValue(ResourceStrings2.Lookup(25388), this._groupList.Count);
+      // Null groups are skipped and indexes stay dense; the count written after the loop matches
+      // them.
       foreach (Group group in this._groupList)
       {
         if (group != null)
           info.AddValue(ResourceStrings2.Lookup(25333) + index++, (object) group, typeof (Group));
       }
+      info.AddValue(ResourceStrings2.Lookup(25388), index);
       info.AddValue(ResourceStrings2.Lookup(25227), (object) this.model, typeof (Model));
       info.AddValue(ResourceStrings2.Lookup(25217), (object) this.link, typeof (LinkType));
     }
