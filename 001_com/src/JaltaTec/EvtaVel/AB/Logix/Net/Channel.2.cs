@@ -178,6 +178,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 }
                                 aDevice.FireError(ex.SourceArgs);
                                 returnVal = false;
+                                batchStart = currentOffset;
                                 break;
                             }
                             catch (ItemException ex)
@@ -190,6 +191,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 }
                                 tag.RaiseError(errorEventArgs, IsDisposed);
                                 returnVal = false;
+                                batchStart = currentOffset;
                                 break;
                             }
                             catch (Exception ex)
@@ -202,6 +204,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 }
                                 tag.RaiseError(errorEventArgs, IsDisposed);
                                 returnVal = false;
+                                batchStart = currentOffset;
                                 break;
                             }
                             finally
@@ -259,7 +262,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                     aItems[index].MarkBad();
                                 }
                                 returnVal = false;
-                                break;
+                                return returnVal;
                             }
                             // The reply cannot describe more items than remain from batchStart. A
                             // larger count would index past aItems, so it is treated as a framing
@@ -797,6 +800,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 }
                                 aDevice.FireError(ex.SourceArgs);
                                 shouldReturn = false;
+                                batchStart = currentOffset;
                                 break;
                             }
                             catch (ItemException ex)
@@ -809,6 +813,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 }
                                 tag.RaiseError(errorEventArgs, IsDisposed);
                                 shouldReturn = false;
+                                batchStart = currentOffset;
                                 break;
                             }
                             catch (Exception ex)
@@ -821,6 +826,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 }
                                 tag.RaiseError(errorEventArgs, IsDisposed);
                                 shouldReturn = false;
+                                batchStart = currentOffset;
                                 break;
                             }
                             finally
@@ -868,7 +874,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                     aItems[index].MarkBad();
                                 }
                                 shouldReturn = false;
-                                break;
+                                return shouldReturn;
                             }
                             if (cip_packet.ItemCount > aItems.Count - batchStart)
                             {

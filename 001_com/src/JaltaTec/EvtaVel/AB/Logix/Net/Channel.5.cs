@@ -185,6 +185,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
               }
               currentItem.RaiseError(itemArgs, this.IsDisposed);
               keepReading = false;
+              responseStartIndex = groupStartIndex;
               break;
             }
             catch (Exception ex)
@@ -197,6 +198,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
               }
               currentItem.RaiseError(errorArgs, this.IsDisposed);
               keepReading = false;
+              responseStartIndex = groupStartIndex;
               break;
             }
           }
