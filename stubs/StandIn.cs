@@ -50,6 +50,12 @@ public abstract class StandIn : IDisposable
         return true;
     }
 
+    /// <summary>Closes the connections served so far and goes on listening, as a device that drops its clients does.</summary>
+    public void DropClients()
+    {
+        lock (clients) { foreach (TcpClient c in clients) c.Close(); clients.Clear(); }
+    }
+
     public void Dispose()
     {
         disposed = true;

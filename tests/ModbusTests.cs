@@ -42,6 +42,24 @@ public class ModbusTests
         Assert.Equal(Quality.GOOD, item.Quality);
     }
 
+    [Fact]
+    public void AReadAfterThePlcDroppedTheConnectionConnectsAgain()
+    {
+        using var server = new ModbusStandIn(0);
+        Channel channel = NewChannel();
+        Device device = NewDevice(server);
+        var item = new Item("hr", "1", 1, TagType.HOLDING_REGISTER, DataType.Int16);
+        Read(channel, item, device);
+
+        server.DropClients();
+        server.HoldingRegisters[0] = 7;
+        Thread.Sleep(100);
+        Read(channel, item, device);
+
+        Assert.Equal(Quality.GOOD, item.Quality);
+        Assert.Equal(new object[] { (short)7 }, item.Values);
+    }
+
     [Theory]
     [InlineData(AddressType.MODICON_5_DIGIT, "40011")]
     [InlineData(AddressType.MODICON_6_DIGIT, "400011")]
