@@ -6,7 +6,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 {
 	/// <summary>
 	/// The request/reply exchange on the socket, the route and Forward Open encoders, the type
-	/// mapping of discovered tags, and the synchronous forms of the route methods (Channel.3/.4).
+	/// mapping of discovered tags, and the synchronous forms of the route methods (Channel.RouteAndSingleReads.cs, Channel.RouteSetup.cs).
 	/// </summary>
 	public partial class Channel : JaltaTec.EvtaVel.Channel
 	{

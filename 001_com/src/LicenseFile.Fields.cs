@@ -1,6 +1,6 @@
 using System;
 
-// The other half of LicenseFile: its fields, constructor and key material (twin: 002 ProtectedPayloadCodec.cs/.2.cs).
+// The other half of LicenseFile: its fields, constructor and key material (twin: 002 ProtectedPayloadCodec.cs/.KeyMaterial.cs).
 internal partial class LicenseFile
 {
 	private byte[] fxc;
