@@ -27,7 +27,7 @@ internal class ItemRequest : ByteWriterBase
     /// Controller name (system tag "@@@CONTROLLER_NAME@@@"): Get_Attributes_All of the controller
     /// object, class 0x64 instance 1.
     /// </summary>
-    internal void dlf()
+    internal void setControllerNameData()
     {
         WriteBytes(new byte[] { 0x01, 0x02, 0x20, 0x64, 0x24, 0x01 });
     }
@@ -35,7 +35,7 @@ internal class ItemRequest : ByteWriterBase
     /// <summary>
     /// CPU_INFO (system tag "@@@CPU_INFO@@@"): Get_Attributes_All of the identity object.
     /// </summary>
-    internal void dle()
+    internal void setCpuInfoData()
     {
         WriteBytes(new byte[] { 0x01, 0x02, 0x20, 0x01, 0x24, 0x01 });
     }
@@ -43,7 +43,7 @@ internal class ItemRequest : ByteWriterBase
     /// <summary>
     /// Read Tag Fragmented (0x52) of count elements starting at a byte offset.
     /// </summary>
-    internal void dll(int offset, int count)
+    internal void setCountedFragmentData(int offset, int count)
     {
         WriteByte(0x52);
         WriteBytes(new RoutePathBuilder(tag).ToBytes());

@@ -61,33 +61,33 @@ namespace JaltaTec.EvtaVel
 			AppendBytes((uint)0);				// interface handle
 			AppendBytes((ushort)0);				// timeout
 			byte[] message = request.GetBytes();
-			PathWriter data = new PathWriter(PathWriter.iu.UnconnectedData);
+			PathWriter data = new PathWriter(PathWriter.ItemType.UnconnectedData);
 			if (routePath != null)
 			{
-				data.dsb(0x52);
-				data.dsb(2);
-				data.dsb(0x20);
-				data.dsb(6);
-				data.dsb(0x24);
-				data.dsb(1);
-				data.dsb(10);					// tick 1024 ms
-				data.dsb(5);					// 5 ticks
-				data.dsf((ushort)message.Length);
-				data.dsa(message);
+				data.AddByte(0x52);
+				data.AddByte(2);
+				data.AddByte(0x20);
+				data.AddByte(6);
+				data.AddByte(0x24);
+				data.AddByte(1);
+				data.AddByte(10);					// tick 1024 ms
+				data.AddByte(5);					// 5 ticks
+				data.AddUInt16((ushort)message.Length);
+				data.AddBytes(message);
 				if ((message.Length & 1) == 1)
-					data.dsb(0);
-				data.dsb((byte)(routePath.Length / 2));
-				data.dsb(0);
-				data.dsa(routePath);
+					data.AddByte(0);
+				data.AddByte((byte)(routePath.Length / 2));
+				data.AddByte(0);
+				data.AddBytes(routePath);
 			}
 			else
 			{
-				data.dsa(message);
+				data.AddBytes(message);
 			}
 			RoutePathBuilder2 cpf = new RoutePathBuilder2();
-			cpf.drs(new PathWriter(PathWriter.iu.Null));
-			cpf.drs(data);
-			WriteBytes(cpf.akp());
+			cpf.Add(new PathWriter(PathWriter.ItemType.Null));
+			cpf.Add(data);
+			WriteBytes(cpf.GetBytes());
 			WriteTable();
 		}
 
@@ -111,25 +111,15 @@ namespace JaltaTec.EvtaVel
 		{
 			AppendBytes((uint)0);				// interface handle
 			AppendBytes((ushort)0);				// timeout
-			PathWriter address = new PathWriter(PathWriter.iu.ConnectedAddress);
-			address.dsu(connectionId);
-			PathWriter data = new PathWriter(PathWriter.iu.ConnectedData);
-			data.dsf(sequence);
-			data.dsa(message);
+			PathWriter address = new PathWriter(PathWriter.ItemType.ConnectedAddress);
+			address.AddUInt32(connectionId);
+			PathWriter data = new PathWriter(PathWriter.ItemType.ConnectedData);
+			data.AddUInt16(sequence);
+			data.AddBytes(message);
 			RoutePathBuilder2 cpf = new RoutePathBuilder2();
-			cpf.drs(address);
-			cpf.drs(data);
-			WriteBytes(cpf.akp());
-			WriteTable();
-		}
-
-		internal void aku(byte[] bytes)
-		{
-			WriteBytes(bytes);
-		}
-
-		internal void akq()
-		{
+			cpf.Add(address);
+			cpf.Add(data);
+			WriteBytes(cpf.GetBytes());
 			WriteTable();
 		}
 
@@ -160,7 +150,6 @@ namespace JaltaTec.EvtaVel
 			frame = new ResponseFrame(bytes, 30);
 		}
 
-		internal ResponseFrame kzl => frame;
 		internal ResponseFrame Data => frame;
 		internal ResponseFrame packet_data => frame;
 	}
@@ -172,12 +161,12 @@ namespace JaltaTec.EvtaVel
 	{
 		private System.Collections.Generic.List<PathWriter> items = new System.Collections.Generic.List<PathWriter>();
 
-		internal void drs(PathWriter item)
+		internal void Add(PathWriter item)
 		{
 			items.Add(item);
 		}
 
-		internal byte[] akp()
+		internal byte[] GetBytes()
 		{
 			var bytes = new System.Collections.Generic.List<byte>();
 			bytes.AddRange(BitConverter.GetBytes((ushort)items.Count));
@@ -192,7 +181,7 @@ namespace JaltaTec.EvtaVel
 	/// </summary>
 	class PathWriter
 	{
-		internal enum iu : ushort
+		internal enum ItemType : ushort
 		{
 			Null = 0x00,
 			ConnectedAddress = 0xA1,
@@ -200,30 +189,30 @@ namespace JaltaTec.EvtaVel
 			UnconnectedData = 0xB2
 		}
 
-		private iu type;
+		private ItemType type;
 		private System.Collections.Generic.List<byte> data = new System.Collections.Generic.List<byte>();
 
-		internal PathWriter(iu type)
+		internal PathWriter(ItemType type)
 		{
 			this.type = type;
 		}
 
-		internal void dsb(byte value)
+		internal void AddByte(byte value)
 		{
 			data.Add(value);
 		}
 
-		internal void dsf(ushort value)
+		internal void AddUInt16(ushort value)
 		{
 			data.AddRange(BitConverter.GetBytes(value));
 		}
 
-		internal void dsu(uint value)
+		internal void AddUInt32(uint value)
 		{
 			data.AddRange(BitConverter.GetBytes(value));
 		}
 
-		internal void dsa(byte[] values)
+		internal void AddBytes(byte[] values)
 		{
 			data.AddRange(values);
 		}

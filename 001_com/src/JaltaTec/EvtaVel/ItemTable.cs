@@ -70,20 +70,20 @@ namespace JaltaTec.EvtaVel
 
 		internal ItemTable(ResponseFrame frame)
 		{
-			if (frame.Status == 0)
+			if (frame.AddressItemType == 0)
 			{
-				bytes = new byte[(int)frame.Length];
-				Buffer.BlockCopy(frame.Data, 10 + (int)frame.Offset, bytes, 0, (int)frame.Length);
+				bytes = new byte[(int)frame.DataLength];
+				Buffer.BlockCopy(frame.Data, 10 + (int)frame.AddressLength, bytes, 0, (int)frame.DataLength);
 			}
-			else if (frame.Status == 161)
+			else if (frame.AddressItemType == 161)
 			{
-				bytes = new byte[frame.Length - 2];
-				Buffer.BlockCopy(frame.Data, 12 + (int)frame.Offset, bytes, 0, frame.Length - 2);
+				bytes = new byte[frame.DataLength - 2];
+				Buffer.BlockCopy(frame.Data, 12 + (int)frame.AddressLength, bytes, 0, frame.DataLength - 2);
 			}
-			else if (frame.Status == 133)
+			else if (frame.AddressItemType == 133)
 			{
-				bytes = new byte[(int)frame.Length];
-				Buffer.BlockCopy(frame.Data, 16 + (int)frame.Offset, bytes, 0, (int)frame.Length);
+				bytes = new byte[(int)frame.DataLength];
+				Buffer.BlockCopy(frame.Data, 16 + (int)frame.AddressLength, bytes, 0, (int)frame.DataLength);
 			}
 		}
 	}

@@ -11,24 +11,15 @@ namespace JaltaTec.EvtaVel
 
 		internal byte[] Data => data;
 
-		public ushort Sequence => BitConverter.ToUInt16(data, 0);
+		public ushort ItemCount => BitConverter.ToUInt16(data, 0);
 
-		public ushort Status => BitConverter.ToUInt16(data, 2);
+		public ushort AddressItemType => BitConverter.ToUInt16(data, 2);
 
-		public ushort Offset => BitConverter.ToUInt16(data, 4);
+		public ushort AddressLength => BitConverter.ToUInt16(data, 4);
 
-		public ushort Size2 => BitConverter.ToUInt16(data, 6 + (int)Offset);
+		public ushort DataItemType => BitConverter.ToUInt16(data, 6 + (int)AddressLength);
 
-		public ushort Length => BitConverter.ToUInt16(data, 8 + (int)Offset);
-
-		// The names the Logix channel reads them under: address item type and length, data item
-		// type and length.
-		internal ushort kyf => Status;
-		internal ushort kyg => Offset;
-		internal ushort kyh => Size2;
-		internal ushort kyi => Length;
-		internal ushort Options => Offset;
-		internal ushort ItemTypeId => Size2;
+		public ushort DataLength => BitConverter.ToUInt16(data, 8 + (int)AddressLength);
 
 		public ResponseFrame(byte[] source, int offset)
 		{

@@ -15,7 +15,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// the header gives. A short read resets the connection; a non-zero encapsulation status is
 		/// a device error.
 		/// </summary>
-		private CipResponse cyh(CipRequest request, Device device)
+		private CipResponse _SendReceived(CipRequest request, Device device)
 		{
 			request.WriteTable();
 			transport.Write3(request.GetBytes(), device.TimeoutTransaction);
@@ -35,7 +35,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			return Reply(reply);
 		}
 
-		private async Task<CipResponse> cyi(CipRequest request, Device device)
+		private async Task<CipResponse> _SendReceivedAsync(CipRequest request, Device device)
 		{
 			request.WriteTable();
 			await transport.WriteAsync3(request.GetBytes(), device.TimeoutTransaction).ConfigureAwait(false);
@@ -63,11 +63,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			return new CipResponse(reply);
 		}
 
-		private CipResponse _SendReceived(CipRequest request, Device device) => cyh(request, device);
-
-		private Task<CipResponse> _SendReceivedAsync(CipRequest request, Device device) => cyi(request, device);
-
-		private Task<CipResponse> SendRequestAsync(CipRequest request, Device device) => cyi(request, device);
+		private Task<CipResponse> SendRequestAsync(CipRequest request, Device device) => _SendReceivedAsync(request, device);
 
 		/// <summary>
 		/// The route bytes of the device's route path after the address: port (default 1), slot
@@ -75,7 +71,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// toMessageRouter the Message Router path (20 02 24 01) follows. Throws on a value that is
 		/// not a byte.
 		/// </summary>
-		private void cyj(Device device, bool toMessageRouter, out byte[] routePath, out int words)
+		private void BuildRoutePath(Device device, bool toMessageRouter, out byte[] routePath, out int words)
 		{
 			string[] segments = device.RoutePath.Split(',');
 			var path = new List<byte>();
@@ -103,7 +99,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// <summary>
 		/// Forward Open (0x54) to the Connection Manager, connection size currentTimeout.
 		/// </summary>
-		private CipRequest cyn(Device device)
+		private CipRequest BuildStandardForwardOpenRequest(Device device)
 		{
 			return ForwardOpenRequest(device, 0x54, currentTimeout);
 		}
@@ -113,7 +109,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// </summary>
 		private CipRequest BuildForwardOpenRequest(Device device)
 		{
-			// A fresh serial for every request, as ForwardOpenAsync draws for cyn, so a retry does
+			// A fresh serial for every request, as ForwardOpenAsync draws for BuildStandardForwardOpenRequest, so a retry does
 			// not resend the triad the controller refused.
 			sequenceId = (ushort)(transactionRandom.Next(0, 65535) & 0xFFFF);
 			return ForwardOpenRequest(device, 0x5B, MaxTimeout);
@@ -127,36 +123,36 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			CipRequest request = new CipRequest(new CipService(ServiceCode.SendRRData, connectionId2));
 			request.AppendBytes((uint)0);
 			request.AppendBytes((ushort)5);
-			PathWriter path = new PathWriter(PathWriter.iu.UnconnectedData);
-			path.dsa(new byte[] { service, 0x02, 0x20, 0x06, 0x24, 0x01, 0x0A, 0x05 });
-			path.dsu(0);								// O->T connection id, chosen by the target
-			path.dsu((uint)transactionRandom.Next());	// T->O connection id
-			path.dsf(sequenceId);
-			path.dsf(0x5341);
-			path.dsu(0x08040201);
-			path.dsa(new byte[] { 1, 0, 0, 0 });		// timeout multiplier, reserved
-			path.dsu(2000000);							// O->T RPI
-			if (service == 0x5B) path.dsu((uint)(0x42000000 | size)); else path.dsf((ushort)(0x4200 | size));
-			path.dsu(2000000);							// T->O RPI
-			if (service == 0x5B) path.dsu((uint)(0x42000000 | size)); else path.dsf((ushort)(0x4200 | size));
-			path.dsb(0xA3);								// transport class 3, application trigger
+			PathWriter path = new PathWriter(PathWriter.ItemType.UnconnectedData);
+			path.AddBytes(new byte[] { service, 0x02, 0x20, 0x06, 0x24, 0x01, 0x0A, 0x05 });
+			path.AddUInt32(0);								// O->T connection id, chosen by the target
+			path.AddUInt32((uint)transactionRandom.Next());	// T->O connection id
+			path.AddUInt16(sequenceId);
+			path.AddUInt16(0x5341);
+			path.AddUInt32(0x08040201);
+			path.AddBytes(new byte[] { 1, 0, 0, 0 });		// timeout multiplier, reserved
+			path.AddUInt32(2000000);							// O->T RPI
+			if (service == 0x5B) path.AddUInt32((uint)(0x42000000 | size)); else path.AddUInt16((ushort)(0x4200 | size));
+			path.AddUInt32(2000000);							// T->O RPI
+			if (service == 0x5B) path.AddUInt32((uint)(0x42000000 | size)); else path.AddUInt16((ushort)(0x4200 | size));
+			path.AddByte(0xA3);								// transport class 3, application trigger
 			byte[] route;
 			int words;
 			try
 			{
-				cyj(device, true, out route, out words);
+				BuildRoutePath(device, true, out route, out words);
 			}
 			catch
 			{
 				throw new DeviceException(new DeviceEventArgs(DeviceEventArgs.ErrorCodes.ERROR_INVALID_ROUTEPATH_FORMAT));
 			}
-			path.dsb((byte)words);
-			path.dsa(route);
+			path.AddByte((byte)words);
+			path.AddBytes(route);
 			RoutePathBuilder2 cpf = new RoutePathBuilder2();
-			cpf.drs(new PathWriter(PathWriter.iu.Null));
-			cpf.drs(path);
-			request.aku(cpf.akp());
-			request.akq();
+			cpf.Add(new PathWriter(PathWriter.ItemType.Null));
+			cpf.Add(path);
+			request.WriteBytes(cpf.GetBytes());
+			request.WriteTable();
 			return request;
 		}
 
@@ -164,7 +160,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// Sets the item's kind from the CIP type a Read Tag Fragmented reply gives. A structure is a
 		/// STRING when the item asked for one, else raw structure bytes.
 		/// </summary>
-		private void cza(short type, Item item, Device device)
+		private void SetKindFromType(short type, Item item, Device device)
 		{
 			switch ((ushort)type)
 			{

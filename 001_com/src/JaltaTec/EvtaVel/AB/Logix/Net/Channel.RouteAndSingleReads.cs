@@ -34,11 +34,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				// Each attempt gets a fresh random sequence id. The close request later sends back
 				// whatever value this field holds last, so the two must stay paired.
 				sequenceId = (ushort)(transactionRandom.Next(0, 65535) & 0xFFFF);
-				request = cyn(device);
+				request = BuildStandardForwardOpenRequest(device);
 				CipResponse response;
 				try
 				{
-					response = await cyi(request, device).ConfigureAwait(continueOnCapturedContext: false);
+					response = await _SendReceivedAsync(request, device).ConfigureAwait(continueOnCapturedContext: false);
 					lastActivity = DateTime.Now;
 				}
 				catch
@@ -48,15 +48,15 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				// The reply must have zero in both of these header fields and type 178 before its
 				// payload is parsed. Anything else is reported as a framing error, not a device
 				// error.
-				if (response.kzl.kyf != 0 || response.kzl.kyg != 0)
+				if (response.Data.AddressItemType != 0 || response.Data.AddressLength != 0)
 				{
 					throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 				}
-				if (response.kzl.kyh != 178)
+				if (response.Data.DataItemType != 178)
 				{
 					throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 				}
-				table = new ItemTable(response.kzl);
+				table = new ItemTable(response.Data);
 				// The reply service byte must be 212 for an open reply. The close path checks for
 				// 206 instead.
 				if (table.FirstByte != 212)
@@ -110,7 +110,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			{
 				try
 				{
-					cyj(device, false, out routePath, out var _);
+					BuildRoutePath(device, false, out routePath, out var _);
 				}
 				catch
 				{
@@ -124,9 +124,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 			}
 			ItemRequest itemRequest = new ItemRequest(currentTimeout);
-			itemRequest.dlf();
+			itemRequest.setControllerNameData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
-			ItemTable table = new ItemTable(cyh(request, device).kzl);
+			ItemTable table = new ItemTable(_SendReceived(request, device).Data);
 			// A non-zero value here is treated as a broken stream. The connection is reset before
 			// the channel and the item report the error.
 			if (table.SecondByte != 0)
@@ -176,7 +176,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			{
 				try
 				{
-					cyj(device, false, out routePath, out var _);
+					BuildRoutePath(device, false, out routePath, out var _);
 				}
 				catch
 				{
@@ -190,9 +190,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 			}
 			ItemRequest itemRequest = new ItemRequest(currentTimeout);
-			itemRequest.dlf();
+			itemRequest.setControllerNameData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
-			ItemTable table = new ItemTable((await cyi(request, device).ConfigureAwait(continueOnCapturedContext: false)).kzl);
+			ItemTable table = new ItemTable((await _SendReceivedAsync(request, device).ConfigureAwait(continueOnCapturedContext: false)).Data);
 			if (table.SecondByte != 0)
 			{
 				ResetConnection();
@@ -237,7 +237,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			{
 				try
 				{
-					cyj(device, false, out routePath, out var _);
+					BuildRoutePath(device, false, out routePath, out var _);
 				}
 				catch
 				{
@@ -251,9 +251,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 			}
 			ItemRequest itemRequest = new ItemRequest(currentTimeout);
-			itemRequest.dle();
+			itemRequest.setCpuInfoData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
-			ItemTable table = new ItemTable(cyh(request, device).kzl);
+			ItemTable table = new ItemTable(_SendReceived(request, device).Data);
 			if (table.SecondByte != 0)
 			{
 				ResetConnection();
@@ -300,7 +300,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			{
 				try
 				{
-					cyj(device, false, out routePath, out var _);
+					BuildRoutePath(device, false, out routePath, out var _);
 				}
 				catch
 				{
@@ -314,9 +314,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				}
 			}
 			ItemRequest itemRequest = new ItemRequest(currentTimeout);
-			itemRequest.dle();
+			itemRequest.setCpuInfoData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
-			ItemTable table = new ItemTable((await cyi(request, device).ConfigureAwait(continueOnCapturedContext: false)).kzl);
+			ItemTable table = new ItemTable((await _SendReceivedAsync(request, device).ConfigureAwait(continueOnCapturedContext: false)).Data);
 			if (table.SecondByte != 0)
 			{
 				ResetConnection();
@@ -379,8 +379,8 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			ushort encapsulationTimeout = 5;
 			request.AppendBytes(encapsulationTimeout);
 			pathBuilder = new RoutePathBuilder2();
-			pathBuilder.drs(new PathWriter((PathWriter.iu)0));
-			path = new PathWriter((PathWriter.iu)178);
+			pathBuilder.Add(new PathWriter((PathWriter.ItemType)0));
+			path = new PathWriter((PathWriter.ItemType)178);
 			separator = new char[1]
 			{
 				','
@@ -391,12 +391,12 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			// throws ERROR_INVALID_ROUTEPATH_FORMAT before anything is sent.
 			if ((count >= 1 && count <= 3) || count == 7)
 			{
-				path.dsb(78);
-				path.dsb(2);
-				path.dsb(32);
-				path.dsb(6);
-				path.dsb(36);
-				path.dsb(1);
+				path.AddByte(78);
+				path.AddByte(2);
+				path.AddByte(32);
+				path.AddByte(6);
+				path.AddByte(36);
+				path.AddByte(1);
 				// The device timeout is clamped to 32767 so the cast to short cannot overflow. It is
 				// sent as a tick of 2^timeTick ms and a count of ticks, with the smallest tick whose
 				// count fits a byte: 8500 ms gives tick 6 and 132 ticks, 32767 ms tick 7 and 255.
@@ -406,20 +406,20 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				{
 					timeTick++;
 				}
-				path.dsb(timeTick);
+				path.AddByte(timeTick);
 				byte timeoutTicks = Convert.ToByte(timeout >> timeTick);
-				path.dsb(timeoutTicks);
-				path.dsf(sequenceId);
-				path.dsb(65);
-				path.dsb(83);
-				path.dsb(1);
-				path.dsb(2);
-				path.dsb(4);
-				path.dsb(8);
+				path.AddByte(timeoutTicks);
+				path.AddUInt16(sequenceId);
+				path.AddByte(65);
+				path.AddByte(83);
+				path.AddByte(1);
+				path.AddByte(2);
+				path.AddByte(4);
+				path.AddByte(8);
 				// This is the route path length in words. Fewer than 3 segments gives 3, and 7
 				// segments gives 2 + 6/2 = 5.
-				path.dsb((segments.Length < 3) ? ((byte)3) : ((byte)(2 + (segments.Length - 1) / 2)));
-				path.dsb(0);
+				path.AddByte((segments.Length < 3) ? ((byte)3) : ((byte)(2 + (segments.Length - 1) / 2)));
+				path.AddByte(0);
 				byte port = 1;
 				// A port or slot that is missing or cannot be parsed falls back silently to port 1
 				// or slot 0.
@@ -433,7 +433,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					{
 					}
 				}
-				path.dsb(port);
+				path.AddByte(port);
 				byte slot = 0;
 				if (segments.Length > 2)
 				{
@@ -445,35 +445,35 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					{
 					}
 				}
-				path.dsb(slot);
+				path.AddByte(slot);
 				for (int i = 3; i < segments.Length; i++)
 				{
 					if (segments[i] == ResourceStrings2.Lookup(124175) || segments[i] == ResourceStrings2.Lookup(118853))
 					{
-						path.dsb(2);
+						path.AddByte(2);
 						continue;
 					}
 					if (segments[i] == ResourceStrings2.Lookup(118855) || segments[i] == ResourceStrings2.Lookup(118879))
 					{
-						path.dsb(3);
+						path.AddByte(3);
 						continue;
 					}
 					// An empty segment is encoded as 0. A non-numeric segment that matches none of
 					// the names above throws from byte.Parse.
 					if (segments[i].Length == 0)
 					{
-						path.dsb(0);
+						path.AddByte(0);
 						continue;
 					}
-					path.dsb(byte.Parse(segments[i]));
+					path.AddByte(byte.Parse(segments[i]));
 				}
-				path.dsb(32);
-				path.dsb(2);
-				path.dsb(36);
-				path.dsb(1);
-				pathBuilder.drs(path);
-				request.aku(pathBuilder.akp());
-				request.akq();
+				path.AddByte(32);
+				path.AddByte(2);
+				path.AddByte(36);
+				path.AddByte(1);
+				pathBuilder.Add(path);
+				request.WriteBytes(pathBuilder.GetBytes());
+				request.WriteTable();
 			}
 			else
 			{
@@ -482,22 +482,22 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			}
 			try
 			{
-				response = await cyi(request, device).ConfigureAwait(continueOnCapturedContext: false);
+				response = await _SendReceivedAsync(request, device).ConfigureAwait(continueOnCapturedContext: false);
 				lastActivity = DateTime.Now;
 			}
 			catch (Exception)
 			{
 				throw;
 			}
-			if (response.kzl.kyf != 0 || response.kzl.kyg != 0)
+			if (response.Data.AddressItemType != 0 || response.Data.AddressLength != 0)
 			{
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 			}
-			if (response.kzl.kyh != 178)
+			if (response.Data.DataItemType != 178)
 			{
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 			}
-			table = new ItemTable(response.kzl);
+			table = new ItemTable(response.Data);
 			if (table.FirstByte != 206)
 			{
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
@@ -557,11 +557,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			while (true)
 			{
 				ItemRequest itemRequest = new ItemRequest(currentTimeout, tagItem);
-				itemRequest.dll(fragmentOffset, 1);
+				itemRequest.setCountedFragmentData(fragmentOffset, 1);
 				// Each fragment request takes the next connection sequence number.
 				CipRequest req = new CipRequest(service, itemRequest, requestCounter, ++connectionId);
-				CipResponse r = await cyi(req, device).ConfigureAwait(continueOnCapturedContext: false);
-				ItemTable rsp = new ItemTable(r.kzl);
+				CipResponse r = await _SendReceivedAsync(req, device).ConfigureAwait(continueOnCapturedContext: false);
+				ItemTable rsp = new ItemTable(r.Data);
 				if (rsp.SecondByte != 0)
 				{
 					throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
@@ -586,11 +586,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				// A reply of type 672 carries a 10-byte header and other replies carry an 8-byte
 				// header. Those bytes are taken off each fragment before the length is counted.
 				int headerLength = ((rsp.ItemCountAlt != 672) ? 8 : 10);
-				totalLength += r.kzl.kyi - headerLength;
-				fragmentOffset += r.kzl.kyi - headerLength;
+				totalLength += r.Data.DataLength - headerLength;
+				fragmentOffset += r.Data.DataLength - headerLength;
 				if (rsp.Field2 != 6)
 				{
-					cza(rsp.ItemCountAlt, item, device);
+					SetKindFromType(rsp.ItemCountAlt, item, device);
 					// Only types 6 and 7 record a structure id and a total length. Every other
 					// type resets both to zero.
 					if (item.InternalType == (LogixTagDataType)7 || item.InternalType == (LogixTagDataType)6)

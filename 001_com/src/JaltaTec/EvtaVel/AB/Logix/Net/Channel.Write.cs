@@ -253,7 +253,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				Buffer.BlockCopy(data, offset, piece, 0, take);
 				ItemRequest request = new ItemRequest(currentTimeout, item);
 				request.setWriteData(type, count, piece, offset, fragmented);
-				Check(cyh(new CipRequest(new CipService(ServiceCode.SendUnitData, connectionId2), request, requestCounter, ++connectionId), device));
+				Check(_SendReceived(new CipRequest(new CipService(ServiceCode.SendUnitData, connectionId2), request, requestCounter, ++connectionId), device));
 				lastActivity = DateTime.Now;
 				offset += take;
 			}
@@ -268,7 +268,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			ItemRequest request = new ItemRequest(currentTimeout, item);
 			int itemOffset = 0;
 			request.setPacketData(ref itemOffset);
-			ItemTable reply = Check(cyh(new CipRequest(new CipService(ServiceCode.SendUnitData, connectionId2), request, requestCounter, ++connectionId), device));
+			ItemTable reply = Check(_SendReceived(new CipRequest(new CipService(ServiceCode.SendUnitData, connectionId2), request, requestCounter, ++connectionId), device));
 			byte[] data = new byte[reply.Bytes.Length - 6];
 			Buffer.BlockCopy(reply.Bytes, 6, data, 0, data.Length);
 			return data;
@@ -376,7 +376,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// </summary>
 		private ItemTable Check(CipResponse response)
 		{
-			ItemTable reply = new ItemTable(response.kzl);
+			ItemTable reply = new ItemTable(response.Data);
 			if (reply.SecondByte != 0)
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 			if (reply.Field2 != 0 && reply.Field2 != 6)
@@ -410,7 +410,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					{
 						ItemRequest request = new ItemRequest(PacketWriter.SubtractTwenty(currentTimeout), item);
 						request.setFragmentData(data.Count);
-						reply = Check(cyh(new CipRequest(new CipService(ServiceCode.ReadTagFragmented, connectionId2), request, requestCounter, ++connectionId), device));
+						reply = Check(_SendReceived(new CipRequest(new CipService(ServiceCode.ReadTagFragmented, connectionId2), request, requestCounter, ++connectionId), device));
 						lastActivity = DateTime.Now;
 						int head = reply.ItemCountAlt == 0x02A0 ? 8 : 6;
 						for (int i = head; i < reply.Bytes.Length; i++)
