@@ -70,12 +70,12 @@ namespace JaltaTec.EvtaVel
 
 		internal ItemTable(ResponseFrame frame)
 		{
-			if (frame.AddressItemType == 0)
+			if (frame.AddressItemType == (ushort)PathWriter.ItemType.Null)
 			{
 				bytes = new byte[(int)frame.DataLength];
 				Buffer.BlockCopy(frame.Data, 10 + (int)frame.AddressLength, bytes, 0, (int)frame.DataLength);
 			}
-			else if (frame.AddressItemType == 161)
+			else if (frame.AddressItemType == (ushort)PathWriter.ItemType.ConnectedAddress)
 			{
 				bytes = new byte[frame.DataLength - 2];
 				Buffer.BlockCopy(frame.Data, 12 + (int)frame.AddressLength, bytes, 0, frame.DataLength - 2);

@@ -48,11 +48,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				// The reply must have zero in both of these header fields and type 178 before its
 				// payload is parsed. Anything else is reported as a framing error, not a device
 				// error.
-				if (response.Data.AddressItemType != 0 || response.Data.AddressLength != 0)
+				if (response.Data.AddressItemType != (ushort)PathWriter.ItemType.Null || response.Data.AddressLength != 0)
 				{
 					throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 				}
-				if (response.Data.DataItemType != 178)
+				if (response.Data.DataItemType != (ushort)PathWriter.ItemType.UnconnectedData)
 				{
 					throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 				}
@@ -379,7 +379,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			ushort encapsulationTimeout = 5;
 			request.AppendBytes(encapsulationTimeout);
 			pathBuilder = new RoutePathBuilder2();
-			pathBuilder.Add(new PathWriter((PathWriter.ItemType)0));
+			pathBuilder.Add(new PathWriter(PathWriter.ItemType.Null));
 			path = new PathWriter((PathWriter.ItemType)178);
 			separator = new char[1]
 			{
@@ -489,11 +489,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			{
 				throw;
 			}
-			if (response.Data.AddressItemType != 0 || response.Data.AddressLength != 0)
+			if (response.Data.AddressItemType != (ushort)PathWriter.ItemType.Null || response.Data.AddressLength != 0)
 			{
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 			}
-			if (response.Data.DataItemType != 178)
+			if (response.Data.DataItemType != (ushort)PathWriter.ItemType.UnconnectedData)
 			{
 				throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
 			}

@@ -28,11 +28,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                     {
                         throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.CIP_FORWARD_OPEN));
                     }
-                    if (response.Data.AddressItemType != 0 || response.Data.AddressLength != 0)
+                    if (response.Data.AddressItemType != (ushort)PathWriter.ItemType.Null || response.Data.AddressLength != 0)
                     {
                         throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
                     }
-                    if (response.Data.DataItemType != 178)
+                    if (response.Data.DataItemType != (ushort)PathWriter.ItemType.UnconnectedData)
                     {
                         throw new ChannelException(new ChannelEventArgs(ChannelEventArgs.ErrorCodes.ERROR_PACKET_FRAMING));
                     }
