@@ -22,7 +22,7 @@ public sealed class LogixTests : IDisposable
         channel = BehindTheCheck.Create<Logix.Net.Channel>()
             .With("_label", "Logix")
             .With("transport", new TcpTransport(44818))
-            .With("currentTimeout", 500);
+            .With("currentConnectionSize", 500);
     }
 
     public void Dispose()

@@ -16,7 +16,7 @@ namespace JaltaTec.Tests;
 public class ObjectModelTests
 {
     private static Logix.Net.Channel LogixChannel(string label) =>
-        BehindTheCheck.Create<Logix.Net.Channel>().With("_label", label).With("transport", new TcpTransport(44818)).With("currentTimeout", 500);
+        BehindTheCheck.Create<Logix.Net.Channel>().With("_label", label).With("transport", new TcpTransport(44818)).With("currentConnectionSize", 500);
 
     /// <summary>A simulated Logix device in a channel, with one group holding the given items.</summary>
     private static Logix.Group SimulatedGroup(params Logix.Item[] items)

@@ -97,22 +97,22 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		}
 
 		/// <summary>
-		/// Forward Open (0x54) to the Connection Manager, connection size currentTimeout.
+		/// Forward Open (0x54) to the Connection Manager, connection size currentConnectionSize.
 		/// </summary>
 		private CipRequest BuildStandardForwardOpenRequest(Device device)
 		{
-			return ForwardOpenRequest(device, 0x54, currentTimeout);
+			return ForwardOpenRequest(device, 0x54, currentConnectionSize);
 		}
 
 		/// <summary>
-		/// Large Forward Open (0x5B), connection size MaxTimeout.
+		/// Large Forward Open (0x5B), connection size MaxConnectionSize.
 		/// </summary>
 		private CipRequest BuildForwardOpenRequest(Device device)
 		{
 			// A fresh serial for every request, as ForwardOpenAsync draws for BuildStandardForwardOpenRequest, so a retry does
 			// not resend the triad the controller refused.
 			sequenceId = (ushort)(transactionRandom.Next(0, 65535) & 0xFFFF);
-			return ForwardOpenRequest(device, 0x5B, MaxTimeout);
+			return ForwardOpenRequest(device, 0x5B, MaxConnectionSize);
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             var returnVal = true;
             var packet = new CipService(ServiceCode.ReadTagFragmented, connectionId2);
             var command_specific_data = new CipRequest(packet, requestCounter);
-            var packetWriter = new PacketWriter(currentTimeout);
+            var packetWriter = new PacketWriter(currentConnectionSize);
 
             var tagCount = 0;
             var batchStart = 0;
@@ -80,7 +80,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 {
                     while (itemOffset < byteSize)
                     {
-                        var packetData = new ItemRequest(PacketWriter.SubtractTwenty(currentTimeout), tag);
+                        var packetData = new ItemRequest(PacketWriter.SubtractTwenty(currentConnectionSize), tag);
                         try
                         {
                             // Advances itemOffset by the amount this fragment covers. That advance
@@ -105,10 +105,10 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                         var addedBytes = 0;
                         // This is a frame budget check. It counts the payload already queued
                         // (offset), this request, 6 header bytes, and one 2-byte offset slot per
-                        // entry including the new one. All of this must fit within currentTimeout
+                        // entry including the new one. All of this must fit within currentConnectionSize
                         // minus 6. If it does not fit, the frame is sent first and this fragment
                         // is built again on the next pass.
-                        if (thisBytes + offset + 6 + (packetWriter.EntryCount + 1)*2 > currentTimeout - 6)
+                        if (thisBytes + offset + 6 + (packetWriter.EntryCount + 1)*2 > currentConnectionSize - 6)
                         {
                             // -1 means "flush now". Because itemOffset was already advanced by
                             // setPacketData, the retry resumes from the next fragment position
@@ -673,7 +673,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
             var shouldReturn = true;
             var packet = new CipService(ServiceCode.ReadTagFragmented, connectionId2);
             var command_specific_data = new CipRequest(packet, requestCounter);
-            var packetWriter = new PacketWriter(currentTimeout);
+            var packetWriter = new PacketWriter(currentConnectionSize);
 
             var tagCount = 0;
             var batchStart = 0;
@@ -729,7 +729,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                 {
                     while (itemOffset < byteSize)
                     {
-                        var packetData = new ItemRequest(PacketWriter.SubtractTwenty(currentTimeout), tag);
+                        var packetData = new ItemRequest(PacketWriter.SubtractTwenty(currentConnectionSize), tag);
                         try
                         {
                             packetData.setPacketData(ref itemOffset);
@@ -748,7 +748,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 
                         var thisBytes = ItemRequest.calculateBytes(tag);
                         var addedBytes = 0;
-                        if (thisBytes + offset + 6 + (packetWriter.EntryCount + 1) * 2 > currentTimeout - 6)
+                        if (thisBytes + offset + 6 + (packetWriter.EntryCount + 1) * 2 > currentConnectionSize - 6)
                         {
                             addedBytes = -1;
                         }

@@ -9,7 +9,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
   {
     /// <summary>
     /// Reads every item in one batch, packing element requests into packets bounded by
-    /// currentTimeout bytes. Returns false on a channel or framing failure; returns keepReading,
+    /// currentConnectionSize bytes. Returns false on a channel or framing failure; returns keepReading,
     /// which goes false when any item, device or status error occurs, but later items are still
     /// attempted unless a device-level failure breaks out.
     /// </summary>
@@ -18,7 +18,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
       bool keepReading = true;
       CipService session = new CipService(ServiceCode.ARRAY_READ, this.connectionId2);
       CipRequest request = new CipRequest(session, this.requestCounter);
-      PacketWriter packetBuilder = new PacketWriter(this.currentTimeout);
+      PacketWriter packetBuilder = new PacketWriter(this.currentConnectionSize);
       int itemIndex = 0;
       int responseStartIndex = 0;
       Item currentItem = null;
@@ -76,7 +76,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
         }
         while (elementIndex < elementCount)
         {
-          ItemRequest itemRequest = new ItemRequest(PacketWriter.SubtractTwenty(this.currentTimeout), currentItem);
+          ItemRequest itemRequest = new ItemRequest(PacketWriter.SubtractTwenty(this.currentConnectionSize), currentItem);
           int requestStartElement = elementIndex;
           try
           {
@@ -101,7 +101,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
           // The 6 bytes and 2 bytes per entry account for reply header and offset-table overhead.
           // Example: a 100-byte reply with packetOffset 300 and 3 entries already queued costs 100
           // + 300 + 6 + 8 = 414 bytes against the limit.
-          if (responseSize + packetOffset + 6 + (packetBuilder.EntryCount + 1) * 2 > this.currentTimeout)
+          if (responseSize + packetOffset + 6 + (packetBuilder.EntryCount + 1) * 2 > this.currentConnectionSize)
           {
             // -1 forces the current packet to be sent without this request; elementIndex is
             // rewound so this request's elements are built again for the next packet.

@@ -648,11 +648,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 Int32 lwTagBitNum = ItemRequest.Last_Bit_Number(currentItem);
                                 // An item goes to the in-range group only if its whole read size
                                 // and its last bit number both fit under limits taken from
-                                // currentTimeout. Any other item, including every item on a
+                                // currentConnectionSize. Any other item, including every item on a
                                 // non-CLX model, goes to the out-of-range group and is read with
                                 // multiple service packets.
-                                if ((lwTagLength <= PacketWriter.SubtractTwenty(currentTimeout))
-                                     && (lwTagBitNum < PacketWriter.SubtractEighteen(currentTimeout))
+                                if ((lwTagLength <= PacketWriter.SubtractTwenty(currentConnectionSize))
+                                     && (lwTagBitNum < PacketWriter.SubtractEighteen(currentConnectionSize))
                                      )
                                     inRangeItems.Add(currentItem);
                                 else

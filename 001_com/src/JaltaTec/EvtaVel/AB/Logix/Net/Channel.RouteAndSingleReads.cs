@@ -123,7 +123,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					return false;
 				}
 			}
-			ItemRequest itemRequest = new ItemRequest(currentTimeout);
+			ItemRequest itemRequest = new ItemRequest(currentConnectionSize);
 			itemRequest.setControllerNameData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
 			ItemTable table = new ItemTable(_SendReceived(request, device).Data);
@@ -189,7 +189,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					return false;
 				}
 			}
-			ItemRequest itemRequest = new ItemRequest(currentTimeout);
+			ItemRequest itemRequest = new ItemRequest(currentConnectionSize);
 			itemRequest.setControllerNameData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
 			ItemTable table = new ItemTable((await _SendReceivedAsync(request, device).ConfigureAwait(continueOnCapturedContext: false)).Data);
@@ -250,7 +250,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					return false;
 				}
 			}
-			ItemRequest itemRequest = new ItemRequest(currentTimeout);
+			ItemRequest itemRequest = new ItemRequest(currentConnectionSize);
 			itemRequest.setCpuInfoData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
 			ItemTable table = new ItemTable(_SendReceived(request, device).Data);
@@ -313,7 +313,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					return false;
 				}
 			}
-			ItemRequest itemRequest = new ItemRequest(currentTimeout);
+			ItemRequest itemRequest = new ItemRequest(currentConnectionSize);
 			itemRequest.setCpuInfoData();
 			CipRequest request = new CipRequest(service, itemRequest, routePath);
 			ItemTable table = new ItemTable((await _SendReceivedAsync(request, device).ConfigureAwait(continueOnCapturedContext: false)).Data);
@@ -556,7 +556,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 			int fragmentOffset = 0;
 			while (true)
 			{
-				ItemRequest itemRequest = new ItemRequest(currentTimeout, tagItem);
+				ItemRequest itemRequest = new ItemRequest(currentConnectionSize, tagItem);
 				itemRequest.setCountedFragmentData(fragmentOffset, 1);
 				// Each fragment request takes the next connection sequence number.
 				CipRequest req = new CipRequest(service, itemRequest, requestCounter, ++connectionId);

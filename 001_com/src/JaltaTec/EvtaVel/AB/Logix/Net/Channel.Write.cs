@@ -243,7 +243,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				data = Encode(item, value, count, many);
 			}
 			ushort type = TypeCode(item);
-			int room = (PacketWriter.SubtractTwenty(currentTimeout) - new ItemRequest(currentTimeout, item).PathLength - 12) & ~7;
+			int room = (PacketWriter.SubtractTwenty(currentConnectionSize) - new ItemRequest(currentConnectionSize, item).PathLength - 12) & ~7;
 			int offset = 0;
 			do
 			{
@@ -251,7 +251,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 				int take = Math.Min(data.Length - offset, room);
 				byte[] piece = new byte[take];
 				Buffer.BlockCopy(data, offset, piece, 0, take);
-				ItemRequest request = new ItemRequest(currentTimeout, item);
+				ItemRequest request = new ItemRequest(currentConnectionSize, item);
 				request.setWriteData(type, count, piece, offset, fragmented);
 				Check(_SendReceived(new CipRequest(new CipService(ServiceCode.SendUnitData, connectionId2), request, requestCounter, ++connectionId), device));
 				lastActivity = DateTime.Now;
@@ -265,7 +265,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 		/// </summary>
 		private byte[] ReadWords(Item item, Device device)
 		{
-			ItemRequest request = new ItemRequest(currentTimeout, item);
+			ItemRequest request = new ItemRequest(currentConnectionSize, item);
 			int itemOffset = 0;
 			request.setPacketData(ref itemOffset);
 			ItemTable reply = Check(_SendReceived(new CipRequest(new CipService(ServiceCode.SendUnitData, connectionId2), request, requestCounter, ++connectionId), device));
@@ -408,7 +408,7 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 					ItemTable reply;
 					do
 					{
-						ItemRequest request = new ItemRequest(PacketWriter.SubtractTwenty(currentTimeout), item);
+						ItemRequest request = new ItemRequest(PacketWriter.SubtractTwenty(currentConnectionSize), item);
 						request.setFragmentData(data.Count);
 						reply = Check(_SendReceived(new CipRequest(new CipService(ServiceCode.ReadTagFragmented, connectionId2), request, requestCounter, ++connectionId), device));
 						lastActivity = DateTime.Now;

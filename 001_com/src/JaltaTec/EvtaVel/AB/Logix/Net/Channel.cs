@@ -78,15 +78,15 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
 
         [NonSerialized()]
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal const int DefaultTimeout = 500;
+        internal const int DefaultConnectionSize = 500;
 
         [NonSerialized()]
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal const int MaxTimeout = 4000;
+        internal const int MaxConnectionSize = 4000;
 
         [NonSerialized()]
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int currentTimeout = DefaultTimeout;
+        private int currentConnectionSize = DefaultConnectionSize;
 
         [NonSerialized()]
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -1095,11 +1095,11 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 int b1 = ItemRequest.CalculateTotalBytes(item);
                                 int b2 = ItemRequest.CalculateBytesPerOffsetPromise(item);
                                 // An item takes the fast path only when its total size is at most
-                                // SubtractTwenty(currentTimeout) and its per-offset size is
-                                // strictly below SubtractEighteen(currentTimeout). The first test
+                                // SubtractTwenty(currentConnectionSize) and its per-offset size is
+                                // strictly below SubtractEighteen(currentConnectionSize). The first test
                                 // is inclusive and the second is exclusive, so an item sitting
                                 // exactly on the second limit goes to the slow list.
-                                if ((b1 <= PacketWriter.SubtractTwenty(currentTimeout)) && (b2 < PacketWriter.SubtractEighteen(currentTimeout)))
+                                if ((b1 <= PacketWriter.SubtractTwenty(currentConnectionSize)) && (b2 < PacketWriter.SubtractEighteen(currentConnectionSize)))
                                 {
                                     fastItems.Add(item);
                                 }
@@ -1688,8 +1688,8 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                                 int b2 = ItemRequest.CalculateBytesPerOffsetPromise(item);
                                 // Same fast/slow split as the synchronous path: total bytes
                                 // inclusive against SubtractTwenty, per-offset bytes exclusive
-                                // against SubtractEighteen, both derived from currentTimeout.
-                                if ((b1 <= PacketWriter.SubtractTwenty(currentTimeout)) && (b2 < PacketWriter.SubtractEighteen(currentTimeout)))
+                                // against SubtractEighteen, both derived from currentConnectionSize.
+                                if ((b1 <= PacketWriter.SubtractTwenty(currentConnectionSize)) && (b2 < PacketWriter.SubtractEighteen(currentConnectionSize)))
                                 {
                                     fastItems.Add(item);
                                 }
