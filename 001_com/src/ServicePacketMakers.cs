@@ -98,7 +98,7 @@ internal class ControlWordBuilder
 internal class ExtendedServiceRequest : ByteWriterBase
 {
     private TableHeader _svcdata;    
-    public ExtendedServiceRequest(byte cmd, byte numPtrs, ushort[] ptrs, TableHeader svc) : base(ProtocolDefaults.DefaultTimeout)
+    public ExtendedServiceRequest(byte cmd, byte numPtrs, ushort[] ptrs, TableHeader svc) : base(ProtocolDefaults.DefaultCapacity)
     {
         _svcdata = svc;
 
@@ -132,7 +132,7 @@ internal class ExtendedServiceRequest : ByteWriterBase
 
         WriteValue(0x00);
     }
-    public ExtendedServiceRequest(byte cmd, byte numPtrs, ushort[] ptrs) : base(ProtocolDefaults.DefaultTimeout)
+    public ExtendedServiceRequest(byte cmd, byte numPtrs, ushort[] ptrs) : base(ProtocolDefaults.DefaultCapacity)
     {
         WriteValue(0xD4);
         WriteValue((byte)0);
@@ -159,7 +159,7 @@ internal class ExtendedServiceRequest : ByteWriterBase
 /// </summary>
 internal class SymbolRequest : ByteWriterBase
 {
-    public SymbolRequest(ushort fragmentSize, ushort offset, uint sizeOfData) : base(ProtocolDefaults.DefaultTimeout)
+    public SymbolRequest(ushort fragmentSize, ushort offset, uint sizeOfData) : base(ProtocolDefaults.DefaultCapacity)
     {
         WriteValue(0xCE);
 
@@ -185,7 +185,7 @@ internal class SymbolRequest : ByteWriterBase
 /// </summary>
 internal class ReplyRequest : ByteWriterBase
 {
-    public ReplyRequest(byte svcCode, byte irC, byte numPtrs, ushort[] ptrs) : base(ProtocolDefaults.DefaultTimeout)
+    public ReplyRequest(byte svcCode, byte irC, byte numPtrs, ushort[] ptrs) : base(ProtocolDefaults.DefaultCapacity)
     {
         WriteValue((byte)(svcCode | 0x80));
 
