@@ -237,6 +237,24 @@ public class LegacyTests
                 Assert.Equal(new byte[] { 0x4F, 0, 0x02, 0x01 }, Tail(r[3], 4));
                 Assert.Equal(new byte[] { 0, 8 }, r[3].Skip(2).Take(2).ToArray());
             }
+
+            // A header split over two TCP segments (EIP ListServices, CSP Register) is answered as one,
+            // and the closed connection leaves the listener's count.
+            using (var split = new TcpClient("127.0.0.1", port) { NoDelay = true, ReceiveTimeout = 5000 })
+            {
+                byte[] header = new byte[protocol == UnsolicitedMessage.Protocol.EIP ? 24 : 28];
+                header[0] = (byte)(protocol == UnsolicitedMessage.Protocol.EIP ? 0x04 : 0x01);
+                header[1] = (byte)(protocol == UnsolicitedMessage.Protocol.EIP ? 0x00 : 0x01);
+                NetworkStream stream = split.GetStream();
+                stream.Write(header, 0, 10);
+                Thread.Sleep(200);
+                stream.Write(header, 10, header.Length - 10);
+                Assert.True(stream.Read(new byte[256], 0, 256) > 0);
+            }
+            FieldInfo count = typeof(UnsolicitedMessage).GetField("_remoteConnectionCount", BindingFlags.Instance | BindingFlags.NonPublic);
+            for (int wait = 0; wait < 50 && (int)count.GetValue(listener) != 1; wait++)
+                Thread.Sleep(100);
+            Assert.Equal(1, (int)count.GetValue(listener));
             lock (errors) Assert.Equal(Enumerable.Repeat("Failed to bootstrap license.", 3), errors);
         }
         finally

@@ -714,6 +714,15 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 							break;
 						}
 
+						// a header split across TCP segments is read to its end before it is checked
+						if (bytesRead < HeaderSize)
+						{
+							Byte[] rest;
+							int restRead = Receive(stream, HeaderSize - bytesRead, out rest);
+							Buffer.BlockCopy(rest, 0, InputBuffer, bytesRead, restRead);
+							bytesRead += restRead;
+						}
+
 						// end async waiter - check to make sure we have a valid 28 byte header...
 						if (bytesRead != HeaderSize)
 						{
@@ -1035,6 +1044,15 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 						{
 							TcpConnBlockObj.m_StopClient = true;
 							break;
+						}
+
+						// a header split across TCP segments is read to its end before it is checked
+						if (bytesRead < HeaderSize)
+						{
+							Byte[] rest;
+							int restRead = Receive(stream, HeaderSize - bytesRead, out rest);
+							Buffer.BlockCopy(rest, 0, InputBuffer, bytesRead, restRead);
+							bytesRead += restRead;
 						}
 
 						// end async waiter - check to make sure we have a valid 24 byte packet...
@@ -1445,6 +1463,16 @@ namespace JaltaTec.EvtaVel.AB.Legacy.Net
 				//
 				if (stream != null)
 					((IDisposable)stream).Dispose();
+
+				//
+				// clean up our connected client counters and flag this thread to be deleted from the list
+				// (here in the finally, so the stop event's return passes through it too)...
+				//
+				lock (this._RemoteConnectionCountLock)
+				{
+					this._remoteConnectionCount--;
+				}
+				TcpConnBlockObj.m_InactiveClient = true;
 			}
 
 		}
