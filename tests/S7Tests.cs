@@ -191,6 +191,13 @@ public class S7Tests : IDisposable
         Assert.Equal(3, recipe.Step);
         Assert.Equal(1.5, recipe.Target);
         Assert.Equal(new[] { 2f, -1f }, recipe.Rates);
+
+        // a saved and loaded item keeps its structure length
+        var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Item), new[] { typeof(DataType), typeof(SimulationType) });
+        using var stream = new MemoryStream();
+        serializer.WriteObject(stream, item);
+        stream.Position = 0;
+        Assert.Equal(20, ((Item)serializer.ReadObject(stream)).StructureLength);
     }
 
     [Fact]

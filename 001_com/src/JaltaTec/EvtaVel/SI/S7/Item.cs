@@ -72,6 +72,11 @@ namespace JaltaTec.EvtaVel.SI.S7
                 this.m_stringLen = (int)info.GetValue("StringLength", m_stringLen.GetType());
             }
             catch { }
+            try
+            {
+                this.m_structLen = (int)info.GetValue("StructureLength", m_structLen.GetType());
+            }
+            catch { }
             // The address is rebuilt from the restored tag name because the parsed address is not
             // read from the stream. NeedsRefresh makes the value cache get rebuilt on first use.
             _Address = new TagAddress(base.HWTagName);
@@ -1311,6 +1316,7 @@ namespace JaltaTec.EvtaVel.SI.S7
             info.AddValue("HWDataType", m_hwDataType);
             info.AddValue("OptimizeReads", this.m_optimizeReads);
             info.AddValue("StringLength", m_stringLen);
+            info.AddValue("StructureLength", m_structLen);
         }
 
         /// <summary>
