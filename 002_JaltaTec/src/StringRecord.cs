@@ -13,9 +13,9 @@ internal class StringRecord
     protected ushort statusCode = 0x00;
 
     /// <summary>
-    /// Stays null unless a derived class reads the payload.
+    /// Stays empty unless a derived class reads the payload.
     /// </summary>
-    protected byte[] rawData = null;
+    protected byte[] rawData = Array.Empty<byte>();
     #endregion
 
     #region constructors
@@ -57,7 +57,7 @@ internal class StringRecord
         get
         {
             // Payload is returned only when the status is zero, as a copy; on this class, with no
-            // payload read, Clone throws NullReferenceException.
+            // payload read, it is empty.
             if (this.statusCode == 0x00)
             {
                 return (byte[])this.rawData.Clone();
