@@ -192,10 +192,9 @@ namespace JaltaTec.EvtaVel.AB.Logix.Net
                     try
                     {
                         EvtaVel.Result currentResult = new EvtaVel.Result();
+                        // currentItem is internal and not part of the caller's batch, so its result
+                        // is not stored in results; only the firmware version is kept.
                         await ReadItemSizedAsync(currentItem, currentResult, (Device)device).ConfigureAwait(false);
-                        // currentItem is built here and never given a dataIndex, so the result is
-                        // stored at whatever index the field holds by default.
-                        results[currentItem.dataIndex] = currentResult;
                         CPU_INFO info = new CPU_INFO();
                         currentItem.GetStructuredValues(info);
                         ((Device)device).RouteRevision = Convert.ToByte(info.MajorFirmwareVersion);
