@@ -178,6 +178,19 @@ internal sealed class DeflateCompressor
             }
             Dispose();
         }
+
+        /// <summary>
+        /// Close and Dispose through the Stream API (or a wrapping writer) end here, so they write
+        /// the final block as the interface Dispose does.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && isOpen)
+            {
+                ((System.IDisposable)this).Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 
     public sealed class BlockEncoder
@@ -318,10 +331,11 @@ internal sealed class DeflateCompressor
             if (syncFlush)
             {
                 // A sync flush writes an empty stored block: after byte alignment the 16-bit
-                // length is zero, so the reader ends up on a byte boundary.
+                // length field holds zero XORed with LengthXorMask, as in every stored block, so
+                // the reader ends up on a byte boundary.
                 bitWriter.WriteBits(StaticBlockCode, BlockCodeBits);
                 bitWriter.FlushBits();
-                bitWriter.WriteBits(0, 16);
+                bitWriter.WriteBits(0 ^ LengthXorMask, 16);
             }
             else
             {
