@@ -239,7 +239,8 @@ public class LegacyTests
             }
 
             // A header split over two TCP segments (EIP ListServices, CSP Register) is answered as one,
-            // and the closed connection leaves the listener's count.
+            // and the closed connections leave the listener's count.
+            sender.Dispose();
             using (var split = new TcpClient("127.0.0.1", port) { NoDelay = true, ReceiveTimeout = 5000 })
             {
                 byte[] header = new byte[protocol == UnsolicitedMessage.Protocol.EIP ? 24 : 28];
@@ -252,9 +253,9 @@ public class LegacyTests
                 Assert.True(stream.Read(new byte[256], 0, 256) > 0);
             }
             FieldInfo count = typeof(UnsolicitedMessage).GetField("_remoteConnectionCount", BindingFlags.Instance | BindingFlags.NonPublic);
-            for (int wait = 0; wait < 50 && (int)count.GetValue(listener) != 1; wait++)
+            for (int wait = 0; wait < 50 && (int)count.GetValue(listener) != 0; wait++)
                 Thread.Sleep(100);
-            Assert.Equal(1, (int)count.GetValue(listener));
+            Assert.Equal(0, (int)count.GetValue(listener));
             lock (errors) Assert.Equal(Enumerable.Repeat("Failed to bootstrap license.", 3), errors);
         }
         finally
